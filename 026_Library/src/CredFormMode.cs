@@ -1,0 +1,11 @@
+namespace Library
+{
+	public enum CredFormMode
+	{
+		/// <summary>
+		/// Add is zero, so the default enum value means add mode.
+		/// </summary>
+		CredentialAdd = 0,
+		CredentialEdit
+	}
+}

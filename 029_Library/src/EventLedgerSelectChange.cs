@@ -1,0 +1,8 @@
+namespace Library
+{
+	/// <summary>
+	/// Event for Boxes grid selection change
+	/// </summary>
+	public delegate void EventLedgerSelectChange();
+
+}

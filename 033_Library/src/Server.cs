@@ -1,0 +1,23 @@
+using System.Windows.Forms;
+using LibInit;
+using LibIForms;
+using LibMyXML;
+
+namespace Library
+{
+	public enum DataModeAccess
+	{
+		Read,
+		ReadWrite,
+		Exclusive,
+	};
+
+	/// <summary>
+	/// Chooses which copy wins when the local and server copies conflict.
+	/// </summary>
+	public enum CrashModeResolve
+	{
+		KeepMy,
+		KeepOther,
+	};
+}

@@ -1,0 +1,15 @@
+using LibInit;
+using LibMyXML;
+using LibProxy;
+using LibDatabase;
+
+namespace Library {
+/// <summary>
+/// Chooses between marking up parameters or data.
+/// </summary>
+public enum ChainModeMarkup {
+	Parameters,
+	Data
+}
+
+}

@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+using LibInit;
+using LibMyXML;
+using LibProxy;
+using LibDatabase;
+
+namespace Library {
+	public delegate void TableBasicEventRead(TableBasic t);
+
+	/// <summary>
+	/// Receives progress as a percent and returns a bool.
+	/// </summary>
+	public delegate bool TreeQueryProgress(int Percent);
+
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Security;
+using System.Security.Permissions;
+using Microsoft.VisualC;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Library
+{
+    #region structures
+
+    public class WinPOINT
+    {
+        public Int32 x, y;
+    }
+
+    public class WinSIZE
+    {
+        public Int32 cx, cy;
+    }
+
+    public class WinRECT
+    {
+        public Int32 left, top, right, bottom;
+    }
+
+    public class WinWINDOWPLACEMENT
+    {
+        public Int32 flags;
+        public Int32 showCmd;
+        public WinPOINT ptMinPosition;
+        public WinPOINT ptMaxPosition;
+        public WinRECT rcNormalPosition;
+
+        /// <summary>
+        /// The constructor fills every nested point and rectangle, so callers can write their
+        /// fields straight away.
+        /// </summary>
+        public WinWINDOWPLACEMENT()
+        {
+            this.ptMinPosition = new WinPOINT();
+            this.ptMaxPosition = new WinPOINT();
+            this.rcNormalPosition = new WinRECT();
+        }
+    }
+
+    public class WinMSG
+    {
+        public IntPtr hwnd;
+        public Int32 message;
+        public Int32 wParam;
+        public Int32 lParam;
+        public Int32 time;
+        public WinPOINT pt;
+
+        /// <summary>
+        /// The constructor creates pt up front so it is never null after construction.
+        /// </summary>
+        public WinMSG()
+        {
+            this.pt = new WinPOINT();
+        }
+    }
+    #endregion
+
+    public class WinAPI
+    {
+        #region Win APIs
+
+        public static bool ShowWindow(IntPtr hWnd, Int32 nCmdShow)
+        {
+            return NativeMethods.ShowWindow(hWnd, nCmdShow) != 0;
+        }
+
+        public static bool MoveWindow(IntPtr hWnd, Int32 X, Int32 Y, Int32 nWidth, Int32 nHeight, Boolean bRepaint)
+        {
+            // The import takes the repaint flag as an int, so true maps to 1 and false to 0.
+            return NativeMethods.MoveWindow(hWnd, X, Y, nWidth, nHeight, bRepaint == true ? 1 : 0) != 0;
+        }
+
+        public static bool BitBlt(IntPtr hdcDest, Int32 nXDest, Int32 nYDest, Int32 nWidth, Int32 nHeight, IntPtr hdcSrc, Int32 nXSrc, Int32 nYSrc, Int32 dwRop)
+        {
+            // The unchecked cast keeps the raster-operation bit pattern, so values above
+            // Int32.MaxValue can be passed as negative ints.
+            return NativeMethods.BitBlt(hdcDest, nXDest, nYDest, nWidth, nHeight, hdcSrc, nXSrc, nYSrc, (UInt32)dwRop) != 0;
+        }
+
+        public unsafe static IntPtr _FindWindow(String lpClassName, String lpWindowName)
+        {
+            // A null class or window name throws here, so this wrapper cannot pass a null pointer
+            // to FindWindowA for either argument.
+            sbyte[] className = ToNarrowString(lpClassName);
+            sbyte[] windowName = ToNarrowString(lpWindowName);
+            // Both arrays stay pinned until the call returns, so the collector cannot move them
+            // while native code reads the pointers.
+            fixed (sbyte* p0 = className)
+            {
+                fixed (sbyte* p1 = windowName)
+                {
+                    return NativeMethods.FindWindowA(p0, p1);
+                }
+            }
+        }
+
+        public static IntPtr GetWindow(IntPtr hWnd, Int32 uCmd)
+        {
+            return NativeMethods.GetWindow(hWnd, (UInt32)uCmd);
+        }
+
+        public static IntPtr GetFocus()
+        {
+            return NativeMethods.GetFocus();
+        }
+
+        public static IntPtr SetFocus(IntPtr hWnd)
+        {
+            return NativeMethods.SetFocus(hWnd);
+        }
+
+        public static IntPtr GetCapture()
+        {
+            return NativeMethods.GetCapture();
+        }
+
+        public static IntPtr SetCapture(IntPtr hWnd)
+        {
+            return NativeMethods.SetCapture(hWnd);
+        }
+
+        public static Boolean ReleaseCapture()
+        {
+            return NativeMethods.ReleaseCapture() != 0;
+        }
+
+        public static bool IsChild(IntPtr hWndParent, IntPtr hWnd)
+        {
+            return NativeMethods.IsChild(hWndParent, hWnd) != 0;
+        }
+
+        public static Int32 _SendMessage(IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam)
+        {
+            // The 32-bit wParam is widened unsigned, so -1 arrives as 0xFFFFFFFF, not all ones on
+            // 64-bit. lParam is sign-extended. The native result is cut back to its low 32 bits.
+            return (Int32)NativeMethods.SendMessageA(hWnd, (UInt32)Msg, new UIntPtr((UInt32)wParam), new IntPtr(lParam)).ToInt64();
+        }
+
+        public static Int32 _PostMessage(IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam)
+        {
+            // PostMessageA returns nonzero on success. This wrapper passes that value through as
+            // an int, not a bool.
+            return NativeMethods.PostMessageA(hWnd, (UInt32)Msg, new UIntPtr((UInt32)wParam), new IntPtr(lParam));
+        }
+
+        public unsafe static IntPtr _CreateFont(Int32 nHeight, Int32 nWidth, Int32 nEscapement, Int32 nOrientation, Int32 fnWeight, Boolean fdwItalic, Boolean fdwUnderline, Boolean fdwStrikeOut, Int32 fdwCharSet, Int32 fdwOutputPrecision, Int32 fdwClipPrecision, Int32 fdwQuality, Int32 fdwPitchAndFamily, String lpszFace)
+        {
+            sbyte[] faceName = ToNarrowString(lpszFace);
+            fixed (sbyte* p13 = faceName)
+            {
+                // The three style flags are sent as 1 or 0, because the import declares them as
+                // uint.
+                return NativeMethods.CreateFontA(nHeight, nWidth, nEscapement, nOrientation, fnWeight, fdwItalic == true ? 1u : 0u, fdwUnderline == true ? 1u : 0u, fdwStrikeOut == true ? 1u : 0u, (UInt32)fdwCharSet, (UInt32)fdwOutputPrecision, (UInt32)fdwClipPrecision, (UInt32)fdwQuality, (UInt32)fdwPitchAndFamily, p13);
+            }
+        }
+        #endregion
+
+        // Copies each character into one byte and appends a terminating zero.
+        private static sbyte[] ToNarrowString(String text)
+        {
+            int length = text.Length;
+            sbyte[] buffer = new sbyte[length + 1];
+            for (int i = 0; i < length; i++)
+            {
+                buffer[i] = (sbyte)text[i];
+            }
+            return buffer;
+        }
+    }
+}
