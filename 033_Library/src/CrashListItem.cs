@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using LibInit;
-using LibMyXML;
 
 namespace Library
 {

@@ -1,7 +1,4 @@
 using System.Windows.Forms;
-using LibInit;
-using LibIForms;
-using LibMyXML;
 
 namespace Library
 {

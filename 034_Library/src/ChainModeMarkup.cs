@@ -1,7 +1,3 @@
-using LibInit;
-using LibMyXML;
-using LibProxy;
-using LibDatabase;
 
 namespace Library {
 /// <summary>

@@ -2,11 +2,6 @@ using System;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using LibInit;
-using LibSizer;
-using LibCtrlLedger;
-using LibMyXML;
-using LibDatabase;
 
 namespace Library {
 	public class FormBasicLog : System.Windows.Forms.Form {
@@ -74,7 +69,7 @@ namespace Library {
 			// GridLog
 			// 
 			this.GridLog.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-			this.GridLog.AutoSelect = LibCtrlLedger.LedgerAutoSelect.None;
+			this.GridLog.AutoSelect = LedgerAutoSelect.None;
 			this.GridLog.CanScrollH = true;
 			this.GridLog.CanScrollV = true;
 			this.GridLog.CellAlignX = CtrlLedger.LedgerAlignCellX.Left;
@@ -82,7 +77,7 @@ namespace Library {
 			this.GridLog.Effects = false;
 			this.GridLog.Font = new Font("Microsoft Sans Serif",12F,FontStyle.Regular,GraphicsUnit.Point,((System.Byte)(0)));
 			this.GridLog.FootnoteSize = 0;
-			this.GridLog.GridLines = LibCtrlLedger.LedgerGridLines.None;
+			this.GridLog.GridLines = LedgerGridLines.None;
 			this.GridLog.HeadingSize = 0;
 			this.GridLog.HotTracking = false;
 			this.GridLog.Location = new Point(8,8);
@@ -333,7 +328,7 @@ namespace Library {
 			// GridCrash
 			// 
 			this.GridCrash.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-			this.GridCrash.AutoSelect = LibCtrlLedger.LedgerAutoSelect.None;
+			this.GridCrash.AutoSelect = LedgerAutoSelect.None;
 			this.GridCrash.CanScrollH = false;
 			this.GridCrash.CanScrollV = true;
 			this.GridCrash.CellAlignX = CtrlLedger.LedgerAlignCellX.Left;
@@ -341,7 +336,7 @@ namespace Library {
 			this.GridCrash.Effects = false;
 			this.GridCrash.Font = new Font("Microsoft Sans Serif",12F,FontStyle.Regular,GraphicsUnit.Point,((System.Byte)(0)));
 			this.GridCrash.FootnoteSize = 0;
-			this.GridCrash.GridLines = LibCtrlLedger.LedgerGridLines.None;
+			this.GridCrash.GridLines = LedgerGridLines.None;
 			this.GridCrash.HeadingSize = 0;
 			this.GridCrash.HotTracking = false;
 			this.GridCrash.Location = new Point(8,44);

@@ -1,8 +1,4 @@
 using System.Windows.Forms;
-using LibInit;
-using LibMyXML;
-using LibProxy;
-using LibDatabase;
 
 namespace Library {
 	public delegate void TableBasicEventRead(TableBasic t);

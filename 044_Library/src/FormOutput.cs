@@ -3,11 +3,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
 
-using LibCanvas;
-using LibCtrlPreview;
-using LibInit;
 
-using LibAssembly;
 
 
 namespace Library

@@ -3,10 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using System.Reflection;
-using LibInit;
-using LibWinTab;
-using LibImaging;
-using LibPointer;
 namespace Library
 {
 	public class FormSignature: System.Windows.Forms.Form

@@ -9,8 +9,6 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Media;
 
-using Device;
-using Hardware;
 
 namespace Library
 {

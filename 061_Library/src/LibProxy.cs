@@ -4,14 +4,6 @@ using System.Windows.Forms;
 using System.Net;
 using System.Xml;
 using System.Web.Services.Protocols;
-using LibSizer;
-using LibPopup;
-using LibAssembly;
-using LibResource;
-using LibWinAPI;
-using LibImaging;
-using LibTextForm;
-using LibWorkReg;
 
 namespace Library
 {

@@ -1,6 +1,5 @@
 using System.Collections;
 
-using LibTextParse;
 
 namespace Library
 {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Security;
 using System.Security.Permissions;
-using Microsoft.VisualC;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Library

@@ -17,7 +17,6 @@ namespace RaldeVo
 	
 	using Library;
 	
-	using PersonAgeModule;
 
 	/// <summary>
 	/// Wraps a table whose first field is always the reserved Extension field; subclasses set up

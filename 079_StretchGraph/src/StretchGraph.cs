@@ -1,8 +1,5 @@
 using System;
-using LibGraph;
 using System.Xml.Serialization;
-using LibPacket;
-using Library1;
 using System.Windows.Forms;
 using Library;
 
