@@ -2,6 +2,10 @@ using System;
 using System.Runtime.InteropServices;
 using System.Security;
 
+// The tablet module's own namespace, so that its Module is not the global one that every other
+// Module in the program would meet first (068 has its own, the host its RaldeVo.Module).
+namespace Library.Tablet
+{
 /// <summary>
 /// This attribute skips the security stack walk on every call below, so anything that can reach
 /// this class can reach native code.
@@ -132,3 +136,4 @@ class Module
     public static extern int BufferCall(IntPtr p0, uint p1, IntPtr p2);
 
 };
+}

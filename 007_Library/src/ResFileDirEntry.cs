@@ -18,6 +18,19 @@ namespace Library
     public int CRC;
     public byte Compress;
 
+    public ResFileDirEntry()
+    {
+      // Record and name widths are fixed by Length, so every entry reads and writes 45 bytes.
+      dlen = Length;
+      tlen = ResFileDirName.Length;
+      text = string.Empty;
+      Date = new DateTime( 0 );
+      SizeOut = 0;
+      SizeIn = 0;
+      CRC = 0;
+      Compress = (byte) ResCompress.None;
+    }
+
     public string Name
     {
       get

@@ -19,12 +19,12 @@ namespace Library
     }
 
     /// <summary>
-    /// Keeps only the part after the last backslash and cuts it until its UTF-8 form fits in Length
-    /// bytes, adding "..." once cut.
+    /// Keeps only the part after the last backslash (or slash, the separator of Unix paths) and
+    /// cuts it until its UTF-8 form fits in Length bytes, adding "..." once cut.
     /// </summary>
     public static string Name( string i )
     {
-      string s = i.Substring( i.LastIndexOf( '\\' ) + 1 );
+      string s = i.Substring( i.LastIndexOfAny( new char[] { '\\', '/' } ) + 1 );
       string j = s;
       int length = Length;
 

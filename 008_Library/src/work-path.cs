@@ -6,7 +6,13 @@ namespace Library
     public enum WorkPathType
     {
         Local,      //로컬 상자
-        Common      //모두
+        Common,     //모두
+        // The callers' names for the user's own folder: the case store (Default), what the
+        // first-run package writes (Committed) and the settings the form reads (Personal24)
+        // must meet in one place.
+        Default = Local,
+        Committed = Local,
+        Personal24 = Local
     };
 
     public class WorkPath

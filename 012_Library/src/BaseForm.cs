@@ -14,7 +14,32 @@ namespace Library
 		/// <summary>Data will be stored locally.</summary>
 		StoreLocal,
 		/// <summary>Data will be stored on a remote server.</summary>
-		StoreRemote
+		StoreRemote,
+
+		// The forms name the same three modes by what each does. StoreNone: the launcher's
+		// evaluation run, no File menu, the entries kept as defaults on close. StoreLocal: the
+		// launcher's run with a case store (New, Open, Save, Backup). StoreRemote: a host program
+		// supplies and keeps the data (ModStretch passes Prep) and the form returns it on OK.
+		/// <summary>No store: an evaluation run (StoreNone).</summary>
+		Evaluate = StoreNone,
+		/// <summary>No store: entries are kept as defaults on close (StoreNone).</summary>
+		Batch = StoreNone,
+		/// <summary>No store: the form pulls its own entries (StoreNone).</summary>
+		Input = StoreNone,
+		/// <summary>Local store of cases (StoreLocal).</summary>
+		New = StoreLocal,
+		/// <summary>Local store: unsaved changes are offered for saving on close (StoreLocal).</summary>
+		Main = StoreLocal,
+		/// <summary>Local store: the form pulls its own entries (StoreLocal).</summary>
+		Output = StoreLocal,
+		/// <summary>Host-kept data (StoreRemote).</summary>
+		Remote = StoreRemote,
+		/// <summary>Host-kept data, returned to the host on OK (StoreRemote).</summary>
+		Quote = StoreRemote,
+		/// <summary>Host-kept data, as the host passes it (StoreRemote).</summary>
+		Prep = StoreRemote,
+		/// <summary>Host-kept data, filled in by the host (StoreRemote).</summary>
+		Initialize = StoreRemote
 	};
 
 	/// <summary>

@@ -258,7 +258,7 @@ namespace Library
 					}
 				}
 
-				System.Diagnostics.Process.Start(file_name, the_timeout.ToString() + @" " + the_url + @" " + the_gate + @" " + the_key + @" " + BuilVers + @"\" + BuildName + " " + ExeName);
+				System.Diagnostics.Process.Start(file_name, the_timeout.ToString() + @" " + the_url + @" " + the_gate + @" " + the_key + @" " + @"""" + BuilVers + @"\" + BuildName + @"""" + " " + ExeName);
 
 			}
 			catch (Exception e )

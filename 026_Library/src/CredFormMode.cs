@@ -6,6 +6,9 @@ namespace Library
 		/// Add is zero, so the default enum value means add mode.
 		/// </summary>
 		CredentialAdd = 0,
-		CredentialEdit
+		CredentialEdit,
+		// The same modes under the names the credential form uses.
+		Create = CredentialAdd,
+		View = CredentialEdit
 	}
 }

@@ -15,6 +15,8 @@ namespace Library
 		/// </summary>
 		Ignore = 0,
 		Unregister,
-		Update
+		Update,
+		// The same fix under the caller's name: drop the activation record and start again.
+		Replace = Unregister
 	}
 }

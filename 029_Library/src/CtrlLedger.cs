@@ -10,7 +10,7 @@ using System.Windows.Forms;
 namespace Library
 {
   // Control ledger
-  public class CtrlLedger : Control
+  public partial class CtrlLedger : Control
   {
     // Components
     private System.Windows.Forms.Timer TimerAnim;

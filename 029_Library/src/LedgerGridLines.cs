@@ -14,7 +14,11 @@ namespace Library
 		/// <summary>
 		/// Both is Y | X (3); None (0) shows no lines.
 		/// </summary>
-		Both = 3
+		Both = 3,
+		/// <summary>
+		/// The lines between columns (X); the name the file list uses.
+		/// </summary>
+		Vertical = X
 	}
 
 }

@@ -24,6 +24,51 @@ namespace Library {
 		private Font TFont;
 		private int MFocus;
 		private Point ITarget, CTarget;
+		public CtrlPreview()
+		{
+			// Pages on a grey desk, each with a thin border and a drop shadow; the edge is the
+			// space around and between the pages.
+			ImageList = new System.Collections.ArrayList();
+			PSize = Size.Empty;
+			VPos = Point.Empty;
+			VSize = Size.Empty;
+			TFont = Control.DefaultFont;
+			MFocus = -1;
+			ITarget = Point.Empty;
+			CTarget = Point.Empty;
+			p_edge = 20;
+			p_shadow = 4;
+			c_paper = Color.White;
+			c_border = Color.Black;
+			c_edge = SystemColors.AppWorkspace;
+			c_shadow = Color.DimGray;
+			suspended = false;
+			SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint
+				| ControlStyles.ResizeRedraw | ControlStyles.Selectable, true);
+			// Both glides report each step through the same scroll bar setter.
+			MyScroll = new SmoothScroll();
+			MyScroll.ScrollToPoint = new CallbackScrollToPoint(SubScrollToPoint);
+			MyWheel = new SmoothWheel();
+			MyWheel.ScrollToPoint = new CallbackScrollToPoint(SubScrollToPoint);
+			TimerAnim = new Timer();
+			TimerAnim.Interval = 15;
+			TimerAnim.Enabled = false;
+			TimerAnim.Tick += new EventHandler(TimerAnim_Tick);
+			ScrollV = new VScrollBar();
+			ScrollV.Visible = false;
+			ScrollV.ValueChanged += new EventHandler(ScrollV_ValueChanged);
+			ScrollH = new HScrollBar();
+			ScrollH.Visible = false;
+			ScrollH.ValueChanged += new EventHandler(ScrollH_ValueChanged);
+			Controls.Add(ScrollV);
+			Controls.Add(ScrollH);
+			Paint += new PaintEventHandler(Preview_Paint);
+			Resize += new EventHandler(Preview_Resize);
+			MouseMove += new MouseEventHandler(Preview_MouseMove);
+			MouseDown += new MouseEventHandler(Preview_MouseDown);
+			MouseLeave += new EventHandler(Preview_MouseLeave);
+			MouseWheel += new MouseEventHandler(Preview_MouseWheel);
+		}
 		public bool IsSuspended { get { return suspended; } }
 		public int Count { get { return ImageList.Count; } }
 		public Font TitleFont {

@@ -68,6 +68,68 @@ private bool hide_select;
 private CtrlTreeNode n_tracked;
 private CtrlTreeNode n_selected;
 
+public CtrlTree()
+      {
+      // The tree draws itself, the scroll bars are its only children.
+      this.TabStop = false;
+      this.Paint += new PaintEventHandler(this.Tree_Paint);
+      this.Resize += new EventHandler(this.Tree_Resize);
+      this.DoubleClick += new EventHandler(this.Tree_DoubleClick);
+      this.MouseMove += new MouseEventHandler(this.Tree_MouseMove);
+      this.MouseDown += new MouseEventHandler(this.Tree_MouseDown);
+      this.MouseLeave += new EventHandler(this.Tree_MouseLeave);
+      this.MouseWheel += new MouseEventHandler(this.Tree_MouseWheel);
+      this.FontChanged += new EventHandler(this.Tree_FontChanged);
+
+      this.ScrollV = new VScrollBar();
+      this.ScrollV.Visible = false;
+      this.ScrollV.ValueChanged += new EventHandler(this.ScrollV_ValueChanged);
+      this.ScrollH = new HScrollBar();
+      this.ScrollH.Visible = false;
+      this.ScrollH.ValueChanged += new EventHandler(this.ScrollH_ValueChanged);
+      this.Controls.Add(this.ScrollV);
+      this.Controls.Add(this.ScrollH);
+
+      // The root hands the nodes' rebuild, redraw, door and check notices to this control.
+      this.Root = new CtrlTreeRoot(this, new CtrlTreeRootAction(this.Rebuild), new CtrlTreeRootAction(this.Redraw), new CtrlTreeRootNotify(this.NewDoor), new CtrlTreeRootNotify(this.NewCheck));
+      this.VPos = Point.Empty;
+      this.VSize = Size.Empty;
+      this.VMap = null;
+      // Node fonts are scaled by this control's font against the size it starts with.
+      this.font_size = this.Font.Size;
+      this.font_scale = 1.0f;
+
+      this.suspended = false;
+      this.dirty_build = true;
+      this.dirty_draw = true;
+
+      this.draw_style = 0;
+      this.show_lines = true;
+      this.color_back = SystemColors.Window;
+      this.color_line = SystemColors.GrayText;
+      this.i_back_tile = null;
+      this.i_back_stretch = null;
+      this.i_fore_tile = null;
+      this.i_fore_stretch = null;
+
+      this.mouse_lock = 0;
+      this.x_mouse = -1;
+      this.y_mouse = -1;
+
+      // The tip is placed 24 px right and below the cursor, as in the ledger.
+      this.t_popup = new TipPopup();
+      this.t_offset = 24;
+      this.t_on = 10;
+      this.t_off = 200;
+
+      this.t_active = false;
+      this.hot_tracking = false;
+      this.hide_select = false;
+
+      this.n_tracked = null;
+      this.n_selected = null;
+      }
+
 //########
 //## Draw Access
 public int DrawStyle

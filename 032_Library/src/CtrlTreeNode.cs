@@ -148,7 +148,8 @@ public partial class CtrlTreeNode : CtrlTreeBase {
 	set {
 	    if (check_box != value) {
 		check_box = value;
-		Redraw();
+		// The row makes room for the box, so the tree is laid out again.
+		Rebuild();
 	    }
 	}
     }

@@ -69,6 +69,13 @@ public class CtrlTreeRoot : CtrlTreeBase {
 	// sets the image scale factor
 	SetScale (s);
     }
+    public void Layout () {
+	// lays out every node, top-level nodes start at the top left of the tree area
+	// the root has no row of its own, its AreaAll is the extent of the whole tree
+	Size s = NodeArea (Point.Empty, false);
+	my_area = Rectangle.Empty;
+	my_area_all = new Rectangle (Point.Empty, s);
+    }
     /// <summary>
     /// Builds a fresh bitmap of the view size; the caller owns and must dispose it. m gets one
     /// entry per bitmap row naming the node painted there, for hit testing.

@@ -114,7 +114,7 @@ namespace Library
 							System.Xml.XmlElement e = d.DocumentElement;
 							if (e != null)
 							{
-								Forms.IFormsDoc.DumpContent(e);
+								IFormsDoc.DumpContent(e);
 								text = d.OuterXml;
 								f.MyData = text;
 							}

@@ -59,6 +59,10 @@ namespace Library
 										XmlElement e_ql = e_root["QueryList"];
 										if (e_ql == null) throw new Exception("Element \"QueryList\" not found");
 
+										// The tables already queried stand as the templates of the items read back;
+										// a table not among them is read as a bare record.
+										ArrayList q_tables = new ArrayList();
+										foreach(QueryItem qi in q_list) q_tables.Add(qi.t);
 										q_list.Clear();
 										int nl = e_ql.ChildNodes.Count;
 										for(int n=0; n<nl; n++)
@@ -82,7 +86,10 @@ namespace Library
 													string item_exclude = string.Empty;
 													if (e_qi.HasAttribute("Exclude") == true) item_exclude = e_qi.GetAttribute("Exclude");
 													// add to list
-													q_list.Add(item_table+"\t"+item_where+"\t"+item_order+"\t"+item_exclude);
+													Table item_t = null;
+													foreach(Table qt in q_tables) if (string.Compare(qt.MyName, item_table, true) == 0) item_t = qt;
+													if (item_t == null) item_t = new TableBasic(item_table);
+													q_list.Add(new QueryItem(item_t, item_where, item_order, item_exclude.Length > 0 ? item_exclude.Split('|') : new string[0]));
 												}
 											}
 										}

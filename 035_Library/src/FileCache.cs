@@ -28,11 +28,13 @@ public class FileCache
 	public void FileClear(int keep)
 	{
 		Directory.CreateDirectory(path);
-		int pos1   =path.LastIndexOf('\\');
-		int pos2   =path.LastIndexOf('\\',pos1-1);
+		// Either separator counts, so a Linux path such as "/var/App/Cache/" cuts as well.
+		char[] sep =new char[] { '\\', '/' };
+		int pos1   =path.LastIndexOfAny(sep);
+		int pos2   =pos1>0 ? path.LastIndexOfAny(sep,pos1-1) : -1;
 		// The settings file name is the last folder name in path plus ".Init", placed inside the
 		// folder; e.g. "C:\App\Cache\" gives "C:\App\Cache\Cache.Init". Needs path to end with a
-		// backslash.
+		// separator.
 		string sini=Path.GetFullPath(path + path.Substring(pos2+1,pos1-pos2-1) + ".Init");
 		InitFile ini=new InitFile();
 		ini.FileLoad(sini);

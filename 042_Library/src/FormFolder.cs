@@ -28,7 +28,7 @@ namespace Library
 			InitializeComponent();
 
 			string CodePath = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-			CodePath = CodePath.Substring(0, CodePath.LastIndexOf('\\') + 1);
+			CodePath = CodePath.Substring(0, CodePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			IName = CodePath + "LibFormFolder.Init";
 
 			Init = new InitFile();
@@ -55,9 +55,13 @@ namespace Library
 			string[] DL = Directory.GetLogicalDrives();
 			foreach (string s in DL)
 			{
+				// Where paths have no drive letters (Linux) every mount point lies under the one
+				// root "/", which stands alone as the tree's root.
+				if (s.IndexOf(':') < 0 && s != Path.GetPathRoot(s))
+					continue;
 				// Drive roots such as "C:\" are cut to "C:" so that PathName adds exactly one
-				// separator after the drive.
-				CtrlTreeNode N = new CtrlTreeNode(s.Substring(0, s.IndexOf(':') + 1), false);
+				// separator after the drive; "/" stays whole.
+				CtrlTreeNode N = new CtrlTreeNode(s.IndexOf(':') < 0 ? s : s.Substring(0, s.IndexOf(':') + 1), false);
 				N.MyTip = s;
 				N.MyImage = new Bitmap(b_folder);
 				TreeFolder.Root.NodeAdd(N);
@@ -76,14 +80,15 @@ namespace Library
 			{
 				string RV = string.Empty;
 				// Walks from the selected node up to the root, prepending each name plus a
-				// backslash, so selecting Windows under C: gives "C:\Windows\". The result always
-				// ends in a backslash and is empty when nothing is selected.
+				// separator, so selecting Windows under C: gives "C:\Windows\" (and home under / gives
+				// "/home/"). The result always ends in a separator and is empty when nothing is
+				// selected.
 				for (CtrlTreeBase T = TreeFolder.NodeSelected; T != null; T = T.Parent)
 				{
 					if (T is CtrlTreeNode)
 					{
 						CtrlTreeNode N = (CtrlTreeNode)T;
-						RV = N.MyText + '\\' + RV;
+						RV = N.MyText.TrimEnd('\\', '/') + Path.DirectorySeparatorChar + RV;
 					}
 				}
 				return RV;
@@ -96,7 +101,7 @@ namespace Library
 				else
 					Name = Path.GetFullPath(Name);
 
-				string[] DL = Name.Split(new char[] { '\\' });
+				string[] DL = Name.Split(new char[] { '\\', '/' });
 				CtrlTreeBase B = TreeFolder.Root;
 				// Stops at the first part with no matching child, leaving the deepest match
 				// selected.
@@ -107,7 +112,7 @@ namespace Library
 					for (int i = 0; i < n; i++)
 					{
 						CtrlTreeNode T = B[i];
-						if (string.Compare(s, T.MyText, true) == 0)
+						if (string.Compare(s, T.MyText.TrimEnd('\\', '/'), true) == 0)
 						{
 							T.Select();
 							B = T;
@@ -242,7 +247,7 @@ namespace Library
 							DirectoryInfo ChildDI = new DirectoryInfo(s);
 							if ((ChildDI.Attributes & FileAttributes.Hidden) == 0)
 							{
-								CtrlTreeNode N = new CtrlTreeNode(s.Substring(s.LastIndexOf('\\') + 1), false);
+								CtrlTreeNode N = new CtrlTreeNode(Path.GetFileName(s), false);
 								N.MyTip = s;
 								N.MyImage = new Bitmap(b_folder);
 								n.NodeAdd(N);

@@ -448,7 +448,7 @@ namespace Library
 
         public override void Show(int rx, int ry, Graphics gview, bool mark)
         {
-            IFormsPage p = Parent.Parent;
+            IFormsForm p = Parent.Parent;
             if (p.Design)
             {
                 if (mark)
@@ -486,7 +486,7 @@ namespace Library
         public override bool InputOn(int rx, int ry, Control parent, int cx, int cy)
         {
             bool b = false;
-            IFormsPage p = Parent.Parent;
+            IFormsForm p = Parent.Parent;
             // The entry script runs before the editor opens; a true result blocks input and the
             // method returns true without creating the combo box.
             object r = p.DoScript(OnEntry, "Entry for data " + Name);

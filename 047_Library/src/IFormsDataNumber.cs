@@ -1283,7 +1283,7 @@ n *= 1.05F;
 
          for(int i = 0; i < n; i++) 
          { 
-            IFormsData dat = Parent.List[i]; 
+            IFormsData dat = (IFormsData)Parent.List[i]; 
 
             if(dat is IFormsDataText) 
             { 

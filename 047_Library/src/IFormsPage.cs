@@ -144,6 +144,106 @@ public class IFormsPage {
 		ByteStream.PutInt32(f, n);
 		f.Write(a, 0, n);
 	}
+	/// <summary>
+	/// Reads the page record FileOut writes; each field is made from its type name and given this
+	/// page as Parent before it reads its own record.
+	/// </summary>
+	public void FileIn (FileStream f) {
+		int n;
+		byte[] a;
+		UTF8Encoding b = new UTF8Encoding();
+		Free();
+		List.Clear();
+		ByteStream.GetByte(f);
+		n = ByteStream.GetInt16(f);
+		a = new byte[n];
+		f.Read(a, 0, n);
+		Name = b.GetString(a, 0, n);
+		n = ByteStream.GetInt16(f);
+		a = new byte[n];
+		f.Read(a, 0, n);
+		Title = b.GetString(a, 0, n);
+		int w = ByteStream.GetInt16(f);
+		int h = ByteStream.GetInt16(f);
+		Paper = new Size(w, h);
+		Visible = ByteStream.GetByte(f) != 0x00;
+		Enable = ByteStream.GetByte(f) != 0x00;
+		bool done = false;
+		while (!done) {
+			switch (ByteStream.GetByte(f)) {
+			case 0x00: done = true; break;
+			case 0x01:
+				n = ByteStream.GetInt16(f);
+				a = new byte[n];
+				f.Read(a, 0, n);
+				IFormsData d = NewData(b.GetString(a, 0, n));
+				d.Parent = this;
+				d.FileIn(f);
+				List.Add(d);
+				break;
+			default: throw new Exception("Library.IFormsPage.FileIn - Unknown record type");
+			}
+		}
+		// The canvas image comes back through a temporary file, as FileOut wrote it.
+		n = ByteStream.GetInt32(f);
+		a = new byte[n];
+		f.Read(a, 0, n);
+		string fname = Path.GetTempFileName();
+		FileStream c = new FileStream(fname, FileMode.Create, FileAccess.Write);
+		c.Write(a, 0, n);
+		c.Close();
+		TheCanvas.FileIn(fname);
+		File.Delete(fname);
+	}
+	/// <summary>
+	/// Makes this page a copy of p: its canvas and a new field of the same type for each field.
+	/// Parent must be set first.
+	/// </summary>
+	public void Import (IFormsPage p) {
+		Free();
+		List.Clear();
+		Name = string.Copy(p.Name);
+		Title = string.Copy(p.Title);
+		Paper = p.Paper;
+		Visible = p.Visible;
+		Enable = p.Enable;
+		TheCanvas.Reset(string.Empty, Paper);
+		TheCanvas.Import(p.TheCanvas);
+		int i, n = p.List.Count;
+		for (i = 0; i < n; i++) {
+			IFormsData s = (IFormsData) p.List[i];
+			IFormsData d = NewData(s.Type);
+			d.Parent = this;
+			d.Import(s);
+			List.Add(d);
+		}
+	}
+	/// <summary>
+	/// The field class for a type name, as each field's Type reports it.
+	/// </summary>
+	private static IFormsData NewData (string type) {
+		IFormsData d;
+		switch (type) {
+		case "String": d = new IFormsDataString(); break;
+		case "Image": d = new IFormsDataImage(); break;
+		case "Text": d = new IFormsDataText(); break;
+		case "Number": d = new IFormsDataNumber(); break;
+		case "Date": d = new IFormsDataDate(); break;
+		case "Phone": d = new IFormsDataPhone(); break;
+		case "SSN": d = new IFormsDataSSN(); break;
+		case "Zip": d = new IFormsDataZip(); break;
+		case "List": d = new IFormsDataList(); break;
+		case "Check": d = new IFormsDataCheck(); break;
+		case "Hyperlink": d = new IFormsDataLink(); break;
+		case "Signature": d = new IFormsDataSig(); break;
+		case "CCNumber": d = new IFormsDataCCNumber(); break;
+		case "CCExpire": d = new IFormsDataCCExpire(); break;
+		case "CCSecurity": d = new IFormsDataCCSecurity(); break;
+		case "CCType": d = new IFormsDataCCType(); break;
+		default: throw new Exception("Library.IFormsPage - Unknown data type \"" + type + "\"");
+		}
+		return d;
+	}
 	public object PropGet (string n) {
 		object r = null;
 		string msg = "Property \"" + n.Trim() + "\"";

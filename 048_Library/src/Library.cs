@@ -53,7 +53,10 @@ namespace Library {
 	public enum ImagingFade {
 	    Vertical,
 	    Horizontal,
-	    Radial
+	    Radial,
+	    // Names the callers use for the top-to-bottom fade of a reflection.
+	    In = Vertical,
+	    FadeLinear = Vertical
 	}
 	
 	public class Imaging {

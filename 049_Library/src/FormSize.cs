@@ -6,8 +6,10 @@ namespace Library
   /// <summary>
   /// Min scales the lower bound passed to GetSize and Max scales the upper bound; each axis picks
   /// its own mode.
+  /// Fraction, Relative and Scalar are the names the forms use for a fraction of the target area,
+  /// which is Max.
   /// </summary>
-  public enum FormSizeMode { Min, Max };
+  public enum FormSizeMode { Min, Max, Fraction = Max, Relative = Max, Scalar = Max };
 
   /// <summary>
   /// Calculate dimension of a window based on some predicted values.

@@ -290,6 +290,18 @@ namespace Library
 			public int State;
 			public static int StepMin = 4;
 			public static int StepMax = 64;
+
+			public TagSlide (Form ThePopup, int Mode, PopupSlide Dir)
+			{
+				// Area is the popup's full bounds, kept while the strip grows or shrinks; Step
+				// 0 marks the first tick.
+				this.ThePopup = ThePopup;
+				this.Area = ThePopup.Bounds;
+				this.Mode = Mode;
+				this.Dir = Dir;
+				this.Step = 0;
+				this.State = 0;
+			}
 		}
 		protected override CreateParams CreateParams
 		{

@@ -7,6 +7,9 @@ namespace Library
 		Left,
 		Up,
 		Right,
-		Down
+		Down,
+		// The names the calendar pop-up uses: its edge runs up as it slides in, down as it goes.
+		BottomToTop = Up,
+		TopToBottom = Down
 	}
 }

@@ -94,6 +94,15 @@ namespace Library
 	public class PreAnimWeave : PreAnim
 	{
 		/// <summary>
+		/// The direction values: Out weaves in vertical bands, In in horizontal bands.
+		/// </summary>
+		public class MyMode
+		{
+			public const int Out = 0;
+			public const int In = 1;
+		}
+
+		/// <summary>
 		/// f is the step count, b the number of bands and d the direction: 0 vertical bands, 1
 		/// horizontal bands.
 		/// </summary>
@@ -197,6 +206,17 @@ namespace Library
 
 	public class PreAnimSlide : PreAnim
 	{
+		/// <summary>
+		/// The direction values: up, down, to the left and to the right.
+		/// </summary>
+		public class MyMode
+		{
+			public const int ToU = 0;
+			public const int ToD = 1;
+			public const int ToUL = 2;
+			public const int ToUR = 3;
+		}
+
 		/// <summary>
 		/// d 0 pushes up, 1 down, 2 left, 3 right; any other value draws only the blank output
 		/// until step f.

@@ -9,6 +9,19 @@ namespace Library
 {
     public abstract class PreFrame
     {
+        /// <summary>
+        /// The values Mode returns: how the player treats a frame under the mouse. Default frames
+        /// only show, mouse frames (check, radio, graph, hyperlink) take clicks, input frames
+        /// (edit, number, list) open an input box; an action frame takes input as well.
+        /// </summary>
+        public class BehaveMode
+        {
+            public const int Default = 0;
+            public const int OnMouseClient = 1;
+            public const int OnInputClient = 2;
+            public const int OnInputAction = 3;
+        }
+
         public PreSlide Parent;
         protected Rectangle my_area;
         public bool Stamp;
@@ -569,7 +582,7 @@ namespace Library
                 throw new Exception("Library.PreFrameMat.FileIn - Updated version required");
             }
             // Out of range shapes and animations from a file are clamped, 0 to 2 for both.
-            Shape = Math.Min(2, Math.Max(0, ByteStream.GetByte(f)));
+            Shape = Math.Min(2, Math.Max(0, (int)ByteStream.GetByte(f)));
             TheColor = Color.FromArgb(ByteStream.GetInt32(f));
             if (ByteStream.GetByte(f) == 0)
             {
@@ -587,7 +600,7 @@ namespace Library
             {
                 Shadow = true;
             }
-            Animate = Math.Min(2, Math.Max(0, ByteStream.GetByte(f)));
+            Animate = Math.Min(2, Math.Max(0, (int)ByteStream.GetByte(f)));
 
             if (v > 0)
             {
@@ -787,11 +800,11 @@ namespace Library
                 throw new Exception("Library.PreFrameLine.FileIn - Updated version required");
             }
             // Direction is clamped to 0 to 8 and animation to 0 to 3; Width is taken as read.
-            Direction = Math.Min(8, Math.Max(0, ByteStream.GetByte(f)));
+            Direction = Math.Min(8, Math.Max(0, (int)ByteStream.GetByte(f)));
             Width = ByteStream.GetByte(f);
             TheColor = Color.FromArgb(ByteStream.GetInt32(f));
-            EndStart = Math.Min(2, Math.Max(0, ByteStream.GetByte(f)));
-            EndStop = Math.Min(2, Math.Max(0, ByteStream.GetByte(f)));
+            EndStart = Math.Min(2, Math.Max(0, (int)ByteStream.GetByte(f)));
+            EndStop = Math.Min(2, Math.Max(0, (int)ByteStream.GetByte(f)));
             if (ByteStream.GetByte(f) == 0)
             {
                 Shadow = false;
@@ -800,7 +813,7 @@ namespace Library
             {
                 Shadow = true;
             }
-            Animate = Math.Min(3, Math.Max(0, ByteStream.GetByte(f)));
+            Animate = Math.Min(3, Math.Max(0, (int)ByteStream.GetByte(f)));
 
             if (v > 0)
             {

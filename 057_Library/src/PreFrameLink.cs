@@ -245,7 +245,7 @@ public class PreFrameLink : PreFrame
 	Design ();
 
 	if (Variable.Length > 0 && Parent.Parent.GetObject != null) {
-		object o = (object) Parent.Parent.GetObject ((object) Variable);
+		object o = (object) Parent.Parent.GetObject (Variable);
 
 		if (o != null) {
 			Visit = false;
@@ -262,7 +262,7 @@ public class PreFrameLink : PreFrame
 	public override void DoExit ()
 	{
 	if (Variable.Length > 0 && Parent.Parent.SetObject != null)
-		Parent.Parent.SetObject ((object) Variable, (object) Visit);
+		Parent.Parent.SetObject (Variable, (object) Visit);
 	}
 
 	public override bool HotSpot (int mx, int my, Size p_size)
@@ -449,7 +449,7 @@ public class PreFrameLink : PreFrame
 	string text = my_text;
 
 	if (Parent.Parent.Substitute != null)
-		text = (string) Parent.Parent.Substitute ((object) text);
+		text = (string) Parent.Parent.Substitute (text);
 
 	my_line = Text_Form (text, false, false, 0, my_fname, my_fsize, false, false, false);
 	}

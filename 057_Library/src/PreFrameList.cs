@@ -331,7 +331,7 @@ public class PreFrameList : PreFrame
 	Design ();
 
 	if (Variable.Length > 0 && Parent.Parent.GetObject != null) {
-		object o = (object) Parent.Parent.GetObject ((object) Variable);
+		object o = (object) Parent.Parent.GetObject (Variable);
 
 		if (o != null) {
 			int obj = -1;
@@ -368,7 +368,7 @@ public class PreFrameList : PreFrame
 	{
 	if (Variable.Length > 0 && Parent.Parent.SetObject != null) {
 		if (Storage == 0)
-			Parent.Parent.SetObject ((object) Variable, (object) my_value);
+			Parent.Parent.SetObject (Variable, (object) my_value);
 
 		else	{
 			string text = string.Empty;
@@ -376,7 +376,7 @@ public class PreFrameList : PreFrame
 			if (my_value != -1)
 				text = ((PreFrame.LineItem) my_line[my_value]).the_text;
 
-			Parent.Parent.SetObject ((object) Variable, (object) text);
+			Parent.Parent.SetObject (Variable, (object) text);
 			}
 		}
 	}
@@ -556,7 +556,7 @@ public class PreFrameList : PreFrame
 	string text = my_text;
 
 	if (Parent.Parent.Substitute != null)
-		text = (string) Parent.Parent.Substitute ((object) text);
+		text = (string) Parent.Parent.Substitute (text);
 
 	my_line = Text_Form (text, false, true, 0, my_fname, my_fsize, my_bold, my_under, my_italic);
 	}

@@ -236,7 +236,7 @@ namespace Library
 
 				// Mode is clamped to 0..3 and Button to 0..6, so an out-of-range byte in the file
 				// cannot give an unknown mode.
-				HeadMode = Math.Min(3, Math.Max(0, ByteStream.GetByte(f)));
+				HeadMode = Math.Min(3, Math.Max(0, (int)ByteStream.GetByte(f)));
 				HeadIndex = ByteStream.GetInt64(f);
 				HeadSize = ByteStream.GetInt16(f);
 				if (v > 1)
@@ -246,7 +246,7 @@ namespace Library
 					HeadOpacity = ByteStream.GetInt16(f) % 256;
 				}
 
-				FootMode = Math.Min(3, Math.Max(0, ByteStream.GetByte(f)));
+				FootMode = Math.Min(3, Math.Max(0, (int)ByteStream.GetByte(f)));
 				FootIndex = ByteStream.GetInt64(f);
 				FootSize = ByteStream.GetInt16(f);
 				if (v > 1)
@@ -254,7 +254,7 @@ namespace Library
 					FootOpacity = ByteStream.GetInt16(f) % 256;
 				}
 
-				Button = Math.Min(6, Math.Max(0, ByteStream.GetByte(f)));
+				Button = Math.Min(6, Math.Max(0, (int)ByteStream.GetByte(f)));
 
 				if (v > 2)
 				{

@@ -11,6 +11,19 @@ namespace Library {
     // An slide in a managed sequence of show slides
     //
     public class PreSlide {
+        // The values of Animate: how the player brings the slide in over the last one; 0 shows
+        // it at once.
+        public class AnimateMode {
+            public const int None = 0;
+            public const int Fade = 1;
+            public const int WeaveOut = 2;
+            public const int WeaveIn = 3;
+            public const int SlideU = 4;
+            public const int SlideUR = 5;
+            public const int SlideUL = 6;
+            public const int SlideD = 7;
+        }
+
         /// <summary>
         /// Owning show; DrawSlide and the image methods read its size, picture pool and header and
         /// footer settings, so it must be set before those are called.

@@ -7,7 +7,17 @@ namespace Library
 	public enum ProxyMode
 	{
 		UseLocal,
-		UseService
+		UseService,
+
+		// The same two values under the names the callers use: work done here (Disabled, None)
+		// or through the web service (Enabled, Service, Server, and Module, which the form's
+		// ModeModule setting selects).
+		Disabled = UseLocal,
+		None = UseLocal,
+		Enabled = UseService,
+		Service = UseService,
+		Server = UseService,
+		Module = UseService
 	}
 
 	// ===========================================
@@ -21,7 +31,10 @@ namespace Library
 		/// </summary>
 		Wait,
 		Retry,
-		Fail
+		Fail,
+
+		// No action chosen yet: the same value as Wait.
+		NoAct = Wait
 	}
 
 	// ==================================================

@@ -1,7 +1,8 @@
 using System.Runtime.InteropServices;
  
 
-namespace Library
+// The video module's own namespace, so that its Module does not meet the other modules' ones.
+namespace Library.Video
 {
     /// <summary>
     /// Skips the runtime's security stack walk on every call into these native functions.

@@ -68,11 +68,13 @@ namespace Library
 
         public static bool ShowWindow(IntPtr hWnd, Int32 nCmdShow)
         {
+            if (!WindowMethods.Native) return WindowMethods.ShowWindow(hWnd, nCmdShow) != 0;
             return NativeMethods.ShowWindow(hWnd, nCmdShow) != 0;
         }
 
         public static bool MoveWindow(IntPtr hWnd, Int32 X, Int32 Y, Int32 nWidth, Int32 nHeight, Boolean bRepaint)
         {
+            if (!WindowMethods.Native) return WindowMethods.MoveWindow(hWnd, X, Y, nWidth, nHeight, bRepaint == true ? 1 : 0) != 0;
             // The import takes the repaint flag as an int, so true maps to 1 and false to 0.
             return NativeMethods.MoveWindow(hWnd, X, Y, nWidth, nHeight, bRepaint == true ? 1 : 0) != 0;
         }
@@ -133,6 +135,7 @@ namespace Library
 
         public static bool IsChild(IntPtr hWndParent, IntPtr hWnd)
         {
+            if (!WindowMethods.Native) return WindowMethods.IsChild(hWndParent, hWnd) != 0;
             return NativeMethods.IsChild(hWndParent, hWnd) != 0;
         }
 
@@ -145,9 +148,61 @@ namespace Library
 
         public static Int32 _PostMessage(IntPtr hWnd, Int32 Msg, Int32 wParam, Int32 lParam)
         {
+            if (!WindowMethods.Native) return WindowMethods.PostMessage(hWnd, Msg, wParam, lParam);
             // PostMessageA returns nonzero on success. This wrapper passes that value through as
             // an int, not a bool.
             return NativeMethods.PostMessageA(hWnd, (UInt32)Msg, new UIntPtr((UInt32)wParam), new IntPtr(lParam));
+        }
+
+        public static bool GetWindowPlacement(IntPtr hWnd, WinWINDOWPLACEMENT lpwndpl)
+        {
+            if (!WindowMethods.Native) return WindowMethods.GetWindowPlacement(hWnd, lpwndpl) != 0;
+            // The native structure is filled, then copied into the caller's classes.
+            NativeMethods.WINDOWPLACEMENT wp = new NativeMethods.WINDOWPLACEMENT();
+            wp.length = (UInt32)System.Runtime.InteropServices.Marshal.SizeOf(typeof(NativeMethods.WINDOWPLACEMENT));
+            bool res = NativeMethods.GetWindowPlacement(hWnd, ref wp) != 0;
+            lpwndpl.flags = (Int32)wp.flags;
+            lpwndpl.showCmd = (Int32)wp.showCmd;
+            lpwndpl.ptMinPosition.x = wp.ptMinX;
+            lpwndpl.ptMinPosition.y = wp.ptMinY;
+            lpwndpl.ptMaxPosition.x = wp.ptMaxX;
+            lpwndpl.ptMaxPosition.y = wp.ptMaxY;
+            lpwndpl.rcNormalPosition.left = wp.left;
+            lpwndpl.rcNormalPosition.top = wp.top;
+            lpwndpl.rcNormalPosition.right = wp.right;
+            lpwndpl.rcNormalPosition.bottom = wp.bottom;
+            return res;
+        }
+
+        public static Int32 _GetMessage(WinMSG lpMsg, IntPtr hWnd, Int32 wMsgFilterMin, Int32 wMsgFilterMax)
+        {
+            if (!WindowMethods.Native) return WindowMethods.GetMessage(lpMsg, hWnd, wMsgFilterMin, wMsgFilterMax);
+            // GetMessageA returns 0 for WM_QUIT and -1 on error; the message is copied into the
+            // caller's class, the parameters cut to their low 32 bits.
+            NativeMethods.MSG msg = new NativeMethods.MSG();
+            Int32 res = NativeMethods.GetMessageA(ref msg, hWnd, (UInt32)wMsgFilterMin, (UInt32)wMsgFilterMax);
+            lpMsg.hwnd = msg.hwnd;
+            lpMsg.message = (Int32)msg.message;
+            lpMsg.wParam = (Int32)msg.wParam.ToUInt64();
+            lpMsg.lParam = (Int32)msg.lParam.ToInt64();
+            lpMsg.time = (Int32)msg.time;
+            lpMsg.pt.x = msg.ptX;
+            lpMsg.pt.y = msg.ptY;
+            return res;
+        }
+
+        public static Int32 _DispatchMessage(WinMSG lpMsg)
+        {
+            if (!WindowMethods.Native) return WindowMethods.DispatchMessage(lpMsg);
+            NativeMethods.MSG msg = new NativeMethods.MSG();
+            msg.hwnd = lpMsg.hwnd;
+            msg.message = (UInt32)lpMsg.message;
+            msg.wParam = new UIntPtr((UInt32)lpMsg.wParam);
+            msg.lParam = new IntPtr(lpMsg.lParam);
+            msg.time = (UInt32)lpMsg.time;
+            msg.ptX = lpMsg.pt.x;
+            msg.ptY = lpMsg.pt.y;
+            return (Int32)NativeMethods.DispatchMessageA(ref msg).ToInt64();
         }
 
         public unsafe static IntPtr _CreateFont(Int32 nHeight, Int32 nWidth, Int32 nEscapement, Int32 nOrientation, Int32 fnWeight, Boolean fdwItalic, Boolean fdwUnderline, Boolean fdwStrikeOut, Int32 fdwCharSet, Int32 fdwOutputPrecision, Int32 fdwClipPrecision, Int32 fdwQuality, Int32 fdwPitchAndFamily, String lpszFace)

@@ -59,6 +59,38 @@ namespace Library
         [DllImport("user32.dll", ExactSpelling = true)]
         public static extern int PostMessageA(IntPtr hWnd, uint Msg, UIntPtr wParam, IntPtr lParam);
 
+        [StructLayout(LayoutKind.Sequential)]
+        public struct MSG
+        {
+            public IntPtr hwnd;
+            public uint message;
+            public UIntPtr wParam;
+            public IntPtr lParam;
+            public uint time;
+            public int ptX;
+            public int ptY;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        public struct WINDOWPLACEMENT
+        {
+            public uint length;
+            public uint flags;
+            public uint showCmd;
+            public int ptMinX, ptMinY;
+            public int ptMaxX, ptMaxY;
+            public int left, top, right, bottom;
+        }
+
+        [DllImport("user32.dll", ExactSpelling = true)]
+        public static extern int GetMessageA(ref MSG lpMsg, IntPtr hWnd, uint wMsgFilterMin, uint wMsgFilterMax);
+
+        [DllImport("user32.dll", ExactSpelling = true)]
+        public static extern IntPtr DispatchMessageA(ref MSG lpMsg);
+
+        [DllImport("user32.dll", ExactSpelling = true)]
+        public static extern int GetWindowPlacement(IntPtr hWnd, ref WINDOWPLACEMENT lpwndpl);
+
         /// <summary>
         /// The face name must be a zero-terminated one-byte string, because this is the ANSI entry
         /// point.

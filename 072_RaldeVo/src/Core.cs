@@ -1219,7 +1219,8 @@ namespace RaldeVo
 	{
 		Rectangle,
 		Ellipse,
-		Rounded
+		Rounded,
+		RaisedRectangle = Rectangle
 	} 
 	#endregion
 	#region enum DrawTextXAlign

@@ -13,8 +13,6 @@ namespace RaldeVo
 
 	using	Library;
 	
-	using	ModuleControl;
-	using   EditOutlay;
 	using   RaldeVo;
 	
 	/// <summary>

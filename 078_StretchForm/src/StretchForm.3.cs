@@ -180,7 +180,7 @@ namespace StretchForm
                         if (IsBetaUpgrade)      // beta version, disable product/version update
                             UpdateLast = -1L;   // no updates
 
-                        switch (AppUpdate.UpdateTest(UpdateDelay, UpdateLast, out UpdateNext, UpdateLapse))
+                        switch (AppUpdate.UpdateTest(UpdateDelay, UpdateLast, ref UpdateNext, UpdateLapse))
                         {
                             case UpdateAction.Disable:                                          // don't ask again
                                 MainFile.MenuItems.Remove(MainFileUpdate);                      // turn off update
@@ -256,7 +256,7 @@ namespace StretchForm
                                     if (IsBetaUpgrade)      // beta version, disable product/version update
                                         UpdateLast = -1L;   // no updates
 
-                                    if (AppUpdate.UpdateTest(UpdateDelay, UpdateLast, out UpdateNext, UpdateLapse) == UpdateAction.Update)
+                                    if (AppUpdate.UpdateTest(UpdateDelay, UpdateLast, ref UpdateNext, UpdateLapse) == UpdateAction.Update)
                                     {
                                         UpdateLast = 0L;
                                         AppUpdate.LastSet(ServiceGate, UpdateBuild, UpdateLast);        // ask again
@@ -292,7 +292,7 @@ namespace StretchForm
                             if (IsBetaUpgrade)                                     // beta version, disable product/version update
                                 UpdateLast = -1L;                                  // no updates
 
-                            if (AppUpdate.UpdateTest(UpdateDelay, UpdateLast, out UpdateNext, UpdateLapse) == UpdateAction.Update)
+                            if (AppUpdate.UpdateTest(UpdateDelay, UpdateLast, ref UpdateNext, UpdateLapse) == UpdateAction.Update)
                             {
                                 if (AppUpdate.UpdateAsk(the_parent, GetFontFactor(GetFontSize()), p_setup, true) == DialogResult.Yes)
                                 {
@@ -622,12 +622,21 @@ namespace StretchForm
             if (File.Exists(RPath + OnlineHelp))
             {
                 String dest = RPath + OnlineHelp;
+                String browser = "IExplore.exe";
+
+                // Away from Windows there is no Internet Explorer: the desktop's own opener
+                // (xdg-open) gets the page as a file URL, as it opens any page.
+                if (Environment.OSVersion.Platform == PlatformID.Unix)
+                {
+                    browser = "xdg-open";
+                    dest = new Uri(Path.GetFullPath(dest.Replace('\\', '/'))).AbsoluteUri;
+                }
 
                 // anchor must not be null. An empty anchor opens the page at its top.
                 if (anchor.Length > 0)
                     dest = dest + "#" + anchor;
 
-                System.Diagnostics.Process.Start("IExplore.exe", dest);
+                System.Diagnostics.Process.Start(browser, dest);
             }
         }
 

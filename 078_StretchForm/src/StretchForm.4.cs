@@ -235,9 +235,9 @@ namespace StretchForm
 			GridUltimate.FontBold = false;
 
 			// titles
-			GridUltimate.CellAlignX = StringAlignment.Near;
+			GridUltimate.CellAlignX = (int)StringAlignment.Near;
 			GridUltimate[1, 2] = "Name";
-			GridUltimate.CellAlignX = StringAlignment.Center;
+			GridUltimate.CellAlignX = (int)StringAlignment.Center;
 			GridUltimate[2, 2] = "Age";
 			GridUltimate[3, 1] = "Disbursal";
 			GridUltimate[3, 2] = "Percentage";
@@ -262,12 +262,12 @@ namespace StretchForm
 					Packet pack = (Packet)list_ultimate[j];
 
 					// package for display
-					GridUltimate.CellAlignX = StringAlignment.Near;
+					GridUltimate.CellAlignX = (int)StringAlignment.Near;
 					string p_first = pack.GetString("NameFirst");
 					string p_middle = pack.GetString("NameMiddle");
 					string p_last = pack.GetString("NameLast");
 					GridUltimate[1, t_row] = PersonName.NameFullReverse(p_first, p_middle, p_last);
-					GridUltimate.CellAlignX = StringAlignment.Far;
+					GridUltimate.CellAlignX = (int)StringAlignment.Far;
 					GridUltimate[2, t_row] = TextForm.SetInteger(pack.GetInt32("Age"));
 					GridUltimate[3, t_row] = TextForm.SetPercent(pack.GetDecimal("Disburse"), 2);
 					// The total is a plain sum of the Disburse values.
@@ -281,9 +281,9 @@ namespace StretchForm
 
 				// set total
 				t_row = GridUltimate.HeadingSize + t_count + 1;
-				GridUltimate.CellAlignX = StringAlignment.Near;
+				GridUltimate.CellAlignX = (int)StringAlignment.Near;
 				GridUltimate[1, t_row] = "Total:  " + t_count.ToString();
-				GridUltimate.CellAlignX = StringAlignment.Far;
+				GridUltimate.CellAlignX = (int)StringAlignment.Far;
 				GridUltimate[3, t_row] = TextForm.SetPercent(d_total, 2);
 
 				// include footnote
@@ -1083,8 +1083,8 @@ namespace StretchForm
 			if (AppUpdate.UpdateAsk(this, GetFontFactor(GetFontSize()),
 				p_setup, false) == DialogResult.Yes)
 			{
-				// restart
-				this.DialogResult = DialogResult.Ignore;
+				// restart: DoForm runs the update once the form has closed with Retry
+				this.DialogResult = DialogResult.Retry;
 			}
 		}
 
@@ -1407,7 +1407,7 @@ namespace StretchForm
 		private void PushNotes_Click(object sender, EventArgs e)
 		{
 			// transfer notes
-			FormNotes f = new FormNotes(GetFontFactor(GetFontSize()));
+			FormEditNotes f = new FormEditNotes(GetFontFactor(GetFontSize()));
 			f.Init.Parent = this.Init;
 			f.TextNotes.Text = client_notes;
 

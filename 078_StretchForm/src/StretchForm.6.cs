@@ -12,7 +12,6 @@ namespace StretchForm
 {
 	public partial class StretchForm: BaseForm
 	{
-#if DEBUG
 		protected class GraphItem
 		{
 			public GraphItem()
@@ -50,15 +49,12 @@ namespace StretchForm
 
 			public string name; public string text; public bool track;
 		}
-#endif
 
-#if DEBUG
 		void SetClipRate(string name, decimal p)
 		{
 			Clipping[name.ToUpper()] = p;
 			Init.TokenSet("Clip" + name, p);
 		}
-#endif
 
 		DialogResult DoPresentation(string name, Packet data_bank)
 		{

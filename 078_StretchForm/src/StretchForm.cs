@@ -373,13 +373,14 @@ public partial class StretchForm : BaseForm {
 		DefaultState = "CA";
 		if(RInit.Exists("DefaultState")) DefaultState = RInit.GetString("DefaultState");
 
-		// ServiceURL has no override key here, so it always keeps this value, unlike the timeout,
-		// gate and key read next.
+		// ServiceURL, like the timeout, gate and key read next, keeps this value unless the
+		// resource names its own.
 		ServiceURL     = "http://telnovio.example/Service/Service.asmx";
 		// ServiceTimeout is an integer; 15000 is the default when the resource gives none.
 		ServiceTimeout = 15000;
 		ServiceGate    = "SSL";
 		ServiceKey     = "SSL";
+		if(RInit.Exists("ServiceURL"))     ServiceURL     = RInit.GetString("ServiceURL");
 		if(RInit.Exists("ServiceTimeout")) ServiceTimeout = RInit.GetInt32("ServiceTimeout");
 		if(RInit.Exists("ServiceGate"))    ServiceGate    = RInit.GetString("ServiceGate");
 		if(RInit.Exists("ServiceKey"))     ServiceKey     = RInit.GetString("ServiceKey");

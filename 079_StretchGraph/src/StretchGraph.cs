@@ -5,7 +5,7 @@ using Library;
 
 namespace StretchGraph
 {
-    public class StretchGraph : Library.BaseGraph
+    public partial class StretchGraph : Library.BaseGraph
     {
         protected enum MyAccount
         {

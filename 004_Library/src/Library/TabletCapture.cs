@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using Module = Library.Tablet.Module;
 
 namespace Library {
 

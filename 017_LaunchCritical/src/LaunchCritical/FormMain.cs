@@ -162,7 +162,17 @@ namespace LaunchCritical
 
 			pMain		= new FormMain();
 			Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(pMain.UnhandledThreadException);
-			Application.Run(pMain);
+
+			// Mono does not raise ThreadException for an error of a timer's tick: it leaves Run.
+
+			try
+			{
+				Application.Run(pMain);
+			}
+			catch ( Exception error )
+			{
+				pMain.UnhandledThreadException(pMain,new System.Threading.ThreadExceptionEventArgs(error));
+			}
 		}
 
 		private void FormMain_Load(object sender, System.EventArgs e)
@@ -1156,8 +1166,8 @@ namespace LaunchCritical
 					service_url                + " " +
 					service_gate               + " " +
 					service_key                + " " +
-					update_group               + @"\" +
-					update_build
+					"\"" + update_group       + @"\" +
+					update_build               + "\""
 					);
 			}
 			catch

@@ -104,6 +104,17 @@ namespace Library {
 			}
 			return result;
 		}
+		/// <summary>
+		/// The value as the type the parser gave it (AutoType names); the type "Null" stands for
+		/// no value, which is what a default made by MyXMLAttList.Get with that type returns.
+		/// </summary>
+		public object GetObject() {
+			object result=null;
+			if(String.Compare(type,"Null",true)!=0) {
+				result=AutoType.Data(data,type);
+			}
+			return result;
+		}
 		public DateTime GetDateTime() {
 			DateTime result=new DateTime(0L);
 			try {

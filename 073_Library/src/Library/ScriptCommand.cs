@@ -4,14 +4,8 @@ using System.Collections;
 namespace Library
 
 {
-	public delegate string CallbackScriptJump( string label);
-	public delegate TextParseWord CallbackReadNext();
-	public delegate object CallbackReadWord();
-	public delegate object CallbackReadLine();
-	public delegate void CallbackStackPush( object item);
-	public delegate object CallbackStackPeek( int level);
-	public delegate object CallbackStackPull( int level);
-	public delegate object CallbackStackLoop();
+	// The Callback* delegates are declared once, in 062 Main.cs, with the signatures ScriptEngine
+	// binds.
 
 	public abstract class ScriptCommand
 	{

@@ -11,6 +11,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.Xml;
 using Library;
+using Manager = Library.ManagerObj;
 
 namespace NETUpdate
 {
@@ -37,7 +38,7 @@ namespace NETUpdate
 			InitializeComponent();
 
 			RPath = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-			RPath = RPath.Substring(0, RPath.LastIndexOf('\\') + 1);
+			RPath = RPath.Substring(0, RPath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 			Timeout = 0;
 			URL = string.Empty;
 			TheGate = string.Empty;
@@ -199,6 +200,7 @@ namespace NETUpdate
 				TimerMain.Enabled = false;
 				try
 				{
+					UpdateLog.Write(BuildPath, this, null, "Update not finished");
 					string file_list = "<Package Data=\"" + BuildName + "\" />" + ReadFolder(BuildPath, BuildPath);
 					DoStatus("Request script");
 					XmlDocument xmldoc = DoService("Update", "GetScript", file_list);
@@ -243,6 +245,7 @@ namespace NETUpdate
 					bank["ErrorLog"] = string.Empty;
 					object filename = se.Process(script, bank);
 					string errorlog = bank.GetString("ErrorLog");
+					UpdateLog.Write(BuildPath, this, errorlog, null);
 					if(errorlog.Length > 0)
 					{
 						FormLog flog = new FormLog(errorlog);
@@ -268,6 +271,7 @@ namespace NETUpdate
 				}
 				catch(Exception ex)
 				{
+					UpdateLog.Write(BuildPath, this, null, ex.Message);
 					string info = ex.Message;
 					if((info.IndexOf("Package") != -1) && (info.IndexOf("not found") != -1))
 					{
@@ -289,9 +293,11 @@ namespace NETUpdate
 
 		private static string PathInside(string basepath, string path)
 		{
-			string root = Path.GetFullPath(basepath.Length == 0 ? "." : basepath).TrimEnd('\\') + "\\";
-			string full = Path.GetFullPath(path.Length == 0 ? "." : path);
-			if(!(full + "\\").StartsWith(root, StringComparison.OrdinalIgnoreCase))
+			// Script paths are Windows paths ('\'): they become this system's paths here.
+			char sep = Path.DirectorySeparatorChar;
+			string root = Path.GetFullPath(basepath.Length == 0 ? "." : basepath.Replace('\\', sep)).TrimEnd(sep) + sep;
+			string full = Path.GetFullPath(path.Length == 0 ? "." : path.Replace('\\', sep));
+			if(!(full + sep).StartsWith(root, StringComparison.OrdinalIgnoreCase))
 			{
 				throw(new Exception("Path \"" + path + "\" is outside the build folder"));
 			}
@@ -338,7 +344,7 @@ namespace NETUpdate
 				}
 				if(skip)
 				{
-					string filename = file.Substring(rpath.Length);
+					string filename = file.Substring(rpath.Length).Replace(Path.DirectorySeparatorChar, '\\');
 					DoStatus("Read " + filename);
 					DateTime d = File.GetLastWriteTime(file);
 					FileStream F1 = new FileStream(file, FileMode.Open, FileAccess.Read);
@@ -358,7 +364,7 @@ namespace NETUpdate
 			string [] directories = Directory.GetDirectories(fpath, "*.*");
 			foreach(string directory in directories)
 			{
-				list += ReadFolder(rpath, directory + "\\");
+				list += ReadFolder(rpath, directory + Path.DirectorySeparatorChar);
 			}
 			return list;
 		}
@@ -388,7 +394,7 @@ namespace NETUpdate
 				if(words.Count == 1)
 				{
 					string filename = BuildPath + GetString((TextParseWord)words[0], bank);
-					int sp1 = filename.LastIndexOf('\\');
+					int sp1 = filename.LastIndexOfAny(new char[] {'\\', Path.DirectorySeparatorChar});
 					string path1 = PathInside(BuildPath, filename.Substring(0, sp1 + 1));
 					string file1 = filename.Substring(sp1 + 1);
 					string [] files1 = Directory.GetFiles(path1, file1);
@@ -507,7 +513,7 @@ namespace NETUpdate
 					string fname = PathInside(BuildPath, BuildPath + name);
 					try
 					{
-						Directory.CreateDirectory(fname.Substring(0, fname.LastIndexOf("\\")));
+						Directory.CreateDirectory(fname.Substring(0, fname.LastIndexOf(Path.DirectorySeparatorChar)));
 						if((File.Exists(fname)) && ((File.GetAttributes(fname) & FileAttributes.ReadOnly) == FileAttributes.ReadOnly))
 						{
 							File.SetAttributes(fname, File.GetAttributes(fname) & ~FileAttributes.ReadOnly);

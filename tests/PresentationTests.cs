@@ -1,0 +1,361 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Library;
+using Xunit;
+
+namespace Tests
+{
+	/// <summary>
+	/// The presentations (057 FormShow, PreShow) and the external modules they call through
+	/// ExternalLoad: LifeExpQuiz (071) with the Annuity 2000 table of DALRATRALifeExp.NETRes, Risk
+	/// (074); the first-run package StartUp (064). The modules run as the shows run them: loaded by
+	/// name from the program's folder, on the show's data bank, with the show's action words.
+	/// </summary>
+	public class PresentationTests
+	{
+		// The answers a quiz page leaves in the bank: radio buttons the index of the line,
+		// check boxes true or false, number boxes a decimal.
+		static Packet Quiz(int age, int sex)
+		{
+			Bin.Enter();
+			var bank = new Packet();
+			bank["ClientName"] = "John Smith";
+			bank["ClientAge"] = age;
+			bank["ClientSex"] = sex;
+			ExternalLoad.Invoke(string.Empty, "LifeExpQuiz", bank, "Enter");
+			return bank;
+		}
+
+		[Fact]
+		public void LifeExpQuizScoresKnownAnswers()
+		{
+			Packet bank = Quiz(65, 0);
+			// Before the answers: the first age at which the Annuity 2000 male rates from 65 on
+			// add up to 500 per 1000.
+			Assert.Equal(85, bank.GetInt32("LifeExpCalcAge"));
+			Assert.Equal("Male", bank.GetString("MySex"));
+
+			bank["Mother"] = true;        // +2
+			bank["Father"] = true;        // +2
+			bank["Exercise"] = 0;         // +4
+			bank["Aerobic"] = 0;          // +3
+			bank["Diet"] = 0;             // +2
+			bank["Alcohol"] = 2;          // none: 0
+			bank["Coffee"] = 1;           // 0
+			bank["Tea"] = 0;              // +2
+			bank["Weight"] = 160m;        // 5 ft 10 in: BMI 22.96, 0
+			bank["CMother"] = true;       // cancer 2
+			bank["CAunt"] = true;         // and 1: -3
+			// The defaults of the rest: seat belt +1, stress managed +4, blood pressure +4,
+			// cholesterol +4.
+			ExternalLoad.Invoke(string.Empty, "LifeExpQuiz", bank, "End");
+
+			Assert.Equal(85 + 25, bank.GetInt32("LifeExpCalcAge"));
+		}
+
+		[Fact]
+		public void LifeExpQuizKeepsTheAgeFrom74To115()
+		{
+			Packet best = Quiz(65, 1);
+			Assert.Equal(88, best.GetInt32("LifeExpCalcAge"));
+			foreach (string relative in new[] { "Mother", "Father", "MGMother", "MGFather", "PGMother", "PGFather" })
+				best[relative] = true;
+			best["Exercise"] = 0; best["Aerobic"] = 0; best["Diet"] = 0; best["Tea"] = 0; best["Coffee"] = 1;
+			best["Weight"] = 150m;
+			ExternalLoad.Invoke(string.Empty, "LifeExpQuiz", best, "End");
+			Assert.Equal(115, best.GetInt32("LifeExpCalcAge"));   // 88 + 33
+
+			Packet worst = Quiz(65, 0);
+			worst["Alone"] = 0; worst["Smoker"] = 0; worst["Smoke"] = 0; worst["Alcohol"] = 0;
+			worst["Driving"] = 3; worst["Seatbelt"] = 1; worst["Stress"] = 1; worst["BPressure"] = 2;
+			worst["Cholesterol"] = 2; worst["Sleep"] = 1; worst["Stroke"] = 0; worst["Suntan"] = 0;
+			worst["Weight"] = 300m;
+			foreach (string relative in new[] { "Mother", "Father", "MGMother", "MGFather", "PGMother", "PGFather", "Aunt", "Uncle" })
+			{
+				worst["C" + relative] = true;
+				worst["D" + relative] = true;
+			}
+			ExternalLoad.Invoke(string.Empty, "LifeExpQuiz", worst, "End");
+			Assert.Equal(74, worst.GetInt32("LifeExpCalcAge"));
+		}
+
+		[Fact]
+		public void LifeExpQuizOutsideTheTableFailsThroughTheLoader()
+		{
+			Bin.Enter();
+			var bank = new Packet();
+			bank["ClientAge"] = 2;     // the table starts at age 5
+			bank["ClientSex"] = 0;
+			Exception e = Assert.Throws<Exception>(() => ExternalLoad.Invoke(string.Empty, "LifeExpQuiz", bank, "Enter"));
+			Assert.StartsWith("ExternalLoad.Invoke - Error in class \"LifeExpQuiz\"", e.Message);
+			Assert.Contains("outside rate table \"Ann2kMale\"", e.Message);
+			Assert.False(bank.TestValue("LifeExpCalcAge"));
+		}
+
+		[Theory]
+		// Age 40 and the answers "Enter" fills in: 7+10+5+6+5+3+1+1+2+10.
+		[InlineData(40, null, 50, 3, "Balanced")]
+		// Every answer at its boldest.
+		[InlineData(30, new[] { 4, 2, 2, 2, 0, 0, 3, 0, 4 }, 100, 5, "Aggressive")]
+		// Every answer at its most careful: the total goes below zero.
+		[InlineData(70, new[] { 0, 4, 0, 1, 3, 2, 0, 2, 0 }, -7, 1, "Conservative")]
+		// The bound between the first two levels: 4+3+1+1+5-5+1+1+2+1, then one more.
+		[InlineData(60, new[] { 1, 3, 0, 0, 3, 2, 0, 2, 0 }, 14, 1, "Conservative")]
+		[InlineData(60, new[] { 2, 3, 0, 0, 3, 2, 0, 2, 0 }, 15, 2, "Cautious")]
+		public void RiskScoresAnswersIntoAProfile(int age, int[] answers, int score, int level, string profile)
+		{
+			Bin.Enter();
+			var bank = new Packet();
+			bank["ClientAge"] = age;
+			string[] names = { "Withdraw", "Income", "Down", "Diversify", "StockFund", "Bond", "Treasure", "Game", "Stream" };
+			if (answers != null)
+				for (int i = 0; i < names.Length; i++)
+					bank[names[i]] = answers[i];
+			ExternalLoad.Invoke(string.Empty, "Risk", bank, "Enter");
+			ExternalLoad.Invoke(string.Empty, "Risk", bank, "End");
+
+			Assert.Equal(score, bank.GetInt32("MyScore"));
+			Assert.Equal(level, bank.GetInt32("MyLevel"));
+			Assert.Equal(profile, bank.GetString("MyProfile"));
+		}
+
+		[Fact]
+		public void ModuleThatIsNoExternalIsRefused()
+		{
+			Bin.Enter();
+			// RMDCalc.DLL holds RMDCalc.RMDCalc, a calculation plug-in, not an external module.
+			Exception e = Assert.Throws<Exception>(() => ExternalLoad.Invoke(string.Empty, "RMDCalc", new Packet(), "Enter"));
+			Assert.Equal("ExternalLoad.Invoke - Class \"RMDCalc\" was not derived from Library.External", e.Message);
+		}
+
+		static List<PreFrame> Frames(PreShow show)
+		{
+			var list = new List<PreFrame>();
+			foreach (PreSlide slide in show.List)
+				foreach (PreFrame frame in slide.List)
+					list.Add(frame);
+			return list;
+		}
+
+		static string Variable(PreFrame frame)
+		{
+			FieldInfo f = frame.GetType().GetField("Variable");
+			return f == null ? null : (string)f.GetValue(frame);
+		}
+
+		[Fact]
+		public void PresentationIsWrittenAndReadBack()
+		{
+			Bin.Enter();
+			var show = new PreShow();
+			show.FileIn("Risk.NETPresent");
+			Assert.Equal("Risk Tolerance", show.Title);
+			Assert.Equal("Risk|Enter", show.ExtEnter);
+			Assert.Equal("Risk|End", show.GetSlide("Choices").ExtExit);
+
+			string temp = Path.GetTempFileName();
+			try
+			{
+				show.FileOut(temp);
+				var again = new PreShow();
+				again.FileIn(temp);
+
+				Assert.Equal(show.Title, again.Title);
+				Assert.Equal(show.ExtEnter, again.ExtEnter);
+				Assert.Equal(show.List.Count, again.List.Count);
+				for (int i = 0; i < show.List.Count; i++)
+				{
+					PreSlide a = (PreSlide)show.List[i], b = (PreSlide)again.List[i];
+					Assert.Equal(a.Name, b.Name);
+					Assert.Equal(a.ExtExit, b.ExtExit);
+					Assert.Equal(a.ColorTo.ToArgb(), b.ColorTo.ToArgb());
+					Assert.Equal(a.List.Count, b.List.Count);
+					for (int j = 0; j < a.List.Count; j++)
+					{
+						PreFrame fa = (PreFrame)a.List[j], fb = (PreFrame)b.List[j];
+						Assert.Equal(fa.Type, fb.Type);
+						Assert.Equal(fa.Area, fb.Area);
+						Assert.Equal(fa.Stamp, fb.Stamp);
+						Assert.Equal(Variable(fa), Variable(fb));
+					}
+				}
+				PreFrameRadio radio = (PreFrameRadio)again.GetSlide("Time").List.Find(typeof(PreFrameRadio));
+				Assert.Equal("Withdraw", radio.Variable);
+				Assert.Equal(5, radio.Text.Split('\r').Length);
+			}
+			finally
+			{
+				File.Delete(temp);
+			}
+		}
+
+		[Fact]
+		public void ShowOfANewerVersionIsRefused()
+		{
+			Bin.Enter();
+			string temp = Path.GetTempFileName();
+			try
+			{
+				File.Copy("Risk.NETPresent", temp, true);
+				byte[] b = File.ReadAllBytes(temp);
+				int at = HeadLength(temp);
+				b[at] = 9;                    // the show's version byte, after the file head
+				File.WriteAllBytes(temp, b);
+				Exception e = Assert.Throws<Exception>(() => new PreShow().FileIn(temp));
+				Assert.Equal("Library.PreShow.FileIn - Updated version required", e.Message);
+			}
+			finally
+			{
+				File.Delete(temp);
+			}
+		}
+
+		static int HeadLength(string fname)
+		{
+			using (var f = new FileStream(fname, FileMode.Open, FileAccess.Read))
+			{
+				new PreHead().Test(f);
+				return (int)f.Position;
+			}
+		}
+
+		[Fact]
+		public void QuizPagesAreBoundToTheQuizVariables()
+		{
+			Bin.Enter();
+			var show = new PreShow();
+			show.FileIn("LifeExpQuiz.NETPresent");
+			Assert.Equal("LifeExpQuiz|Enter", show.ExtEnter);
+			var bound = new HashSet<string>();
+			foreach (PreFrame frame in Frames(show))
+				if (Variable(frame) != null) bound.Add(Variable(frame));
+			string[] answers = { "Mother", "MGMother", "MGFather", "Father", "PGMother", "PGFather", "Alone",
+				"Exercise", "Aerobic", "Diet", "Smoker", "Smoke", "Alcohol", "Driving", "Seatbelt", "Stress",
+				"BPressure", "Cholesterol", "Sleep", "Coffee", "Tea", "Stroke", "Suntan", "HFeet", "HInches",
+				"Weight" };
+			foreach (string answer in answers)
+				Assert.Contains(answer, bound);
+			foreach (string relative in new[] { "Mother", "Father", "MGMother", "MGFather", "PGMother", "PGFather", "Aunt", "Uncle" })
+			{
+				Assert.Contains("C" + relative, bound);
+				Assert.Contains("D" + relative, bound);
+			}
+			// The last question page scores the answers; the page after it shows the age.
+			PreSlide last = (PreSlide)show.List[show.List.Count - 1];
+			Assert.Equal("LifeExpQuiz|End", ((PreSlide)show.List[show.List.Count - 2]).ExtExit);
+			bool shown = false;
+			foreach (PreFrame frame in last.List)
+				if (frame is PreFrameText && ((PreFrameText)frame).Text.Contains("{LifeExpCalcAge}")) shown = true;
+			Assert.True(shown);
+		}
+
+		/// <summary>
+		/// Plays a show in FormShow as a user does, pressing Enter on each page once it has come
+		/// in, and returns how the show closed.
+		/// </summary>
+		static DialogResult Play(FormShow form, List<string> messages)
+		{
+			int pages = 0;
+			EventHandler idle = delegate(object sender, EventArgs e)
+			{
+				foreach (Form f in Application.OpenForms)
+				{
+					if (f != form && f.Visible && f.GetType().Name.IndexOf("MessageBox", StringComparison.OrdinalIgnoreCase) >= 0)
+					{
+						messages.Add(f.Text);
+						f.DialogResult = DialogResult.OK;
+						return;
+					}
+				}
+				if (!form.Visible || ++pages > 200) return;
+				MethodInfo key = typeof(FormShow).GetMethod("FormShow_KeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
+				key.Invoke(form, new object[] { form, new KeyEventArgs(Keys.Enter) });
+			};
+			Application.Idle += idle;
+			try
+			{
+				return form.DoShow(null);
+			}
+			finally
+			{
+				Application.Idle -= idle;
+			}
+		}
+
+		[Fact]
+		public void QuizPlayedToTheEndGivesTheAge()
+		{
+			Bin.Enter();
+			var form = new FormShow();
+			form.TheShow.FileIn("LifeExpQuiz.NETPresent");
+			form.DataBank["ClientName"] = "Mary Smith";
+			form.DataBank["ClientAge"] = 65;
+			form.DataBank["ClientSex"] = 1;
+			form.DataBank["Tea"] = 0;     // an answer given before: the page shows it, "Enter" keeps it
+			var messages = new List<string>();
+
+			DialogResult r = Play(form, messages);
+
+			Assert.Empty(messages);
+			Assert.Equal(DialogResult.OK, r);
+			// Every page was visited, and the radio buttons put back the index Enter had set.
+			Assert.Equal(form.TheShow.List.Count, form.GetStackCount());
+			Assert.Equal(4, form.DataBank.GetInt32("Driving"));
+			// 88, with the defaults (+5) and tea (+2).
+			Assert.Equal(95, form.DataBank.GetInt32("LifeExpCalcAge"));
+		}
+
+		[Fact]
+		public void StartUpRunsOnceAndRemovesItsPackage()
+		{
+			Bin.Enter();
+			string dir = Path.Combine(Path.GetTempPath(), "StartUpTest" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
+			Directory.CreateDirectory(dir);
+			var info = new Packet();
+			info["ServiceGate"] = "PresentationTests";
+			info["UpdateBuild"] = "StartUp" + Guid.NewGuid().ToString("N").Substring(0, 8);
+			string folder = WorkPath.FolderBuild(WorkPathType.Committed, info.GetString("ServiceGate"), info.GetString("UpdateBuild"));
+			try
+			{
+				File.Copy("StartUp.NETRes", dir + "StartUp.NETRes");
+
+				Assert.True(StartUp.Run(null, dir, info, new InitFile()));
+				Assert.False(File.Exists(dir + "StartUp.NETRes"));
+				Assert.True(File.Exists(folder + "ReadMe.txt"));
+				var init = new InitFile();
+				init.FileLoad(folder + "StartUp.Init");
+				Assert.Equal(info.GetString("UpdateBuild"), init.GetString("Build"));
+
+				var stats = new StartUpStat();
+				StartUp.StatGet(info.GetString("ServiceGate"), info.GetString("UpdateBuild"), stats);
+				Assert.Equal(1, stats.RunCount);
+
+				// The next start finds no package: nothing runs, the start is only counted.
+				Assert.False(StartUp.Run(null, dir, info, new InitFile()));
+				StartUp.StatGet(info.GetString("ServiceGate"), info.GetString("UpdateBuild"), stats);
+				Assert.Equal(2, stats.RunCount);
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+				if (Directory.Exists(folder)) Directory.Delete(folder, true);
+				var key = new WorkRegKey(WorkRegType.System, WorkRegMode.Write);
+				if (WorkReg.KeyBuild(key, info.GetString("ServiceGate"), info.GetString("UpdateBuild")))
+					key.Close(true);
+			}
+		}
+	}
+
+	static class FrameListExtension
+	{
+		public static object Find(this System.Collections.ArrayList list, Type type)
+		{
+			foreach (object o in list)
+				if (type.IsInstanceOfType(o)) return o;
+			return null;
+		}
+	}
+}
