@@ -217,7 +217,7 @@ namespace Tests
 			XmlElement root = x.CreateElement("Form");
 			x.AppendChild(root);
 			a.DataOut(root);
-			Assert.Equal("4111111111111111", IFormsDoc.GetString(x, "Card|Number"));
+			Assert.Equal("4111 1111 1111 1111", IFormsDoc.GetString(x, "Card|Number"));
 			Assert.Equal("A-1", root.GetAttribute("Index"));
 
 			FormEntry b = new FormEntry();

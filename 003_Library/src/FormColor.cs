@@ -92,6 +92,94 @@ private int SColor;
 // ----- Mouse -----------------------------------------
 private bool Drag;
 // ------------------------------------------------------
+// ----- Construct -------------------------------------
+public FormColor() {
+ InitializeComponent();
+ AssemblyInfo a=new AssemblyInfo();
+ IName=a.RPath + "LibFormColor.Init";
+ Init=new InitFile();
+ // 12 hue columns and a gray column, each of 10 shades, in cells of 12x12 pixels.
+ CSize=new Size(12, 12);
+ PSize=new Size(13, 10);
+ // Band holds the red, green and blue of each hue at full strength, every 30 degrees round the
+ // colour wheel from red.
+ int hues=PSize.Width - 1;
+ Band=new int[hues, 3];
+ for (int x=0; x < hues; x++) {
+  Color h=HueColor(x * 360 / hues);
+  Band[x,0]=h.R; Band[x,1]=h.G; Band[x,2]=h.B;
+ }
+ // Mix holds, for each shade, how much white and how much black goes in (0..255): the top rows
+ // are pale, the middle row is the pure hue and the bottom rows are dark.
+ int half=PSize.Height / 2;
+ Mix=new int[PSize.Height, 2];
+ for (int y=0; y < PSize.Height; y++) {
+  if (y < half) { Mix[y,0]=255 * (half - y) / (half + 1); Mix[y,1]=0; }
+  else { Mix[y,0]=0; Mix[y,1]=255 * (y - half + 1) / (PSize.Height - half + 1); }
+ }
+ // The palette: shades of each hue, then the gray column from white to black.
+ Pal=new int[PSize.Width, PSize.Height];
+ for (int y=0; y < PSize.Height; y++) {
+  for (int x=0; x < hues; x++) {
+   int[] c=new int[3];
+   for (int k=0; k < 3; k++) {
+    int v=Band[x,k];
+    v=v + ((255 - v) * Mix[y,0]) / 255;
+    v=v - (v * Mix[y,1]) / 255;
+    c[k]=v;
+   }
+   Pal[x,y]=IntFromColor(Color.FromArgb(c[0], c[1], c[2]));
+  }
+  int gray=255 * (PSize.Height - 1 - y) / (PSize.Height - 1);
+  Pal[hues,y]=IntFromColor(Color.FromArgb(gray, gray, gray));
+ }
+ // The boxes: a gap column before the gray column, which is drawn three cells wide; one pixel of
+ // frame round it all.
+ BSize=new Size((PSize.Width + 3) * CSize.Width + 2, PSize.Height * CSize.Height + 2);
+ BPos=new Point((this.ClientSize.Width - BSize.Width) / 2, 30);
+ BImage=new Bitmap(BSize.Width, BSize.Height);
+ Graphics g=Graphics.FromImage(BImage);
+ g.Clear(this.BackColor);
+ for (int y=0; y < PSize.Height; y++) {
+  for (int x=0; x < PSize.Width; x++) {
+   int cx=x;
+   int cw=1;
+   if (x == hues) { cx=PSize.Width; cw=3; }
+   Brush b=new SolidBrush(ColorFromInt(Pal[x,y]));
+   g.FillRectangle(b, 1 + cx * CSize.Width, 1 + y * CSize.Height, cw * CSize.Width, CSize.Height);
+   b.Dispose();
+  }
+ }
+ g.DrawRectangle(Pens.Black, 0, 0, hues * CSize.Width + 1, BSize.Height - 1);
+ g.DrawRectangle(Pens.Black, PSize.Width * CSize.Width, 0, 3 * CSize.Width + 1, BSize.Height - 1);
+ g.Dispose();
+ // The selector: a black and white ring inside the cell, clear in the middle.
+ TSize=new Size(CSize.Width - 2, CSize.Height - 2);
+ TImage=new Bitmap(TSize.Width, TSize.Height);
+ g=Graphics.FromImage(TImage);
+ g.Clear(Color.Transparent);
+ g.DrawRectangle(Pens.Black, 0, 0, TSize.Width - 1, TSize.Height - 1);
+ g.DrawRectangle(Pens.White, 1, 1, TSize.Width - 3, TSize.Height - 3);
+ g.Dispose();
+ Drag=false;
+ SPos=Point.Empty;
+ Selected=Color.White;
+}
+// Full-strength colour of a hue in degrees (0 red, 120 green, 240 blue).
+private static Color HueColor(int hue) {
+ int h=((hue % 360) + 360) % 360;
+ int s=h / 60;
+ int f=(h % 60) * 255 / 60;
+ switch (s) {
+  case 0: return(Color.FromArgb(255, f, 0));
+  case 1: return(Color.FromArgb(255 - f, 255, 0));
+  case 2: return(Color.FromArgb(0, 255, f));
+  case 3: return(Color.FromArgb(0, 255 - f, 255));
+  case 4: return(Color.FromArgb(f, 0, 255));
+  default: return(Color.FromArgb(255, 0, 255 - f));
+ }
+}
+// ------------------------------------------------------
 
 
 protected override void Dispose(bool disposing) {

@@ -384,6 +384,10 @@ namespace Library
             int w = this.ClientSize.Width;
             int h = this.ClientSize.Height;
 
+            // nothing to draw at size 0 (Mono paints even then)...
+
+            if (w <= 0 || h <= 0) return;
+
             // create temporary bitmap...
 
             Bitmap display = new Bitmap(w, h);

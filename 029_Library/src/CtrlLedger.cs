@@ -2119,6 +2119,9 @@ namespace Library
       int h_ctrl = this.ClientSize.Height;
       int w_view = w_ctrl - w_bar;
       int h_view = h_ctrl - h_bar;
+      // A control smaller than its scrollbars has no view to draw (Mono paints even at size 0)
+      if (w_view <= 0 || h_view <= 0)
+        return;
       Color f_known = this.ForeColor;
       Color b_known = this.BackColor;
       Brush b_def_f = new SolidBrush(f_known);
@@ -2173,7 +2176,7 @@ namespace Library
       else
       {
         // Clipped into 2 screens
-        int h_screen = h_view - (ypel.head + 1);
+        int h_screen = Math.Max(1, h_view - (ypel.head + 1));
         int w_screen = w_view;
         // Heading body
         Bitmap r_body = new Bitmap(w_screen, h_screen);

@@ -549,6 +549,9 @@ private void Tree_Paint(object sender, PaintEventArgs e)
       // create output image
       int width = this.ClientSize.Width;
       int height = this.ClientSize.Height;
+      // Nothing to draw at size 0 (Mono paints even then), nor without a tree area.
+      if (width <= 0 || height <= 0 || this.VSize.Width <= 0 || this.VSize.Height <= 0)
+         return;
       // The whole client area is filled with BackColor first. The tree area, excluding the scroll
       // bars, is then filled with color_back.
       Bitmap output_bitmap = new Bitmap(width, height);

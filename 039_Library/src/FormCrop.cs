@@ -59,6 +59,24 @@ namespace Library {
 			}
 		}
 		// construction/destruction
+		public FormCrop() {
+			InitializeComponent();
+			// Settings go to LibFormCrop.Init beside the program, or to the parent's token of
+			// that name when Init.Parent is set.
+			AssemblyInfo a = new AssemblyInfo();
+			IName  = a.RPath + "LibFormCrop.Init";
+			Init   = new InitFile();
+			BShow  = null;
+			BPos   = Point.Empty;
+			BSize  = Size.Empty;
+			Factor = 1.0f;
+			CPos   = Point.Empty;
+			CSize  = Size.Empty;
+			Ratio  = 0f;
+			DragNode = 0;
+			XDrag  = 0;
+			YDrag  = 0;
+		}
 		public void ImageLoad(string FName) {
 			// The previous image is cleared before the existence check, so a missing file leaves
 			// no image loaded.

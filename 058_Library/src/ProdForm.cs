@@ -8,7 +8,10 @@ namespace Library
 	/// </summary>
 	public enum ProdFormMode 
 	{ 
-		StoreNone, StoreLocal, StoreRemote
+		StoreNone, StoreLocal, StoreRemote,
+		// A calling form (StretchForm's Illustration) supplies the case and gets the output
+		// canvas back, as a host does; it has already passed the credential and update gates.
+		CanvasInAssemblyOut = StoreRemote
 	};
 	
 	/// <summary>

@@ -88,6 +88,34 @@ namespace Library
             remove { timeoutFail -= value; }
         }
 
+        public FormProxy()
+        {
+            InitializeComponent();
+
+            // The panel's picture and its reflection fill the 48-pixel waiting view; its art is
+            // not in the tree, so it is a blank placeholder of that size.
+            b_image = new Bitmap(160, 20);
+
+            // The links of the timed-out view are the words "Click here" of the two lines the
+            // paint handler draws at 28,104 and 28,118, measured in the font it draws them in.
+            mouse_retry = LinkBounds("\u2022 Click here to retry.", 104);
+            mouse_fail = LinkBounds("\u2022 Click here to fail with an error.", 118);
+        }
+
+        private static Rectangle LinkBounds(string line, int y)
+        {
+            using (Bitmap b = new Bitmap(1, 1))
+            using (Graphics g = Graphics.FromImage(b))
+            using (Font f = new Font("Microsoft Sans Serif", 9.75f, FontStyle.Regular, GraphicsUnit.Point))
+            using (StringFormat sf = new StringFormat())
+            {
+                g.TextRenderingHint = TextRenderingHint.AntiAlias;
+                sf.SetMeasurableCharacterRanges(new CharacterRange[] { new CharacterRange(line.IndexOf("Click here"), "Click here".Length) });
+                Region[] r = g.MeasureCharacterRanges(line, f, new RectangleF(28, y, 400, 40), sf);
+                return Rectangle.Round(r[0].GetBounds(g));
+            }
+        }
+
         public void Start(Form f, int x, int y)
         {
             Owner = f;

@@ -45,6 +45,11 @@ namespace Library
             return xplatui.GetMethod(name, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public, null, args, null);
         }
 
+        private static FieldInfo Field(string name)
+        {
+            return msg_type.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+        }
+
         private static object Call(MethodInfo m, object[] args)
         {
             try
@@ -179,11 +184,11 @@ namespace Library
             object[] args = new object[] { queue, Activator.CreateInstance(msg_type), hWnd, wMsgFilterMin, wMsgFilterMax };
             bool more = (bool) Call(m, args);
             object msg = args[1];
-            lpMsg.hwnd = (IntPtr) msg_type.GetField("hwnd").GetValue(msg);
-            lpMsg.message = Convert.ToInt32(msg_type.GetField("message").GetValue(msg));
-            lpMsg.wParam = unchecked((int) ((IntPtr) msg_type.GetField("wParam").GetValue(msg)).ToInt64());
-            lpMsg.lParam = unchecked((int) ((IntPtr) msg_type.GetField("lParam").GetValue(msg)).ToInt64());
-            lpMsg.time = unchecked((int) (uint) msg_type.GetField("time").GetValue(msg));
+            lpMsg.hwnd = (IntPtr) Field("hwnd").GetValue(msg);
+            lpMsg.message = Convert.ToInt32(Field("message").GetValue(msg));
+            lpMsg.wParam = unchecked((int) ((IntPtr) Field("wParam").GetValue(msg)).ToInt64());
+            lpMsg.lParam = unchecked((int) ((IntPtr) Field("lParam").GetValue(msg)).ToInt64());
+            lpMsg.time = unchecked((int) (uint) Field("time").GetValue(msg));
             Point pt = Cursor.Position;
             lpMsg.pt.x = pt.X;
             lpMsg.pt.y = pt.Y;
@@ -213,7 +218,7 @@ namespace Library
         {
             // A message just taken from the queue goes back whole.
             object msg = last_msg;
-            if (msg == null || (IntPtr) msg_type.GetField("hwnd").GetValue(msg) != hWnd || Convert.ToInt32(msg_type.GetField("message").GetValue(msg)) != Msg || unchecked((int) ((IntPtr) msg_type.GetField("wParam").GetValue(msg)).ToInt64()) != wParam || unchecked((int) ((IntPtr) msg_type.GetField("lParam").GetValue(msg)).ToInt64()) != lParam)
+            if (msg == null || (IntPtr) Field("hwnd").GetValue(msg) != hWnd || Convert.ToInt32(Field("message").GetValue(msg)) != Msg || unchecked((int) ((IntPtr) Field("wParam").GetValue(msg)).ToInt64()) != wParam || unchecked((int) ((IntPtr) Field("lParam").GetValue(msg)).ToInt64()) != lParam)
                 msg = NewMsg(hWnd, Msg, wParam, lParam);
             last_msg = null;
             MethodInfo p = Method("PostMessage", msg_type == null ? null : msg_type.MakeByRefType());
@@ -230,10 +235,10 @@ namespace Library
             if (msg_type == null || msg_enum == null)
                 return null;
             object msg = Activator.CreateInstance(msg_type);
-            msg_type.GetField("hwnd").SetValue(msg, hWnd);
-            msg_type.GetField("message").SetValue(msg, Enum.ToObject(msg_enum, Msg));
-            msg_type.GetField("wParam").SetValue(msg, new IntPtr(wParam));
-            msg_type.GetField("lParam").SetValue(msg, new IntPtr(lParam));
+            Field("hwnd").SetValue(msg, hWnd);
+            Field("message").SetValue(msg, Enum.ToObject(msg_enum, Msg));
+            Field("wParam").SetValue(msg, new IntPtr(wParam));
+            Field("lParam").SetValue(msg, new IntPtr(lParam));
             return msg;
         }
 

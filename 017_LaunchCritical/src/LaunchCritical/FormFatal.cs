@@ -207,7 +207,7 @@ namespace LaunchCritical
             s1 += "&body=%0D%0A%0D%0AProgram:  " + Program
                     + "%0D%0AMessage:  " + Escape(Details);
             
-            Process.Start(s1);
+            NetRuntimeSystem.OpenLink(s1);
             e.Link.Visited = true;
         }
 

@@ -439,7 +439,7 @@ namespace LaunchCritical
 			  + "Program:  " + Program + "%0D%0A"
 			  + "Message:  " + URL_EscapeOut(Details) ;
 
-			Process.Start(exec);
+			NetRuntimeSystem.OpenLink(exec);
 
 			e.Link.Visited = true;
 		}
