@@ -25,6 +25,9 @@ namespace PresentPack
 	/// </summary>
 	public class PresentPack
 	{
+		// The frames of the show being read whose text does not fit (CheckFit).
+		private static ArrayList misfits = new ArrayList();
+
 		public static int Main(string[] args)
 		{
 			if (args.Length != 2)
@@ -47,7 +50,12 @@ namespace PresentPack
 				string target = Path.Combine(output, Path.ChangeExtension(name, ".NETPresent"));
 				try
 				{
+					misfits.Clear();
 					PreShow show = Read(file);
+					if (misfits.Count > 0)
+					{
+						throw new Exception(String.Join("\n  ", (string[])misfits.ToArray(typeof(string))));
+					}
 					Directory.CreateDirectory(Path.GetDirectoryName(target));
 					show.FileOut(target);
 					show.Release();
@@ -173,7 +181,7 @@ namespace PresentPack
 			}
 			if (laid < Words(text))
 			{
-				throw new Exception(frame.Type + " frame at " + frame.Area.ToString() + " is too small for its text \"" + text.Replace("\r", " / ") + "\"");
+				misfits.Add(frame.Type + " frame on slide " + frame.Parent.Name + " at " + frame.Area.ToString() + " is too small for its text \"" + text.Replace("\r", " / ") + "\"");
 			}
 		}
 

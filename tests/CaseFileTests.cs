@@ -95,6 +95,9 @@ namespace Tests
 		/// </summary>
 		void Restore(string folder, StoreWriteOver choice)
 		{
+			// FormFolder reads its pictures beside the Library it runs from: here the test's copy.
+			string beside = Path.Combine(Path.GetDirectoryName(new Uri(typeof(FormFolder).Assembly.CodeBase).LocalPath), "LibFormFolder.NETRes");
+			if (!File.Exists(beside)) File.Copy(Path.Combine(Bin.Dir, "LibFormFolder.NETRes"), beside);
 			using (var driver = new DialogDriver())
 			using (var owner = new Form())
 			{

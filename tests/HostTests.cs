@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using Library;
@@ -53,9 +54,9 @@ namespace Tests
 				foreach (object o in the_draw.Items) if (o.GetType() == t) a.Add(o);
 				return a;
 			}
-			public ArrayList Texts()
+			public List<string> Texts()
 			{
-				ArrayList a = new ArrayList();
+				List<string> a = new List<string>();
 				foreach (DrawText t in Of(typeof(DrawText))) a.Add(t.TheString);
 				return a;
 			}
@@ -64,6 +65,7 @@ namespace Tests
 		Hashtable records = new Hashtable();
 		Hashtable parents = new Hashtable();
 		Hashtable actions = new Hashtable();
+		InitFile parent = new InitFile();
 		string current;
 		ModuleData stored;
 
@@ -104,7 +106,7 @@ namespace Tests
 			m.SetData = delegate(ModuleData d) { stored = d; };
 			m.WhoIsParent = delegate(string id) { return (string)parents[id]; };
 			m.ModuleAction = delegate(string id, string command) { return actions[id + "|" + command]; };
-			m.SystemAction = delegate(string command) { return command == "GetInitParent" ? new InitFile() : null; };
+			m.SystemAction = delegate(string command) { return command == "GetInitParent" ? parent : null; };
 			return m;
 		}
 
@@ -257,24 +259,17 @@ namespace Tests
 			return id;
 		}
 
-		/// <summary>The module's setup file (StretchSetup.Init in the module's folder) for one test.</summary>
-		static void Setup(bool hide_diagram, bool hide_graph, Action run)
+		/// <summary>
+		/// The module's setup (StretchSetup.Init) as the host keeps it: a token of the host's init
+		/// file, the parent the module asks for.
+		/// </summary>
+		void Setup(bool hide_diagram, bool hide_graph)
 		{
-			string name = "StretchSetup.Init";
-			byte[] keep = File.Exists(name) ? File.ReadAllBytes(name) : null;
-			try
-			{
-				InitFile init = new InitFile();
-				init.TokenSet("HideDiagram", hide_diagram);
-				init.TokenSet("HideGraph", hide_graph);
-				init.FileSave(name);
-				run();
-			}
-			finally
-			{
-				if (keep != null) File.WriteAllBytes(name, keep);
-				else File.Delete(name);
-			}
+			InitFile setup = new InitFile();
+			setup.TokenSet("HideDiagram", hide_diagram);
+			setup.TokenSet("HideGraph", hide_graph);
+			setup.Parent = parent;
+			setup.FileSave("StretchSetup.Init");
 		}
 
 		/// <summary>
@@ -288,9 +283,10 @@ namespace Tests
 			Mod m = Hosted();
 			string id = Stored(m, true);
 			Draw draw = new Draw();
-			Setup(false, false, delegate { m.MakeTheDraw((ModuleData)records[id], draw); });
+			Setup(false, false);
+			m.MakeTheDraw((ModuleData)records[id], draw);
 
-			ArrayList texts = draw.Texts();
+			List<string> texts = draw.Texts();
 			Assert.Equal(m.Comment, texts[0]);
 			foreach (string t in new string[] { "Description:", "Date:", "Current Value:", "Miller IRA", "03/04/2025", TextForm.SetDollar(750000M, 0),
 				"Client", "Spouse", "2 Beneficiaries", "Value " + TextForm.SetDollar(350000M, 0), "Income " + TextForm.SetDollar(1100000M, 0),
@@ -320,9 +316,10 @@ namespace Tests
 			Mod m = Hosted();
 			string id = Stored(m, true);
 			Draw draw = new Draw();
-			Setup(true, true, delegate { m.MakeTheDraw((ModuleData)records[id], draw); });
+			Setup(true, true);
+			m.MakeTheDraw((ModuleData)records[id], draw);
 
-			ArrayList texts = draw.Texts();
+			List<string> texts = draw.Texts();
 			foreach (string t in new string[] { "Stretch:", "Total Years:", "Total Income:", "Client, Spouse, Beneficiaries", "45" })
 				Assert.Contains(t, texts);
 			Assert.Empty(draw.Of(typeof(DrawMat)));

@@ -8,6 +8,9 @@ using System.Drawing.Printing;
 using System.Drawing.Text;
 using System.Windows.Forms;
 
+// The tests read what a page holds (Canvas.TextOf).
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Tests")]
+
 namespace Library
 {
 	/// <summary>
@@ -342,6 +345,19 @@ namespace Library
 				if (pages.Count < t) pages.Add(new CanvasPage(s.Size));
 				((CanvasPage)pages[t - 1]).Items.AddRange(s.Items);
 			}
+		}
+
+		// The text on page n, its pieces in the order they were set, each on a line of its own.
+		internal string TextOf(int a_page)
+		{
+			Settle();
+			System.Text.StringBuilder s = new System.Text.StringBuilder();
+			if (a_page >= 1 && a_page <= pages.Count) {
+				foreach (CanvasItem item in ((CanvasPage)pages[a_page - 1]).Items) {
+					if (item.Kind == KindText) s.Append(item.Text).Append('\n');
+				}
+			}
+			return s.ToString();
 		}
 
 		private void AppendPage()

@@ -11,7 +11,13 @@ namespace Library
 	/// Loads an external module "a_name.DLL" from a_dir and runs its class "a_name.a_name", which
 	/// must derive from Library.External, on the data bank; or has the service run it.
 	/// </summary>
+#if LIBEXTERNAL
+	// The copy in LibExternal.DLL, which NETUpdate loads by file name and calls by reflection,
+	// stays internal: what references Library sees only Library's own.
+	internal class ExternalLoad
+#else
 	public class ExternalLoad
+#endif
 	{
 		public ExternalLoad()
 		{

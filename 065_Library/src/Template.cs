@@ -45,10 +45,8 @@ namespace Library {
       my_entries = new ArrayList();
     }
 
-    /// <summary>
-    /// The layout's RTF source as it stands.
-    /// </summary>
-    public string Text {
+    // The layout's RTF source as it stands.
+    internal string Text {
       get { return my_text; }
       set { my_text = value == null ? string.Empty : value; }
     }

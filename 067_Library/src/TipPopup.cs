@@ -44,6 +44,21 @@ public class TipPopup {
     //////////////////////////////////////////////////////////////
     // Construct / Destruct
     //////////////////////////////////////////////////////////////
+    public TipForm() {
+      // A bare window: no frame, caption or taskbar button, placed where Area says, so the
+      // client area is the whole popup.
+      FormBorderStyle = FormBorderStyle.None;
+      ControlBox = false;
+      MinimizeBox = false;
+      MaximizeBox = false;
+      ShowInTaskbar = false;
+      StartPosition = FormStartPosition.Manual;
+      Text = string.Empty;
+      the_state = false;
+      d_pos = Point.Empty;
+      d_size = Size.Empty;
+    }
+    //////////////////////////////////////////////////////////////
     ~TipForm() {
       // Runs on the finalizer thread; DisplayOff only acts when the_state is set.
       DisplayOff();
