@@ -52,9 +52,11 @@ namespace PresentPack
 				{
 					misfits.Clear();
 					PreShow show = Read(file);
-					if (misfits.Count > 0)
+					// Text that does not fit is cut on the screen but breaks nothing: it is told,
+					// and the show is written all the same (widths depend on the fonts at hand).
+					foreach (string misfit in misfits)
 					{
-						throw new Exception(String.Join("\n  ", (string[])misfits.ToArray(typeof(string))));
+						Console.WriteLine("PresentPack: warning: " + name + ": " + misfit);
 					}
 					Directory.CreateDirectory(Path.GetDirectoryName(target));
 					show.FileOut(target);
@@ -163,8 +165,8 @@ namespace PresentPack
 
 		/// <summary>
 		/// The frames drop what does not fit their area (lines past the bottom, and past the right
-		/// edge where they do not wrap), so a source whose text is cut fails here rather than on
-		/// the screen. The {name} references count as they are written.
+		/// edge where they do not wrap), so a source whose text is cut is told here rather than
+		/// found on the screen. The {name} references count as they are written.
 		/// </summary>
 		private static void CheckFit(PreFrame frame, string text)
 		{

@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Reflection;
 
+// The tests that open the program's dialogs drive them with keystrokes: one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
 	/// <summary>
@@ -10,7 +13,7 @@ namespace Tests
 	/// </summary>
 	public static class Bin
 	{
-		public static readonly string Dir = Environment.GetEnvironmentVariable("OutRoot") ?? Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Bin).Assembly.Location), "..", "..", "..", "..", "bin"));
+		public static readonly string Dir = Environment.GetEnvironmentVariable("OutRoot") ?? OutRoot();
 
 		static Bin()
 		{
@@ -19,6 +22,21 @@ namespace Tests
 				string path = Path.Combine(Dir, new AssemblyName(args.Name).Name + ".DLL");
 				return File.Exists(path) ? Assembly.LoadFrom(path) : null;
 			};
+		}
+
+		/// <summary>
+		/// The output folder the tests were built against (xunit runs a shadow copy of them).
+		/// </summary>
+		static string OutRoot()
+		{
+			foreach (AssemblyMetadataAttribute a in typeof(Bin).Assembly.GetCustomAttributes(typeof(AssemblyMetadataAttribute), false))
+			{
+				if (a.Key == "OutRoot")
+				{
+					return a.Value;
+				}
+			}
+			return null;
 		}
 
 		public static void Enter()

@@ -12,6 +12,7 @@ namespace Tests
 	/// columns, and backup and restore of the store through ArchivePack and FileStore.Restore.
 	/// Each test uses a build folder of its own and removes it.
 	/// </summary>
+	[Collection("Dialogs")]
 	public class CaseFileTests : IDisposable
 	{
 		readonly MyStore store;
@@ -95,9 +96,6 @@ namespace Tests
 		/// </summary>
 		void Restore(string folder, StoreWriteOver choice)
 		{
-			// FormFolder reads its pictures beside the Library it runs from: here the test's copy.
-			string beside = Path.Combine(Path.GetDirectoryName(new Uri(typeof(FormFolder).Assembly.CodeBase).LocalPath), "LibFormFolder.NETRes");
-			if (!File.Exists(beside)) File.Copy(Path.Combine(Bin.Dir, "LibFormFolder.NETRes"), beside);
 			using (var driver = new DialogDriver())
 			using (var owner = new Form())
 			{

@@ -158,7 +158,7 @@ namespace Tests
 		public void TextParseQuotedAndIndexedWords()
 		{
 			TextParse p = new TextParse();
-			p.FileText("Set list[i, 2] = \"a \\\"b\\\"\\r\\n\" 'Jan 31, 2004' -5\r\n\r\nx");
+			p.FileText("Set list[i, 2] = \"a \\\"b\\\"\\r\\n\" 'Jan 31, 2004', -5\r\n\r\nx");
 
 			TextParseWord w = p.NextWord();
 			Assert.Equal("Set", w.text);
@@ -178,13 +178,15 @@ namespace Tests
 			Assert.Equal('"', w.quote);
 			Assert.Equal("String", w.type);
 			Assert.Equal("a \"b\"\r\n", w.text);
-			Assert.Equal(TextParse.Escape(w.text, '"'), "\"a \\\"b\\\"\\r\\n\"");
+			Assert.Equal("\"a \\\"b\\\"\\r\\n\"", TextParse.Escape(w.text, '"'));
 
 			w = p.NextWord();
 			Assert.Equal('\'', w.quote);
 			Assert.Equal("DateTime", w.type);
 			Assert.Equal(new DateTime(2004, 1, 31), w.data);
 
+			// a sign after a mark
+			Assert.Equal(",", p.NextWord().text);
 			w = p.NextWord();
 			Assert.Equal(-5L, w.data);
 			Assert.True(p.EndOfLine);

@@ -20,9 +20,28 @@ namespace Tests
 		public readonly List<string> Messages = new List<string>();
 		public Exception Failure;
 
+		// A dialog still up after this long is closed (Cancel) and the test fails, rather than
+		// waiting for ever.
+		readonly Timer watchdog = new Timer { Interval = 30000 };
+
+		// Only the forms of the test's own thread are answered: tests of other classes may run
+		// beside it.
+		readonly System.Threading.Thread thread = System.Threading.Thread.CurrentThread;
+
 		public DialogDriver()
 		{
 			Application.Idle += OnIdle;
+			watchdog.Tick += OnWatchdog;
+			watchdog.Start();
+		}
+
+		void OnWatchdog(object sender, EventArgs e)
+		{
+			foreach (Form f in Mine())
+			{
+				if (Failure == null) Failure = new TimeoutException(f.GetType().Name + " \"" + f.Text + "\" stayed open");
+				f.DialogResult = DialogResult.Cancel;
+			}
 		}
 
 		public DialogDriver On(string class_name, Action<Form> action)
@@ -31,18 +50,25 @@ namespace Tests
 			return this;
 		}
 
-		void OnIdle(object sender, EventArgs e)
+		List<Form> Mine()
 		{
 			var open = new List<Form>();
-			foreach (Form f in Application.OpenForms) open.Add(f);
-			foreach (Form f in open)
+			if (System.Threading.Thread.CurrentThread == thread)
+				foreach (Form f in Application.OpenForms) if (f.Visible && !f.InvokeRequired) open.Add(f);
+			return open;
+		}
+
+		void OnIdle(object sender, EventArgs e)
+		{
+			foreach (Form f in Mine())
 			{
-				if (!f.Visible || done.Contains(f)) continue;
+				if (done.Contains(f)) continue;
 				string name = f.GetType().Name;
 				if (name.IndexOf("MessageBox", StringComparison.OrdinalIgnoreCase) >= 0)
 				{
 					done.Add(f);
-					Messages.Add(f.Text);
+					FieldInfo text = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+					Messages.Add(f.Text + (text != null ? ": " + text.GetValue(f) : string.Empty));
 					f.DialogResult = DialogResult.OK;
 					continue;
 				}
@@ -60,6 +86,8 @@ namespace Tests
 
 		public void Dispose()
 		{
+			watchdog.Stop();
+			watchdog.Dispose();
 			Application.Idle -= OnIdle;
 			if (Failure != null) throw new Exception("A dialog action failed", Failure);
 		}
@@ -83,6 +111,7 @@ namespace Tests
 	/// from them (DoValue: PullData, then StretchCalc with its life tables and tax) and comes back
 	/// to the host on OK. No credential or update gate stands in this mode: the host keeps them.
 	/// </summary>
+	[Collection("Dialogs")]
 	public class FormTests
 	{
 		static Packet HostPerson()
@@ -197,7 +226,7 @@ namespace Tests
 					valued = (bool)DialogDriver.Call(f, "DoValue");
 					tab = DialogDriver.Field<TabControl>(f, "TabMain").SelectedTab.Name;
 				}, DialogResult.Cancel, driver);
-				Assert.Equal(new[] { "Error" }, driver.Messages.ToArray());
+				Assert.Equal(new[] { "Error: The disbursal percentage for the ultimate beneficiaries must total 100%" }, driver.Messages.ToArray());
 			}
 
 			Assert.False(valued);

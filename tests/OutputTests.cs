@@ -89,7 +89,9 @@ namespace Tests
 		{
 			Bin.Enter();
 			Packet person, din, dout, option;
-			MakeCase(1, 3, 2, 3, out person, out din, out dout, out option);
+			MakeCase(1, 3, 0, 3, out person, out din, out dout, out option);
+			din["HasSpouse"] = false;
+			dout["UseSpouse"] = false;
 			Canvas c = new Canvas();
 			c.Reset(string.Empty);
 			BasePrintLoad.Invoke(string.Empty, "StretchPrint", person, din, dout, option, c);
@@ -103,7 +105,8 @@ namespace Tests
 			Assert.Contains("Kid1 F Client", c.TextOf(3));
 			Assert.Contains("2027", c.TextOf(3));			// the client's ledger, second year
 			Assert.Contains("Page 1 of 2", c.TextOf(3));	// cover and disclosure are not numbered
-			Assert.Contains("Over 8 years", c.TextOf(4));
+			Assert.DoesNotContain("Sue", c.TextOf(3));		// no spouse: the layout's spouse part is left out
+			Assert.Contains("Over 6 years", c.TextOf(4));
 			Assert.Contains("Stretch IRA 5.2.7.1", c.TextOf(4));	// the layout's VNum comment
 			for (int p = 1; p <= c.PageTotal; p++)
 				Assert.DoesNotContain("$", c.TextOf(p).Replace("$1", "").Replace("$2", "").Replace("$3", "").Replace("$4", "")

@@ -252,15 +252,59 @@ namespace Tests
 			Assert.True(shown);
 		}
 
+		[Fact]
+		public void CaseShowsUseTheFiguresStretchConceptSets()
+		{
+			Bin.Enter();
+			var bank = new Packet();
+			bank["ClientName"] = "Walter Case";      // the case: person, input and output data
+			bank["AgentName"] = "Ann Advisor";
+			bank["DateIll"] = new DateTime(2025, 3, 1);
+			bank["ClientBegBalance"] = 500000m;
+			bank["AccountRate"] = 5m;
+			bank["UseSpouse"] = true;
+			for (int i = 0; i < 4; i++)
+			{
+				var u = new Packet();
+				u["NameFirst"] = "Child" + i;
+				bank["UltimateIn", i] = u;
+				bank["UltimateOut", i] = new Packet();
+			}
+			ExternalLoad.Invoke(string.Empty, "StretchConcept", bank, "Setup");
+			Assert.Equal("$500,000", bank.GetString("CBegBalance"));
+			Assert.Equal("5.00%", bank.GetString("xxx"));
+
+			foreach (string name in new[] { "StretchConcept.NETPresent", "Stretch_LeastFavoriteUncle.NETPresent" })
+			{
+				var show = new PreShow();
+				show.FileIn(name);
+				Assert.Equal("StretchConcept|Setup", show.ExtEnter);
+				int shown = 0;
+				foreach (PreFrame frame in Frames(show))
+				{
+					PreFrameText text = frame as PreFrameText;
+					if (text == null) continue;
+					foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(text.Text, @"\{(\w+)\}"))
+					{
+						Assert.True(bank.TestValue(m.Groups[1].Value), name + " shows {" + m.Groups[1].Value + "}, which the case does not have");
+						shown++;
+					}
+				}
+				Assert.True(shown > 10);
+			}
+		}
+
 		/// <summary>
 		/// Plays a show in FormShow as a user does, pressing Enter on each page once it has come
-		/// in, and returns how the show closed.
+		/// in (its transition and frames drawn), and returns how the show closed.
 		/// </summary>
 		static DialogResult Play(FormShow form, List<string> messages)
 		{
 			int pages = 0;
+			Timer anim = (Timer)typeof(FormShow).GetField("TimerAnim", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
 			EventHandler idle = delegate(object sender, EventArgs e)
 			{
+				if (anim.Enabled) return;
 				foreach (Form f in Application.OpenForms)
 				{
 					if (f != form && f.Visible && f.GetType().Name.IndexOf("MessageBox", StringComparison.OrdinalIgnoreCase) >= 0)

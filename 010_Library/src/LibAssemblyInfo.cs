@@ -6,9 +6,8 @@ namespace Library
 {
     /// <summary>
     /// Facts about the assembly that creates it: RPath, the folder it was loaded from (where its
-    /// resource files sit), Version and Description. RPath is cut at the last '\' and keeps it, as
-    /// the callers append file names to it; on a system whose paths have no '\' it is "", and
-    /// files then resolve against the working directory.
+    /// resource files sit), Version and Description. RPath keeps its last separator, '\' or '/',
+    /// as the callers append file names to it.
     /// </summary>
     public class AssemblyInfo
     {
@@ -32,7 +31,7 @@ namespace Library
             }
             if (location == null)
                 location = string.Empty;
-            RPath = location.Substring(0, location.LastIndexOf('\\') + 1);
+            RPath = location.Substring(0, location.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
 
             Version = a.GetName().Version;
 

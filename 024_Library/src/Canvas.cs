@@ -658,11 +658,16 @@ namespace Library
 			return f;
 		}
 
+		// Text measured and drawn as set: no padding, spaces counted, no wrapping.
+		private static StringFormat typographic = null;
 		private static StringFormat Typographic {
 			get {
-				StringFormat s = (StringFormat)StringFormat.GenericTypographic.Clone();
-				s.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoWrap;
-				return s;
+				if (typographic == null) {
+					StringFormat s = (StringFormat)StringFormat.GenericTypographic.Clone();
+					s.FormatFlags |= StringFormatFlags.MeasureTrailingSpaces | StringFormatFlags.NoWrap;
+					typographic = s;
+				}
+				return typographic;
 			}
 		}
 

@@ -28,7 +28,7 @@ namespace Library
 			InitializeComponent();
 
 			string CodePath = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath;
-			CodePath = CodePath.Substring(0, CodePath.LastIndexOf(Path.DirectorySeparatorChar) + 1);
+			CodePath = CodePath.Substring(0, CodePath.LastIndexOf('\\') + 1);
 			IName = CodePath + "LibFormFolder.Init";
 
 			Init = new InitFile();

@@ -822,7 +822,7 @@ namespace Library
       else 
       {
         // Get the single file name for a possbile abolsute path
-        int wIndex1 = fname.LastIndexOf('\\');
+        int wIndex1 = fname.LastIndexOfAny(new char[] { '\\', '/' });
         int wIndex2 = fname.LastIndexOf('.');
         if (wIndex2<=wIndex1) // check '.' after '\\' but not exist an extension
           wIndex2 = fname.Length;
@@ -964,7 +964,7 @@ namespace Library
       else 
       {
         // Get the single file name for a possbile abolsute path
-        int wIndex1 = fname.LastIndexOf('\\');
+        int wIndex1 = fname.LastIndexOfAny(new char[] { '\\', '/' });
         int wIndex2 = fname.LastIndexOf('.');
         if (wIndex2<=wIndex1) // check '.' after '\\' but not exist an extension
           wIndex2 = fname.Length;

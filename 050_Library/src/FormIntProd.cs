@@ -145,7 +145,7 @@ namespace Library
 			// 
 			// PushCancel
 			// 
-			this.PushCancel.Anchor = System.Windows.Forms.AnchorStyles.None;
+			this.PushCancel.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
 			this.PushCancel.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.PushCancel.Location = new System.Drawing.Point(132, 160);
 			this.PushCancel.Name = "PushCancel";
@@ -155,7 +155,7 @@ namespace Library
 			// 
 			// PushOK
 			// 
-			this.PushOK.Anchor = System.Windows.Forms.AnchorStyles.None;
+			this.PushOK.Anchor = System.Windows.Forms.AnchorStyles.Bottom;
 			this.PushOK.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.PushOK.Location = new System.Drawing.Point(36, 160);
 			this.PushOK.Name = "PushOK";

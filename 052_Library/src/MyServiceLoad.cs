@@ -74,7 +74,7 @@ namespace Library
             }
           }
           else
-            v_err= "Class \"" + a_name + "\" was not derived from Library.ProdPrint";
+            v_err= "Class \"" + a_name + "\" was not derived from Library.MyService";
         }
       }
       catch

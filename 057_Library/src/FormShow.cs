@@ -1057,6 +1057,10 @@ namespace Library
 										case PreSlide.AnimateMode.SlideD    : TheAnim = new PreAnimSlide( TheImage, next_image, PreAnimSlide.MyMode.ToD ); break;
 										default : TheAnim = new PreAnim( TheImage, next_image ); break;
 									}
+								}
+								// The transition is made on the first tick and painted one step on
+								// every tick until it ends.
+								{
 									Bitmap frame_image = new Bitmap( TheAnim.bx, TheAnim.by );
 									Graphics g = Graphics.FromImage( frame_image );
 									AnimStep++;

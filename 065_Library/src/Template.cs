@@ -45,12 +45,6 @@ namespace Library {
       my_entries = new ArrayList();
     }
 
-    // The layout's RTF source as it stands.
-    internal string Text {
-      get { return my_text; }
-      set { my_text = value == null ? string.Empty : value; }
-    }
-
     //  ........................................  ........................................
     //
     //    Layout file

@@ -161,10 +161,24 @@ namespace RaldeVo
 			the_graph.SmoothingMode = this.DoEdge ? SmoothingMode.AntiAlias : SmoothingMode.None;
 			using (Pen the_pen = new Pen(this.TheColor, this.LineSize))
 			{
-				the_pen.StartCap = this.CapA;
-				the_pen.EndCap = this.CapB;
+				// The anchor caps are drawn as shapes of their own (an arrowhead, a dot twice the
+				// line's width), as not every GDI+ draws LineCap.ArrowAnchor/RoundAnchor.
+				the_pen.StartCap = Anchor(this.CapA) ? LineCap.Flat : this.CapA;
+				the_pen.EndCap = Anchor(this.CapB) ? LineCap.Flat : this.CapB;
+				if (this.CapA == LineCap.ArrowAnchor) the_pen.CustomStartCap = new AdjustableArrowCap(2.0F, 2.0F, true);
+				if (this.CapB == LineCap.ArrowAnchor) the_pen.CustomEndCap = new AdjustableArrowCap(2.0F, 2.0F, true);
 				the_graph.DrawLine(the_pen, this.DrawA, this.DrawB);
 			}
+			using (SolidBrush the_brush = new SolidBrush(this.TheColor))
+			{
+				float d = 2.0F * this.LineSize;
+				if (this.CapA == LineCap.RoundAnchor) the_graph.FillEllipse(the_brush, this.DrawA.X - d / 2, this.DrawA.Y - d / 2, d, d);
+				if (this.CapB == LineCap.RoundAnchor) the_graph.FillEllipse(the_brush, this.DrawB.X - d / 2, this.DrawB.Y - d / 2, d, d);
+			}
+		}
+		private static bool Anchor(LineCap the_cap)
+		{
+			return the_cap == LineCap.ArrowAnchor || the_cap == LineCap.RoundAnchor;
 		}
 		public Color TheColor;
 		public bool DoEdge;

@@ -2264,7 +2264,7 @@ namespace StretchForm {
 
 			PushIllustration.Location = new System.Drawing.Point(8, 20);
 			PushIllustration.Name = "PushIllustration";
-			PushIllustration.Size = new System.Drawing.Size(60, 20);
+			PushIllustration.Size = new System.Drawing.Size(60, 23);
 			PushIllustration.TabIndex = 0;
 			PushIllustration.Text = "Launch";
 			PushIllustration.Click += new System.EventHandler(PushIllustration_Click);
@@ -2288,7 +2288,7 @@ namespace StretchForm {
 
 			PushPDF.Location = new System.Drawing.Point(516, 24);
 			PushPDF.Name = "PushPDF";
-			PushPDF.Size = new System.Drawing.Size(60, 20);
+			PushPDF.Size = new System.Drawing.Size(60, 23);
 			PushPDF.TabIndex = 4;
 			PushPDF.Text = "PDF";
 			PushPDF.Click += new System.EventHandler(PushPDF_Click);
@@ -2299,7 +2299,7 @@ namespace StretchForm {
 
 			PushPrint.Location = new System.Drawing.Point(452, 24);
 			PushPrint.Name = "PushPrint";
-			PushPrint.Size = new System.Drawing.Size(60, 20);
+			PushPrint.Size = new System.Drawing.Size(60, 23);
 			PushPrint.TabIndex = 3;
 			PushPrint.Text = "Print";
 			PushPrint.Click += new System.EventHandler(PushPrint_Click);
@@ -2449,7 +2449,7 @@ namespace StretchForm {
 
 			PushPresentStart.Location = new System.Drawing.Point(216, 8);
 			PushPresentStart.Name = "PushPresentStart";
-			PushPresentStart.Size = new System.Drawing.Size(60, 20);
+			PushPresentStart.Size = new System.Drawing.Size(60, 23);
 			PushPresentStart.TabIndex = 3;
 			PushPresentStart.Text = "Start";
 			PushPresentStart.Click += new System.EventHandler(PushPresentStart_Click);

@@ -439,8 +439,10 @@ namespace StretchForm
                         break;
                 }
 
-                OnlineHelp = "Help\\Help_Stretch.html";
-                OnlineTutor = "Help\\Tutor_Stretch.NETPresent";
+                // Path.Combine joins with the platform's separator: Mono's File.Exists misses a
+                // relative path written with "\" even where MONO_IOMAP maps it.
+                OnlineHelp = Path.Combine("Help", "Help_Stretch.html");
+                OnlineTutor = Path.Combine("Help", "Tutor_Stretch.NETPresent");
 
                 if (!File.Exists(RPath + OnlineTutor))
                 {

@@ -129,7 +129,7 @@ namespace StretchForm
 				{
 					RadioSpouseSexMale.Checked = true;
 				}
-				TextSpouseGrowth.Text = TextForm.SetPercent(0.03M, 2);
+				TextSpouseGrowth.Text = TextForm.SetPercent(3.00M, 2);
 				// Death age defaults to the current age, "0".
 				TextSpouseDeath.Text = TextSpouseAge.Text;
 			}

@@ -570,7 +570,7 @@ namespace StretchForm {
 					for ( int y = 0; y < 100; y++ ) data["MW",y] = -1;
 					Packet more = new Packet();
 					Packet issue = new Packet();
-					ProdFormLoad.Invoke( sel.assembly_dir, sel.assembly_name, this, ProdFormMode.CanvasInAssemblyOut, prod, rule, person, data, more, issue, new Canvas(), new ArrayList(), null, p_setup, this.s_list, null );
+					if ( ProdFormLoad.Invoke( sel.assembly_dir, sel.assembly_name, this, ProdFormMode.CanvasInAssemblyOut, prod, rule, person, data, more, issue, TheCanvas, new ArrayList(), null, p_setup, this.s_list, null ) == DialogResult.OK ) TheCanvas.ToPreview( PreviewPrint );
 				}
 			} else {
 				MessageBox.Show( "There are no illustration systems with a qualifying product available.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Information );

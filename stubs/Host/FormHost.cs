@@ -67,6 +67,7 @@ namespace StretchHost
 
 			Fill();
 			ResolveMenu();
+			FormClosed += delegate { host.Init.FileSave(Host.InitName); };
 		}
 
 		/// <summary>A person (birth date, sex), a spouse, two children, an IRA.</summary>

@@ -22,6 +22,8 @@ namespace StretchHost
 		/// records ModStretch's AddIllustration adds for it.
 		/// </summary>
 		public const string ProductType = "Annuity.Product";
+		/// <summary>The host's settings (the modules keep theirs in it, as tokens), in its folder.</summary>
+		public const string InitName = "StretchHost.Init";
 
 		public ModStretch Stretch;
 		public InitFile Init;
@@ -48,6 +50,7 @@ namespace StretchHost
 			Tiles = new Hashtable();
 			current_id = String.Empty;
 			Init = new InitFile();
+			Init.FileLoad(InitName);
 			FontSize = 1;
 			States = new StateList();
 			States.Default = "NY";

@@ -15,8 +15,8 @@ namespace StretchHost
 	public class HostDraw : ModuleDraw
 	{
 		public HostDraw(float the_scale, Size the_size)
-			: base("Microsoft Sans Serif", "Microsoft Sans Serif", "Microsoft Sans Serif",
-				Color.Navy, Color.Black, Color.Blue, Color.FromArgb(176, 196, 222), Color.FromArgb(70, 100, 160), the_scale, the_size)
+			: base("Arial", "Arial", "Arial", Color.Navy, Color.Black, Color.Blue, Color.FromArgb(176, 196, 222), Color.FromArgb(120, 150, 210),
+				the_scale, the_size)
 		{
 		}
 
