@@ -6,8 +6,9 @@ namespace Library
 {
     /// <summary>
     /// Facts about the assembly that creates it: RPath, the folder it was loaded from (where its
-    /// resource files sit), Version and Description. RPath keeps its last separator, '\' or '/',
-    /// as the callers append file names to it.
+    /// resource files sit), Version and Description. RPath is cut at the last '\' and keeps it, as
+    /// the callers append file names to it; on a system whose paths have no '\' it is "", and
+    /// files then resolve against the working directory.
     /// </summary>
     public class AssemblyInfo
     {
@@ -31,7 +32,7 @@ namespace Library
             }
             if (location == null)
                 location = string.Empty;
-            RPath = location.Substring(0, location.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+            RPath = location.Substring(0, location.LastIndexOf('\\') + 1);
 
             Version = a.GetName().Version;
 
