@@ -428,8 +428,9 @@ namespace StretchHost
 				case "GETSTATELIST":
 					return States;
 				case "GETUPDATELAST":
-					// The host keeps no update stamp for its modules: -1, updates not used.
-					return -1L;
+					// The host keeps no update stamp for its modules: 0, so the module runs its own
+					// credential check and update test, as under the launcher.
+					return 0L;
 				case "WHOISPARENT":
 					return "StretchHost";
 				case "NODESCRIPTION":
