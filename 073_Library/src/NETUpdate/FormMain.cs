@@ -134,6 +134,7 @@ namespace NETUpdate
 					break;
 
 				case 5:
+				case 6:		// AppUpdate adds the program it was started from ("Null" when none)
 					MainForm.Timeout = 10000;
 					try
 					{
