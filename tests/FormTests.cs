@@ -109,7 +109,9 @@ namespace Tests
 	/// StretchForm run the way a host program runs it (ModStretch passes Prep, BaseFormLoad loads
 	/// StretchForm.DLL): the host's case goes into the form's controls (PushData), is computed
 	/// from them (DoValue: PullData, then StretchCalc with its life tables and tax) and comes back
-	/// to the host on OK. No credential or update gate stands in this mode: the host keeps them.
+	/// to the host on OK. The host asks for the module's own gate (GetUpdateLast 0): the activation
+	/// dialog is answered and the service stand-in refuses it, as at any start; the tests begin
+	/// behind the update gate, with the registry stamp an update leaves.
 	/// </summary>
 	[Collection("Dialogs")]
 	public class FormTests
@@ -155,6 +157,16 @@ namespace Tests
 		static DialogResult RunHosted(Packet person, Packet data_in, Packet data_out, Action<Form> during, DialogResult close, DialogDriver driver)
 		{
 			Bin.Enter();
+			AppUpdate.LastSet("SSL", "SSL_Stretch", DateTime.Now.Ticks);
+			driver.On("CredentialForm", delegate(Form f)
+			{
+				DialogDriver.Field<TextBox>(f, "TextAgentNameFirst").Text = "Ann";
+				DialogDriver.Field<TextBox>(f, "TextAgentNameLast").Text = "Advisor";
+				DialogDriver.Field<TextBox>(f, "TextAgentPhone").Text = "2125551212";
+				DialogDriver.Field<TextBox>(f, "TextAgentEMail").Text = "ann@example.com";
+				f.DialogResult = DialogResult.OK;
+			});
+			driver.On("FormCredErrMessage", delegate(Form f) { f.DialogResult = DialogResult.OK; });
 			driver.On("StretchForm", delegate(Form f)
 			{
 				try { during(f); }
@@ -164,7 +176,7 @@ namespace Tests
 			{
 				switch (command)
 				{
-				case "GetUpdateLast": return -1L;     // the host runs no update test
+				case "GetUpdateLast": return 0L;      // the module runs its credential check and update test
 				case "NoDescription": return true;    // and keeps no description
 				case "GetFontSize":   return 0;
 				}
