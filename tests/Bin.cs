@@ -17,11 +17,8 @@ namespace Tests
 
 		static Bin()
 		{
-			AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs args)
-			{
-				string path = Path.Combine(Dir, new AssemblyName(args.Name).Name + ".DLL");
-				return File.Exists(path) ? Assembly.LoadFrom(path) : null;
-			};
+			// the program's own resolver, as its loaders install it
+			AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(new Library.AssemblyResolve(Dir.TrimEnd('/', '\\') + Path.DirectorySeparatorChar).EventHandler);
 		}
 
 		/// <summary>
