@@ -28,6 +28,14 @@ namespace Tests
 			if (Directory.Exists(dir)) Directory.Delete(dir, true);
 		}
 
+		// The launcher shows its splash, and sizes itself to it, from the shipped resource file.
+		[Fact]
+		public void LauncherSplashIsShipped()
+		{
+			using (System.Drawing.Bitmap splash = new ResLoad().LoadImage("LaunchCritical.NETRes|Splash.bmp"))
+				Assert.True(splash.Width > 160 && splash.Height > 120);
+		}
+
 		/// <summary>
 		/// As the launcher reads it: LaunchCritical.NETRes made by ResFile (Make, Insert, LZW where
 		/// it pays), Launch.Init loaded by ResLoad and parsed by InitFile.

@@ -154,7 +154,7 @@ namespace Tests
 		/// Runs StretchForm in the host's mode; while it is up, `during` gets the form, then the
 		/// form closes with `close`.
 		/// </summary>
-		static DialogResult RunHosted(Packet person, Packet data_in, Packet data_out, Action<Form> during, DialogResult close, DialogDriver driver)
+		static DialogResult RunHosted(Packet person, Packet data_in, Packet data_out, Action<Form> during, DialogResult close, DialogDriver driver, BaseFormMode mode = BaseFormMode.Prep)
 		{
 			Bin.Enter();
 			AppUpdate.LastSet("SSL", "SSL_Stretch", DateTime.Now.Ticks);
@@ -184,7 +184,7 @@ namespace Tests
 			};
 			using (var owner = new Form())
 			{
-				return BaseFormLoad.Invoke(string.Empty, "StretchForm", owner, BaseFormMode.Prep,
+				return BaseFormLoad.Invoke(string.Empty, "StretchForm", owner, mode,
 					new Packet(), person, data_in, data_out, new Packet(), new Canvas(), new ArrayList(),
 					null, null, null, host);
 			}
@@ -247,6 +247,31 @@ namespace Tests
 			// Cancel leaves the host's packets as they were.
 			Assert.Equal(30.00m, data_in.GetPacket("UltimateIn", 1).GetDecimal("Disburse"));
 			Assert.False(data_out.TestValue("TotalInc"));
+		}
+
+		/// <summary>
+		/// The launcher's mode takes OK and Cancel off the form: Enter in a text box leaves the form
+		/// open. The first-run package is set aside, as after a first start.
+		/// </summary>
+		[Fact]
+		public void EnterInTheLaunchersFormLeavesItOpen()
+		{
+			Bin.Enter();
+			if (System.IO.File.Exists("StartUp.NETRes")) System.IO.File.Move("StartUp.NETRes", "StartUp.NETRes.aside");
+			try
+			{
+				using (var driver = new DialogDriver())
+					RunHosted(HostPerson(), HostCase(40.00m), new Packet(), delegate(Form f)
+					{
+						DialogDriver.Field<TextBox>(f, "TextClientNameFirst").Focus();
+						DialogDriver.Call(f, "ProcessDialogKey", Keys.Return);
+						Assert.True(f.Visible);
+					}, DialogResult.Cancel, driver, BaseFormMode.Evaluate);
+			}
+			finally
+			{
+				if (System.IO.File.Exists("StartUp.NETRes.aside")) System.IO.File.Move("StartUp.NETRes.aside", "StartUp.NETRes");
+			}
 		}
 
 		[Fact]

@@ -404,6 +404,8 @@ namespace StretchForm
                         TabMain.TabPages.Remove(PageDescription);
                         Controls.Remove(PushOK);
                         Controls.Remove(PushCancel);
+                        AcceptButton = null;        // off the form: Mono would activate them on Enter and Esc
+                        CancelButton = null;
 
                         // With OK and Cancel removed, the tab fills the client area less a 4-pixel
                         // margin on each side. For example, an 800x600 client area gives a tab of

@@ -431,6 +431,7 @@ namespace LaunchCritical
 			string				_name_last;
 			string				_activation_code;
 			FormCritical		pChild;
+			System.ComponentModel.CancelEventArgs	the_exit;
 
 			the_error			= e.Exception.Message + "\r\n\r\n" + e.Exception.StackTrace;
 		
@@ -532,9 +533,16 @@ namespace LaunchCritical
 			pChild.DoUpdate	= new CallbackDoUpdate(DoUpdate);
 			pChild.ShowDialog();
 
-			// exit.
+			// exit. Under Mono, Application.Exit posts a single quit, which the innermost message loop
+			// takes (StretchForm's, inside TimerMain_Tick); Application.Run never gets one, as this
+			// form is disposed by then. So the process ends here, unless a form refused to close.
 
-			Application.Exit();
+			the_exit		= new System.ComponentModel.CancelEventArgs();
+			Application.Exit(the_exit);
+			if ( the_exit.Cancel == false )
+			{
+				Environment.Exit(0);
+			}
 		}
 
 		/// <summary>
