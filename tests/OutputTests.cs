@@ -36,17 +36,17 @@ namespace Tests
 
 			din = new Packet();
 			din["AccountType"] = 0; din["ProductType"] = 0; din["Version"] = "5";
-			din["DateIll"] = new DateTime(2026, 6, 1); din["ClientAgeDeath"] = 87;
+			din["DateIll"] = new DateTime(2026, 6, 1); din["ClientAgeDeath"] = 70 + client_yrs;
 			din["AccountRate"] = 5.0m; din["AccountGuarantee"] = 3.0m; din["AccountBonus"] = 5.0m;
 			din["HasSpouse"] = true; din["SpouseNameFirst"] = "Sue"; din["SpouseNameMiddle"] = "E"; din["SpouseNameLast"] = "Client";
-			din["SpouseName"] = "Sue E Client"; din["SpouseAge"] = 65; din["SpouseSex"] = 1; din["SpouseAgeDeath"] = 90; din["SpouseGrowth"] = 4.5m;
+			din["SpouseName"] = "Sue E Client"; din["SpouseAge"] = 65; din["SpouseSex"] = 1; din["SpouseAgeDeath"] = 65 + client_yrs + spouse_yrs; din["SpouseGrowth"] = 4.5m;
 			din["AccountTypeText"] = "Traditional IRA"; din["ProductTypeText"] = "Fixed Annuity"; din["AccountValue"] = 100000m;
 
 			dout = new Packet();
-			dout["Version"] = "2"; dout["ClientYrs"] = client_yrs; dout["ClientAgeCalc"] = 70; dout["ClientAgeWith"] = 70 + client_yrs;
+			dout["Version"] = "2"; dout["ClientYrs"] = client_yrs; dout["ClientAgeCalc"] = 70; dout["ClientAgeWith"] = 70;
 			dout["ClientBegBalance"] = 105000m; dout["ClientEndBalance"] = 120000m; dout["ClientTotalDist"] = 60000m;
-			dout["UseSpouse"] = true; dout["SpouseYrs"] = spouse_yrs; dout["SpouseAgeCalc"] = 65 + client_yrs; dout["SpouseAgeWith"] = 65 + client_yrs + spouse_yrs;
-			dout["SpouseAgeStart"] = 73; dout["SpouseBegBalance"] = 120000m; dout["SpouseEndBalance"] = 90000m; dout["SpouseTotalDist"] = 80000m;
+			dout["UseSpouse"] = true; dout["SpouseYrs"] = spouse_yrs; dout["SpouseAgeCalc"] = 65; dout["SpouseAgeWith"] = 70;
+			dout["SpouseAgeStart"] = 65 + client_yrs; dout["SpouseBegBalance"] = 120000m; dout["SpouseEndBalance"] = 90000m; dout["SpouseTotalDist"] = 80000m;
 			dout["SpouseLumpTax"] = 30000m; dout["SpouseLumpNet"] = 90000m;
 			dout["Pit2Kids"] = 1m; dout["Pit2Federal"] = 2m; dout["Pit2Total"] = 3m; dout["Pit3Kids"] = 4m; dout["Pit3Federal"] = 5m; dout["Pit3Total"] = 6m;
 			dout["Pit4Kids"] = 7m; dout["Pit4Federal"] = 8m; dout["Pit4Total"] = 9m;
@@ -104,6 +104,8 @@ namespace Tests
 			Assert.Contains("does not give tax or legal advice", c.TextOf(2));
 			Assert.Contains("Kid1 F Client", c.TextOf(3));
 			Assert.Contains("2027", c.TextOf(3));			// the client's ledger, second year
+			// the client's phase runs from the ledger's first age to the age at death, not to ClientAgeWith
+			Assert.Contains("from age 70 until his death at age 73", c.TextOf(3).Replace("\n", " "));
 			Assert.Contains("Page 1 of 2", c.TextOf(3));	// cover and disclosure are not numbered
 			Assert.DoesNotContain("Sue", c.TextOf(3));		// no spouse: the layout's spouse part is left out
 			Assert.Contains("Over 6 years", c.TextOf(4));
