@@ -296,9 +296,10 @@ namespace Tests
 
 		/// <summary>
 		/// Plays a show in FormShow as a user does, pressing Enter on each page once it has come
-		/// in (its transition and frames drawn), and returns how the show closed.
+		/// in (its transition and frames drawn), and returns how the show closed. `end`, if given,
+		/// is done on the last page instead of Enter.
 		/// </summary>
-		static DialogResult Play(FormShow form, List<string> messages)
+		static DialogResult Play(FormShow form, List<string> messages, Action end = null)
 		{
 			int pages = 0;
 			Timer anim = (Timer)typeof(FormShow).GetField("TimerAnim", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
@@ -315,6 +316,7 @@ namespace Tests
 					}
 				}
 				if (!form.Visible || ++pages > 200) return;
+				if (end != null && form.GetStackCount() == form.TheShow.List.Count) { end(); return; }
 				MethodInfo key = typeof(FormShow).GetMethod("FormShow_KeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
 				key.Invoke(form, new object[] { form, new KeyEventArgs(Keys.Enter) });
 			};
@@ -350,6 +352,33 @@ namespace Tests
 			Assert.Equal(4, form.DataBank.GetInt32("Driving"));
 			// 88, with the defaults (+5) and tea (+2).
 			Assert.Equal(95, form.DataBank.GetInt32("LifeExpCalcAge"));
+		}
+
+		[Fact]
+		public void ShowEndedFromItsMenuStillPaintsAsItCloses()
+		{
+			Bin.Enter();
+			var form = new FormShow();
+			form.TheShow.FileIn(Path.Combine("Help", "Tutor_Stretch.NETPresent"));
+			var messages = new List<string>();
+			Exception error = null;
+
+			// Next on the menu of the last page ends the show; the panel is then painted again, as
+			// the menu's DoEvents has it, while the show closes.
+			DialogResult r = Play(form, messages, delegate
+			{
+				DialogDriver.Call(form, "MenuNext", null, EventArgs.Empty);
+				using (var b = new System.Drawing.Bitmap(8, 8))
+				using (var g = System.Drawing.Graphics.FromImage(b))
+				{
+					try { DialogDriver.Call(form, "PanelShow_Paint", null, new PaintEventArgs(g, System.Drawing.Rectangle.Empty)); }
+					catch (Exception v) { error = v; }
+				}
+			});
+
+			Assert.Null(error);
+			Assert.Empty(messages);
+			Assert.Equal(DialogResult.OK, r);
 		}
 
 		[Fact]

@@ -229,8 +229,9 @@ namespace Library
 				else
 				{
 					// The three button bitmaps must load before the dialog opens, because ContMap
-					// and ContDraw use them. Black in them becomes transparent. They are disposed
-					// only after the dialog closes.
+					// and ContDraw use them. Black in them becomes transparent. They and the slide
+					// image are disposed only after the dialog closes: Mono raises Closing as soon
+					// as DialogResult is set, and the panel may still paint after that.
 					string FName = RPath + "LibPresent.NETRes";
 					if( File.Exists( FName ) )
 					{
@@ -252,6 +253,7 @@ namespace Library
 					BBack.Dispose();
 					BNext.Dispose();
 					BStop.Dispose();
+					DumpImage();
 				}
 
 			return Result;
@@ -516,7 +518,6 @@ namespace Library
 			External( TheShow.ExtExit );
 			Init.FormSave( this );
 			Init.FileSave( IName );
-			DumpImage();
 		}
 
 		/// <summary>FormShow_Activated.</summary>
