@@ -929,6 +929,9 @@ namespace Library
 			} catch {
 			}
 			if (use == null) use = new PaperSize("Custom", pw, ph);
+			// Mono on Unix lays a landscape page out wide already and still asks CUPS to turn it,
+			// which CUPS does from the second page on: there the paper itself is given wide.
+			if (wide && Environment.OSVersion.Platform == PlatformID.Unix) { use = new PaperSize(use.PaperName, ph, pw); wide = false; }
 			a_settings.PaperSize = use;
 			a_settings.Landscape = wide;
 			a_settings.Margins = new Margins(0, 0, 0, 0);
