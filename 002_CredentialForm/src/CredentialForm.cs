@@ -350,16 +350,18 @@ namespace CredentialForm
 			}
 			// Record values fill the boxes before the dialog is shown, and text longer than
 			// MaxLength is kept as given.
-			this.TextAgentNameFirst.Text = record["NameFirst"];
-			this.TextAgentNameMiddle.Text = record["NameMiddle"];
-			this.TextAgentNameLast.Text = record["NameLast"];
-			this.TextAgentPhone.Text = record["Phone"];
-			this.TextAgentEMail.Text = record["EMail"];
+			if (record != null) {
+				this.TextAgentNameFirst.Text = record["NameFirst"];
+				this.TextAgentNameMiddle.Text = record["NameMiddle"];
+				this.TextAgentNameLast.Text = record["NameLast"];
+				this.TextAgentPhone.Text = record["Phone"];
+				this.TextAgentEMail.Text = record["EMail"];
+			}
 			// show the form
 			drc = this.ShowDialog(the_parent);
 			// The record is changed only on OK, with each field trimmed, so a cancelled dialog
 			// leaves it untouched.
-			if (drc == DialogResult.OK) {
+			if (drc == DialogResult.OK && record != null) {
 				//Update the record from the displayed form.
 				record["NameFirst"] = this.TextAgentNameFirst.Text.Trim();
 				record["NameMiddle"] = this.TextAgentNameMiddle.Text.Trim();
