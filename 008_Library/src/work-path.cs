@@ -67,7 +67,10 @@ namespace Library
                         int start = path.LastIndexOf("\\Desktop\\");
                         if (start > 0)
                         {
-                            int end = path.LastIndexOf("\\", start - 1);
+                            string profile = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                            int end = path.StartsWith(profile + "\\", StringComparison.OrdinalIgnoreCase)
+                                ? profile.LastIndexOf("\\")
+                                : path.LastIndexOf("\\", start - 1);
 
                             if (end > 0)
                             {
