@@ -223,10 +223,16 @@ namespace LaunchCritical
 			pChild.Show();
 			pChild.Activate();
 			pChild.Owner.Enabled = false;
-			Application.DoEvents();
-			DoUpdate(this,new ProxyParamMachine(),new ProxyParamUser(),UpdateURL,UpdateTimeout,UpdateGate,UpdateKey,Runtime,Build,the_guid);
-			pChild.Owner.Enabled = true;
-			pChild.Close();
+			try
+			{
+				Application.DoEvents();
+				DoUpdate(this,new ProxyParamMachine(),new ProxyParamUser(),UpdateURL,UpdateTimeout,UpdateGate,UpdateKey,Runtime,Build,the_guid);
+			}
+			finally
+			{
+				pChild.Owner.Enabled = true;
+				pChild.Close();
+			}
 			Application.DoEvents();
 		}
 	}
