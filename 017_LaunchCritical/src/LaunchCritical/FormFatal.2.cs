@@ -148,6 +148,10 @@ namespace LaunchCritical
 			int  n;
 
 			n = test_string.Length;
+			if ( pos + n > text.Length )
+			{
+				return false;
+			}
 			for ( i = 0 ; i < n ; i++ )
 			{
 				tmp_1 = test_string[i];
@@ -205,6 +209,7 @@ namespace LaunchCritical
 			{
 				if ( extra == (char)0 )
 				{
+					test = true;
 					if ( escape == (char)0 )
 					{
 						test = false;
@@ -214,12 +219,8 @@ namespace LaunchCritical
 						test = test ? true : EmbeddedTest(text, i, "<PARA>"        ) == true;
 						test = test ? true : EmbeddedTest(text, i, "<PARA "        ) == true;
 						test = test ? true : EmbeddedTest(text, i, "</PARA>"       ) == true;
-						if ( test == false )
-						{
-							break;
-						}
 					}
-					if ( text[i] == '&' || text[i] == '<' )
+					if ( test && (text[i] == '&' || text[i] == '<') )
 					{
 						extra = text[i];
 					}
