@@ -100,6 +100,10 @@ namespace Library
             if (!InFolder(rpath,target))
             { throw new Exception("Invalid target {"+file.Target+"}");
             }
+            string folder=Path.GetDirectoryName(target);
+            if (!String.IsNullOrEmpty(folder))
+            { Directory.CreateDirectory(folder);
+            }
             FileStream save=new FileStream(target,FileMode.Create,FileAccess.ReadWrite);
             save.Write(data,0,size);
             save.Close();
