@@ -53,15 +53,16 @@ public partial class ArchiveItem
 		crc.Start ();
 		FileStream fin = new FileStream (full_in, FileMode.Open, FileAccess.Read);
 		FileStream fout = new FileStream (full_out, FileMode.Create, FileAccess.Write);
-		int i, n;
+		long i;
+		int n;
 		byte[] b;
 		// Copies in chunks of at most 0x400000 bytes (4 MiB), e.g. a 10 MiB file is 4, 4 and 2
 		// MiB; an empty file skips the loop.
 		n = 0x400000;
-		i = (int) fin.Length;
+		i = fin.Length;
 		while (i > 0)
 			{
-			n = Math.Min (i, n);
+			n = (int) Math.Min (i, (long) n);
 			b = new byte [n];
 			fin.Read (b, 0, n);
 			fout.Write (b, 0, n);
@@ -91,13 +92,14 @@ public partial class ArchiveItem
 					}
 			FileStream fin = new FileStream (full_in, FileMode.Open, FileAccess.Read);
 			FileStream fout = new FileStream (full_out, FileMode.Create, FileAccess.Write);
-			int i, n;
+			long i;
+			int n;
 			byte[] b;
 			n = 0x400000;
-			i = (int) fin.Length;
+			i = fin.Length;
 			while (i > 0)
 				{
-				n = Math.Min (i, n);
+				n = (int) Math.Min (i, (long) n);
 				b = new byte [n];
 				fin.Read (b, 0, n);
 				fout.Write (b, 0, n);
