@@ -138,6 +138,23 @@ namespace Tests
 			Assert.Equal(0xBB3D, crc16.CRC);
 		}
 
+		// A value written by AutoType.Text reads back the same under a culture with other separators.
+		[Fact]
+		public void AutoTypeReadsBackWhatItWrites()
+		{
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(1.5m, AutoType.Data(AutoType.Text(1.5m)));
+				Assert.Equal(new DateTime(2020, 1, 2), AutoType.Data(AutoType.Text(new DateTime(2020, 1, 2))));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
 		/// <summary>
 		/// CompOut gives back what CompIn packed, across table resets; data that does not shrink
 		/// comes back unchanged, which callers take as "stored raw".

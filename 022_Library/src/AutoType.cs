@@ -316,7 +316,7 @@ namespace Library
 					catch { data = (double)0; }
 					break;
 				case "Decimal":
-					try { data = Convert.ToDecimal(text); }
+					try { data = Convert.ToDecimal(text, CultureInfo.InvariantCulture); }
 					catch { data = (decimal)0; }
 					break;
 				case "Boolean":
@@ -324,7 +324,7 @@ namespace Library
 					catch { data = false; }
 					break;
 				case "DateTime":
-					try { data = Convert.ToDateTime(text); }
+					try { data = Convert.ToDateTime(text, CultureInfo.InvariantCulture); }
 					catch { data = new DateTime(0L); }
 					break;
 			}
@@ -345,16 +345,30 @@ namespace Library
 				{
 					// Routing through decimal keeps the output in plain notation. Appending ".0"
 					// makes Test classify 5f as Decimal on the way back rather than Int64.
-					text = Convert.ToDecimal(data).ToString("G", CultureInfo.InvariantCulture);
-					if (text.IndexOf('.') == -1)
-						text += ".0";
-				}
-				else
-					if (data is double)
+					try
 					{
 						text = Convert.ToDecimal(data).ToString("G", CultureInfo.InvariantCulture);
 						if (text.IndexOf('.') == -1)
 							text += ".0";
+					}
+					catch (OverflowException)
+					{
+						text = ((float)data).ToString("R", CultureInfo.InvariantCulture);
+					}
+				}
+				else
+					if (data is double)
+					{
+						try
+						{
+							text = Convert.ToDecimal(data).ToString("G", CultureInfo.InvariantCulture);
+							if (text.IndexOf('.') == -1)
+								text += ".0";
+						}
+						catch (OverflowException)
+						{
+							text = ((double)data).ToString("R", CultureInfo.InvariantCulture);
+						}
 					}
 					else
 						if (data is decimal)
