@@ -344,6 +344,26 @@ namespace Tests
 			}
 		}
 
+		// A date typed in the control's own format is read in that format, whatever the culture.
+		[Fact]
+		public void DateIsReadInItsOwnFormat()
+		{
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+			try
+			{
+				var date = new CtrlDate();
+				date.CustomFormat = "MM/dd/yyyy";
+				Field<TextBox>(date, "TextDate").Text = "12/25/1950";
+				Assert.Equal(new DateTime(1950, 12, 25), date.Value);
+				date.Dispose();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
 		[Fact]
 		public void MeterShowsWhileProgressIsReported()
 		{

@@ -603,9 +603,17 @@ namespace Library
 
                     try
                     {
-                        // Parses with current culture rules, not my_format; unreadable text keeps
-                        // the previous value. Example: typing "abc" reverts to the last date.
-                        x = DateTime.Parse(txt);
+                        // Parses with my_format first, then with current culture rules; unreadable
+                        // text keeps the previous value. Example: typing "abc" reverts to the last date.
+                        DateTime y;
+                        if (DateTime.TryParseExact(txt, this.my_format, CultureInfo.CurrentCulture, DateTimeStyles.AllowWhiteSpaces, out y))
+                        {
+                            x = y;
+                        }
+                        else
+                        {
+                            x = DateTime.Parse(txt);
+                        }
                     }
                     catch
                     {
