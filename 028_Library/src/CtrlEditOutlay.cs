@@ -900,7 +900,9 @@ private void List_Leave (object sender, EventArgs e)
             // The selected item may be the extra item for the revert value when that value matches
             // no key.
             MyKey k = (MyKey) B.SelectedItem;
-            d = k.Data;
+            if (k != null) {
+                d = k.Data;
+                }
             Display (c.X, c.Y);
             }
         }
