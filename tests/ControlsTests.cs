@@ -265,6 +265,20 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LedgerRowInsertKeepsTheSelectionOnItsRow()
+		{
+			var l = Ledger(10);
+			// No row selected: a new body row selects none.
+			l.YInsert(5);
+			Assert.Equal(-1, l.SelectedY);
+			// A row inserted above the selected one pushes it down.
+			l.SelectedY = 3;
+			l.YInsert(3);
+			Assert.Equal(4, l.SelectedY);
+			l.Dispose();
+		}
+
+		[Fact]
 		public void LedgerAliasesAreTheEnumValues()
 		{
 			// One value per meaning: a row is Y, a cell both axes, vertical lines the X lines.

@@ -703,7 +703,8 @@ namespace Library
     // Repaint most cells
     public void Repaint()
     {
-      Repaint(1, 1, gsize.Width, gsize.Height);
+      if (gsize.Width > 0 && gsize.Height > 0)
+        Repaint(1, 1, gsize.Width, gsize.Height);
     }
 
     // Repaint some cells
@@ -792,7 +793,7 @@ namespace Library
       bool fire = false;
       // sel_x is zero-based (column index minus 1), so a selection at or right of the inserted
       // column moves one place to the right.
-      if (sel_x >= x)
+      if (sel_x >= x - 1)
       {
         sel_x++;
         fire = true;
@@ -834,12 +835,12 @@ namespace Library
       // Refresh
       bool fire = false;
       // sel_x is zero-based here, while x is one-based.
-      if (sel_x == x)
+      if (sel_x == x - 1)
       {
         sel_x = -1;
         fire = true;
       }
-      else if (sel_x > x)
+      else if (sel_x > x - 1)
       {
         sel_x--;
         fire = true;
@@ -885,7 +886,7 @@ namespace Library
       if (y > hsize)
       {
         a = y - hsize - 1;
-        if (a >= sel_y)
+        if (sel_y >= a)
         {
           sel_y++;
           fire = true;
@@ -2162,7 +2163,7 @@ namespace Library
         g_view.DrawImage(r_body, new Rectangle(0, 0, r_body.Width, r_body.Height), 0, 0, r_body.Width, r_body.Height, GraphicsUnit.Pixel, i_matrx);
         r_body.Dispose();
       }
-      else if (ypel.head > h_view)
+      else if (ypel.head + 1 >= h_view)
       {
         // Heading to bottom
         Bitmap r_head = new Bitmap(w_view, h_view);
