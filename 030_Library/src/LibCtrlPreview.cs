@@ -932,7 +932,7 @@ namespace Library {
 						item.BPos.X = p_edge + (max - item.BSize.Width);
 						break;
 					}
-					item.TPos.X = p_edge + item.BPos.X + (item.BSize.Width - item.TSize.Width) / 2;
+					item.TPos.X = item.BPos.X + (item.BSize.Width - item.TSize.Width) / 2;
 					item.TPos.Y = PSize.Height;
 					PSize.Height += item.TSize.Height;
 					item.BPos.Y = PSize.Height;
