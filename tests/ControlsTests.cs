@@ -279,6 +279,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ColorSwatchesIgnoreThePointerLeftOfThem()
+		{
+			var f = new FormTrackColor();
+			CtrlSelect s = Field<CtrlSelect>(f, "SelectColor");
+			MethodInfo move = typeof(Control).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic);
+			// A drag out past the left edge hits no swatch.
+			move.Invoke(s, new object[] { new MouseEventArgs(MouseButtons.Left, 0, -50, 10, 0) });
+			Assert.Equal(0, s.SelectIndex);
+			f.Dispose();
+		}
+
+		[Fact]
 		public void LedgerAliasesAreTheEnumValues()
 		{
 			// One value per meaning: a row is Y, a cell both axes, vertical lines the X lines.

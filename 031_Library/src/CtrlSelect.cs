@@ -289,13 +289,13 @@ public class CtrlSelect : Control {
 			if(layout == LAYOUT_VERT) {
 				size_h = ClientSize.Height;
 				size_t = size_h / count;
-				if(y < count * size_t) {
+				if((size_t > 0) && (y >= 0) && (y < count * size_t)) {
 					index = (y / size_t);
 				}
 			} else {
 				size_w = ClientSize.Width;
 				size_t = size_w / count;
-				if(x < count * size_t) {
+				if((size_t > 0) && (x >= 0) && (x < count * size_t)) {
 					index = (x / size_t);
 				}
 			}
