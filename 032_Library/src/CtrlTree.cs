@@ -967,7 +967,7 @@ private void ResolveTip()
                // nothing.
                v = 
                   "~Scale," +
-                  font_scale.ToString() +
+                  font_scale.ToString().Replace(",", "_,") +
                   "~~Font," +
                   n_tracked.FontName + "," +
                   n_tracked.FontSize.ToString() + ",false,false,false~" +

@@ -732,7 +732,7 @@ namespace RaldeVo
 				Form the_form		= ((Control)sender).FindForm();
 				// The popup takes inline "~...~" directives for scale and font before the hint
 				// text.
-				string display		= "~Scale," + this.Scale.ToString() + "~" + "~Font,Microsoft Sans Serif,12,false,false,false~" + Hint;
+				string display		= "~Scale," + this.Scale.ToString().Replace(",", "_,") + "~" + "~Font,Microsoft Sans Serif,12,false,false,false~" + Hint;
 				this.Popup.DisplayTimer(true, the_form, display, Cursor.Position.X + Offset, Cursor.Position.Y + Offset, this.On, this.Off);
 			}
 		}
