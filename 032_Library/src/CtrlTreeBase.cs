@@ -261,6 +261,7 @@ public abstract class CtrlTreeBase {
 	//  adopts node, resets parent, indent, tab, and scale
 	//  used by NodeAdd and NodeInsertAt after range check
 	// !!! there is no check for a null argument
+	if (Object.ReferenceEquals (n.the_parent, this) && the_nodes.IndexOf (n) < index) { index--; }
 	if (n.the_parent != null) { n.the_parent.NodeRemove (n); }
 	the_nodes.Insert (index, n);
 	n.the_parent = this;
