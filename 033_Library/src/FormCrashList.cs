@@ -161,7 +161,7 @@ namespace Library
 		{
 			if(MouseLock==0)
 				{
-					if(y==0)
+					if(y<=GridList.HeadingSize)
 						{ 
 						Target(-1);
 						}
@@ -179,7 +179,7 @@ namespace Library
 		{
 			if(MouseLock==0)
 				{
-					if(y==0)
+					if(y<=GridList.HeadingSize)
 						{ 
 						Target(-1);
 						}
