@@ -181,6 +181,14 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ServerQueryKeepsAHashInsideAQuotedValue()
+		{
+			// Only the date marks become quotes; the value's own '#' stays.
+			QueryItem q = new QueryItem(Client(), "Name = 'Apt #5' AND Born > #2020-01-01#", "Name");
+			Assert.Equal("SELECT * FROM Client WHERE Name = 'Apt #5' AND Born > '2020-01-01' ORDER BY Name", q.server);
+		}
+
+		[Fact]
 		public void ConflictAndItsResolution()
 		{
 			TableBasic t = Client();

@@ -62,14 +62,25 @@ namespace Library
 			return Convert(local);
 		}
 		/// <summary>
-		/// Every '#' in the statement becomes a single quote, including any '#' inside field names
-		/// or values.
+		/// Every '#' outside single-quoted literals becomes a single quote, including any '#' inside
+		/// field names; a '#' inside a quoted value is kept.
 		/// </summary>
 		public static string Convert(string local)
 		{
-			string server = local;
-			server = server.Replace( "#", "'" );
-			return server;
+			char[] server = local.ToCharArray();
+			bool inLiteral = false;
+			for ( int i = 0; i < server.Length; i++ )
+			{
+				if ( server[i] == '\'' )
+				{
+					inLiteral = !inLiteral;
+				}
+				else if ( server[i] == '#' && !inLiteral )
+				{
+					server[i] = '\'';
+				}
+			}
+			return new string( server );
 		}
 	}
 }
