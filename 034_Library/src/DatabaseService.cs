@@ -1251,6 +1251,11 @@ namespace Library
 						"	<Command Data=\"" + my_command + "\" />\r\n" +
 						"	<Parameter>\r\n" +
 						"		<Database Name=\"" + name_database + "\" />\r\n" +
+						"		<Log>\r\n" +
+						"			<Security Data=\"" + context.the_security.ToString () + "\" />\r\n" +
+						"			<Signature Data=\"" + MyXMLEscape.Out (context.the_signature) + "\" />\r\n" +
+						"			<Reason Data=\"" + MyXMLEscape.Out (context.the_reason) + "\" />\r\n" +
+						"		</Log>\r\n" +
 						"		<Record>\r\n" + 
 						batch +
 						"		</Record>\r\n" +
