@@ -50,7 +50,7 @@ namespace Library
 			String s = String.Empty;
 			String t = String.Empty;
 			if (my_name.Length > 0)
-				t += " Name=\"" + my_name + "\"";
+				t += " Name=\"" + MyXMLEscape.Out(my_name) + "\"";
 			if (my_guid.Length > 0)
 				t += " Guid=\"" + my_guid + "\"";
 			if (my_crc != 0)
