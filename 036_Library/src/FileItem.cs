@@ -56,6 +56,7 @@ namespace Library
 				f.Close();
 				UTF8Encoding utf8 = new UTF8Encoding();
 				string xml = utf8.GetString(buff, 0, file_len);
+				if( xml.Length > 0 && xml[0] == '\uFEFF' ) xml = xml.Substring(1);
 
 				// Xml
 				XmlDocument doc = new XmlDocument();

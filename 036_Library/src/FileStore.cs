@@ -87,6 +87,8 @@ public class FileStore {
 			istream.Close();
 			UTF8Encoding uencoding = new UTF8Encoding();
 			string f_text = uencoding.GetString( buffer, 0, count );
+			if (f_text.Length > 0 && f_text[0] == '\uFEFF')
+				f_text = f_text.Substring( 1 );
 
 			//  Create XML document.
 			XmlDocument xml = new XmlDocument();
