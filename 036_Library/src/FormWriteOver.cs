@@ -204,12 +204,13 @@ namespace Library
        ///<summary>Form: Closing Event</summary>
        private void FormWriteOver_Closing(object sender,CancelEventArgs e)
         { //Save Restore/Cancel?
-          // Nothing is saved on a cancelled close, so the previous mode is kept.
+          // Nothing is saved on a cancelled close, and Cancel keeps the previous mode.
           if(!e.Cancel)
            { //Save Flag
              // Stored as the enum's number, so renumbering StoreWriteOver would map saved settings
              // to a different mode.
-             Init.TokenSet("WriteOver",(int)Mode);
+             if(DialogResult!=DialogResult.Cancel)
+               Init.TokenSet("WriteOver",(int)Mode);
 
              //Save Ini File
              Init.FormSave(this);
