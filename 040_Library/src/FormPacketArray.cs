@@ -231,10 +231,10 @@ namespace Library {
                         if (Item is short || Item is int || Item is long) {
                             LedgerGrid[GridX,GridY] = TextForm.SetInteger(Convert.ToInt64(Item));
                         }
-                        else if (Item is float || Item is double || Item is decimal) {
-                            // Reals are shown with two decimals. Convert.ToDecimal throws
-                            // OverflowException for NaN, infinity, or values beyond the range of
-                            // decimal.
+                        else if (Item is decimal || ((Item is float || Item is double) && Math.Abs(Convert.ToDouble(Item)) < (double)decimal.MaxValue)) {
+                            // Reals are shown with two decimals. NaN, infinity, and values beyond
+                            // the range of decimal fall through to ToString, since
+                            // Convert.ToDecimal throws OverflowException for them.
                             LedgerGrid[GridX,GridY] = TextForm.SetReal(Convert.ToDecimal(Item),2);
                         }
                         else {
