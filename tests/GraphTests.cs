@@ -120,5 +120,23 @@ namespace Tests
 				File.Delete(file);
 			}
 		}
+
+		[Fact]
+		public void SeriesOfDifferentYearsAreDrawnTogether()
+		{
+			Graph g = new Graph();
+			g.DataAdd("Client", 2025, 2030, Color.Green, 1);
+			g.DataAdd("Heir", 2028, 2035, Color.Gold, 1);
+			for (int y = 2025; y <= 2035; y++)
+			{
+				if (y <= 2030) g.SetValue("Client", y, 1000.0 * (y - 2020));
+				if (y >= 2028) g.SetValue("Heir", y, 500.0 * (y - 2020));
+			}
+			g.AutoColumn();
+			g.RowAdd(0, "$0");
+			g.RowAdd(10000, "$10,000");
+			using (Bitmap b = g.Draw(400, 300))
+				Assert.Equal(new Size(400, 300), b.Size);
+		}
 	}
 }

@@ -1926,7 +1926,7 @@ namespace Library {
 								// column index must fall within lg.x_min..lg.x_max.
 								LayoutPoint v_column = v_input.GetPoint(d_column.index - lg.x_min);
 
-								bool draw_on = d_input.Draw(d_column.index);
+								bool draw_on = d_column.index >= d_input.index_min && d_column.index <= d_input.index_max && d_input.Draw(d_column.index);
 
 								// collate and pull actual Y measurements
 
@@ -1984,7 +1984,7 @@ namespace Library {
 												v_column = v_input.GetPoint(give_x - lg.x_min);
 												// The mask test uses the index before give_x, so a
 												// piece is hidden by the value it starts from.
-												draw_on = d_input.Draw(give_x - 1);
+												draw_on = give_x - 1 >= d_input.index_min && give_x - 1 <= d_input.index_max && d_input.Draw(give_x - 1);
 
 												value_minimum = len_y * (float)v_column.n_min;
 												value_maximum = len_y * (float)v_column.n_max;
