@@ -766,8 +766,7 @@ namespace Library
             this.Free();
             List.Clear();
 
-            // Fields are reset before copying; ImageType is not copied from the source form, so it
-            // keeps the default "BMP".
+            // Fields are reset before copying.
             FileName = String.Empty;
             Path = String.Empty;
             Name = String.Empty;
@@ -819,6 +818,7 @@ namespace Library
             FontSizeMax = f.FontSizeMax;
             ColorOfData = f.ColorOfData;
             ColorOfSig = f.ColorOfSig;
+            ImageType = String.Copy(f.ImageType);
             PrintPack = String.Copy(f.PrintPack);
             Contract = String.Copy(f.Contract);
             NoPrint = f.NoPrint;
