@@ -2023,7 +2023,7 @@ namespace Library
             // it.
             if (hit_target != t)
             {
-                if (hit_target != -1)
+                if (hit_target != -1 && hit_target < ChildForms.Count)
                 {
                     FormEntry off = (FormEntry) ChildForms[hit_target];
                     AttachDraw(off,GridAttach.HeadingSize + 1 + hit_target,false);
