@@ -96,11 +96,11 @@ namespace Library
                 s = (FontStyle)b;
                 if (b == (int)FontStyle.Bold)
                     my_bold = true;
-                int u = (int)s & (int)FontStyle.Underline;
+                int u = (int)value & (int)FontStyle.Underline;
                 s = (FontStyle)u;
                 if (u == (int)FontStyle.Underline)
                     my_under = true;
-                int i = (int)s & (int)FontStyle.Italic;
+                int i = (int)value & (int)FontStyle.Italic;
                 s = (FontStyle)i;
                 if (i == (int)FontStyle.Italic)
                     my_italic = true;
