@@ -140,6 +140,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CardTypeKeepsItsCodeWhenTheListChanges()
+		{
+			IFormsForm f = MakeForm();
+			IFormsDataCCType t = (IFormsDataCCType)f.GetData("CardType");
+			t.PropSet("TYPECODE", "AMEX");
+			t.List = "AMEX\r\nVISA";
+			Assert.Equal("AMEX", t.TypeCode);
+			t.List = "VISA";
+			Assert.False(t.Valid);
+		}
+
+		[Fact]
 		public void SocialSecurityNumberNeedsNineDigits()
 		{
 			IFormsForm f = MakeForm();

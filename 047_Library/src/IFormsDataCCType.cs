@@ -96,6 +96,7 @@ namespace Library
             }
             set
             {
+                string o = TypeCode;
                 my_list.Clear();
                 string[] a = CreditCardNumber.GetTypeCodes();
                 string s = string.Empty;
@@ -153,6 +154,7 @@ namespace Library
                 }
                 // The font size depends on the widest item name, so it must be refitted whenever
                 // the list changes.
+                TypeCode = o;
                 Design();
             }
         }

@@ -119,6 +119,7 @@ namespace Library
             {
                 // Each line ending in '\r' becomes one entry. '\n' and other control characters
                 // are dropped, and entries are trimmed. For example, "A\r\nB" gives ["A", "B"].
+                string s = SelText;
                 my_list.Clear();
 
                 string o = string.Empty;
@@ -158,8 +159,12 @@ namespace Library
                     }
                 }
 
-                // Changing the entries refits the font size to the longest entry. The current
-                // index is left as it is and is not checked against the new count.
+                // Changing the entries refits the font size to the longest entry. The chosen
+                // entry is looked up again in the new list.
+                if (my_index != -1)
+                {
+                    SelText = s;
+                }
                 Design();
             }
         }
