@@ -182,6 +182,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DateMovedByANewBoundMarksTheFormChanged()
+		{
+			IFormsForm f = MakeForm();
+			IFormsDataDate d = (IFormsDataDate)f.GetData("Birth");
+			d.PropSet("VALUE", new DateTime(1960, 2, 29));
+			f.Dirty = false;
+			Assert.True(d.PropSet("MIN", new DateTime(1970, 1, 1)));
+			Assert.Equal(new DateTime(1970, 1, 1), d.Value);
+			Assert.True(f.Dirty);
+		}
+
+		[Fact]
 		public void CardExpiryIsAMonthInTheTwoDigitYearWindow()
 		{
 			IFormsForm f = MakeForm();

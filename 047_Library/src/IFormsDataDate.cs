@@ -522,15 +522,27 @@ namespace Library
             b = true;
             bo = MinTest;
             dto = Min;
+            dt = Value;
             Min = (DateTime)data;
             // Reassigning the current value reapplies the new limit. If the change script rejects
             // that, the old limit is restored. When the old test was 0 or 2, setting MinTest again
             // also resets Min to today.
             if(Valid)
             {
-              // The current value goes through the VALUE branch so the clamp can run the change
-              // script.
-              b = PropSet("Value",Value);
+              // The current value is compared with its value under the old limit so the clamp can
+              // run the change script.
+              if(Value != dt)
+              {
+                o = Parent.Parent.DoScript(OnChange,"Change for data "+Name);
+                if((o is Boolean) && (Boolean)o)
+                  b = false;
+                else
+                {
+                  if(Valid)
+                    Value = Value;
+                  Parent.Parent.Dirty = true;
+                }
+              }
               if(!b)
               {
                 MinTest = bo;
@@ -551,10 +563,22 @@ namespace Library
             b = true;
             i = MaxTest;
             dti = Max;
+            dt = Value;
             Max = (DateTime)data;
             if(Valid)
             {
-              b = PropSet("Value",Value);
+              if(Value != dt)
+              {
+                cho = Parent.Parent.DoScript(OnChange,"Change for data "+Name);
+                if((cho is Boolean) && (Boolean)cho)
+                  b = false;
+                else
+                {
+                  if(Valid)
+                    Value = Value;
+                  Parent.Parent.Dirty = true;
+                }
+              }
               if(!b)
               {
                 MaxTest = i;

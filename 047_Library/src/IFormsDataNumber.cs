@@ -487,18 +487,38 @@ namespace Library
                   rc = true; 
                   decimal oldmin = Min; 
                   decimal oldmax = Max; 
+                  decimal oldvalue = Value; 
                   Min = Convert.ToDecimal(data); 
 
-                  // When the range changes, the value is re-run through PropSet so OnChange can
+                  // When the range changes and the clamp moves the value, OnChange runs and can
                   // veto it. On a veto, both bounds are restored. Max is restored only if Min had
                   // dragged it along.
                   if(Min != oldmin) 
                   { 
                      if(Valid) 
                      { 
-                        // Value has already been clamped to the new range here, so PropSet
-                        // compares against the clamped number.
-                        rc = PropSet("Value", Value); 
+                        // The getter already clamps to the new range, so the value is compared
+                        // with its value under the old range.
+                        if(Value != oldvalue) 
+                        { 
+                           object o1 = Parent.Parent.DoScript(OnChange, 
+                              "Change for data " + Name); 
+
+                           if(o1 is bool && (bool)o1) 
+                           {
+                              rc = false; 
+                           }
+                           else 
+                           { 
+                              if(Valid) 
+                              {
+                                 Value = Value; 
+                              }
+
+                              ResolveText(); 
+                              Parent.Parent.Dirty = true; 
+                           }
+                        }
 
                         if(!rc) 
                         { 
@@ -531,13 +551,33 @@ namespace Library
                   rc = true; 
                   decimal oldmin = Min; 
                   decimal oldmax = Max; 
+                  decimal oldvalue = Value; 
                   Max = Convert.ToDecimal(data); 
 
                   if(Max != oldmax) 
                   { 
                      if(Valid) 
                      { 
-                        rc = PropSet("Value", Value); 
+                        if(Value != oldvalue) 
+                        { 
+                           object o1 = Parent.Parent.DoScript(OnChange, 
+                              "Change for data " + Name); 
+
+                           if(o1 is bool && (bool)o1) 
+                           {
+                              rc = false; 
+                           }
+                           else 
+                           { 
+                              if(Valid) 
+                              {
+                                 Value = Value; 
+                              }
+
+                              ResolveText(); 
+                              Parent.Parent.Dirty = true; 
+                           }
+                        }
 
                         if(!rc) 
                         { 
