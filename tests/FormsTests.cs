@@ -206,6 +206,23 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AmountKeepsItsCentsWhereTheCommaIsTheDecimalMark()
+		{
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				IFormsDataNumber m = (IFormsDataNumber)MakeForm().GetData("Amount");
+				m.PropSet("VALUE", 1234.5m);
+				Assert.Equal("$1,234.50", m.ToString());
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void FieldPropertiesFromScripts()
 		{
 			IFormsForm f = MakeForm();

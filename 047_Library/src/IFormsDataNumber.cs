@@ -950,12 +950,11 @@ namespace Library
             if(someval) 
             { 
                // The digit scan does not guarantee the text parses. Text such as "1-2" throws
-               // here, outside the try, so the exception goes to the caller instead of the message
-               // box.
-               decimal n = Convert.ToDecimal(itext); 
-
+               // here and is reported through the message box.
                try 
                { 
+                  decimal n = Convert.ToDecimal(itext, CultureInfo.InvariantCulture); 
+
                   // Out-of-range entry is reported in the same style as the display and keeps the
                   // editor open through abort. It is not clamped, unlike the Value setter.
                   if(n < Min || n > Max) 
@@ -1006,7 +1005,7 @@ namespace Library
                { 
                   // When there are no digits, as with an empty or "-" entry, the field becomes
                   // invalid instead of zero.
-                  Value = Convert.ToDecimal(itext); 
+                  Value = Convert.ToDecimal(itext, CultureInfo.InvariantCulture); 
                }
                else 
                { 
@@ -1082,9 +1081,9 @@ namespace Library
          // setter calls it, so the display stays in step.
          if(my_valid) 
          { 
-            // Formats the clamped Value with the current culture. Process keeps only '-', '.' and
-            // digits, so a culture that uses ',' for decimals loses the fraction.
-            string v = Value.ToString(); 
+            // Formats the clamped Value with the invariant culture, because Process keeps only
+            // '-', '.' and digits.
+            string v = Value.ToString(CultureInfo.InvariantCulture); 
             // A caret of -1 places the edit caret at the end of the text.
             int caret = -1; 
 
@@ -1214,7 +1213,7 @@ namespace Library
             {
                // A leading '-' or '.' with digits after it still parses. If parsing fails, v stays
                // 0, so the drawn text shows zero rather than nothing.
-               v = Convert.ToDecimal(e_out); 
+               v = Convert.ToDecimal(e_out, CultureInfo.InvariantCulture); 
             } 
             catch
             {
