@@ -337,8 +337,8 @@ namespace Library {
 				throw new Exception("Library.Imaging.AutoCrop - Image empty.");
 			}
 
-			// The result keeps the source pixel format, not the 32bpp format used during the scan.
-			Bitmap result = new Bitmap(bounds.Width, bounds.Height, b.PixelFormat);
+			// The result keeps the source pixel format, except that an indexed source gives a 32bpp ARGB result.
+			Bitmap result = new Bitmap(bounds.Width, bounds.Height, (b.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format32bppArgb : b.PixelFormat);
 			Graphics g = Graphics.FromImage(result);
 			g.DrawImage(b, new Rectangle(0, 0, bounds.Width, bounds.Height), bounds.X, bounds.Y, bounds.Width, bounds.Height, GraphicsUnit.Pixel);
 			g.Dispose();
