@@ -4,6 +4,7 @@ using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
+using System.Globalization;
 
 namespace Library
 {
@@ -300,12 +301,12 @@ namespace Library
       try
       {
         string[] wPoint = wValue.Split(new char[] {','});
-        // In a culture that uses the comma as decimal separator, the written text holds more than
-        // two comma parts, so the value reads back as empty.
+        // Coordinates are written and read with the invariant culture, so the comma only
+        // separates the two parts.
         if (wPoint.Length == 2)
         {
-          pValue.X = Convert.ToSingle(wPoint[0]);
-          pValue.Y = Convert.ToSingle(wPoint[1]);
+          pValue.X = Convert.ToSingle(wPoint[0], CultureInfo.InvariantCulture);
+          pValue.Y = Convert.ToSingle(wPoint[1], CultureInfo.InvariantCulture);
         }
       } 
       catch {}
@@ -360,8 +361,8 @@ namespace Library
         string[] wSize = wValue.Split(new char[] {','});
         if (wSize.Length == 2)
         {
-          sValue.Width = Convert.ToSingle(wSize[0]);
-          sValue.Height = Convert.ToSingle(wSize[1]);
+          sValue.Width = Convert.ToSingle(wSize[0], CultureInfo.InvariantCulture);
+          sValue.Height = Convert.ToSingle(wSize[1], CultureInfo.InvariantCulture);
         }
       } 
       catch {}
@@ -569,7 +570,7 @@ namespace Library
     /// <param name="tkey">Key reference</param>
     public void TokenSet(string tkey, PointF tdata)
     {
-      TokenSet(tkey, tdata.X.ToString() + "," + tdata.Y.ToString());
+      TokenSet(tkey, tdata.X.ToString(CultureInfo.InvariantCulture) + "," + tdata.Y.ToString(CultureInfo.InvariantCulture));
     }
     /// <summary>
     /// Set the value associated with specified key from a size variable.
@@ -585,7 +586,7 @@ namespace Library
     /// <param name="tkey">Key reference</param>
     public void TokenSet(string tkey, SizeF tdata)
     {
-      TokenSet(tkey, tdata.Width.ToString() + "," + tdata.Height.ToString());
+      TokenSet(tkey, tdata.Width.ToString(CultureInfo.InvariantCulture) + "," + tdata.Height.ToString(CultureInfo.InvariantCulture));
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing;
 using System.IO;
+using System.Globalization;
 using System.Text;
 
 namespace Library {
@@ -164,8 +165,8 @@ namespace Library {
 			try {
 				string[] array=s.Split(new char[]{',',});
 				if(array.Length==2) {
-					result.X=Convert.ToSingle(array[0]);
-					result.Y=Convert.ToSingle(array[1]);
+					result.X=Convert.ToSingle(array[0],CultureInfo.InvariantCulture);
+					result.Y=Convert.ToSingle(array[1],CultureInfo.InvariantCulture);
 				}
 			}
 			catch {
@@ -194,8 +195,8 @@ namespace Library {
 			try {
 				string[] array=s.Split(new char[]{',',});
 				if(array.Length==2) {
-					result.Width=Convert.ToSingle(array[0]);
-					result.Height=Convert.ToSingle(array[1]);
+					result.Width=Convert.ToSingle(array[0],CultureInfo.InvariantCulture);
+					result.Height=Convert.ToSingle(array[1],CultureInfo.InvariantCulture);
 				}
 			}
 			catch {
@@ -320,13 +321,13 @@ namespace Library {
 			TokenSet(tkey,tdata.X.ToString()+","+tdata.Y.ToString());
 		}
 		public void TokenSet(string tkey,PointF tdata) {
-			TokenSet(tkey,tdata.X.ToString()+","+tdata.Y.ToString());
+			TokenSet(tkey,tdata.X.ToString(CultureInfo.InvariantCulture)+","+tdata.Y.ToString(CultureInfo.InvariantCulture));
 		}
 		public void TokenSet(string tkey,Size tdata) {
 			TokenSet(tkey,tdata.Width.ToString()+","+tdata.Height.ToString());
 		}
 		public void TokenSet(string tkey,SizeF tdata) {
-			TokenSet(tkey,tdata.Width.ToString()+","+tdata.Height.ToString());
+			TokenSet(tkey,tdata.Width.ToString(CultureInfo.InvariantCulture)+","+tdata.Height.ToString(CultureInfo.InvariantCulture));
 		}
 		////////////////////////////////////////////////////////////////////////
 		// Interface - File
