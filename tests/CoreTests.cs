@@ -175,6 +175,17 @@ namespace Tests
 			Assert.Throws<Exception>(() => CompLZW.CompOut(new byte[] { 255, 255, 0, 0, 1 }));
 		}
 
+		// A packet's markup, as ModStretch stores DataIn, keeps a double that prints in exponent form.
+		[Fact]
+		public void PacketMarkupKeepsASmallDouble()
+		{
+			Packet p = new Packet();
+			p["Rate"] = 0.00001d;
+			Packet q = new Packet();
+			q.MarkupIn("<Packet>" + p.MarkupOut(false) + "</Packet>", "Packet");
+			Assert.Equal(0.00001d, q.GetDouble("Rate"));
+		}
+
 		/// <summary>
 		/// Words as the scripts and Packet read them: a quoted literal with escapes, an indexed
 		/// variable, a date literal, numbers and marks.

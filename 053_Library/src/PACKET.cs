@@ -1559,7 +1559,7 @@ namespace Library
 					type = "Single";
 					text = data.ToString ();
 					
-					if	( text.IndexOf ('.') == -1 )
+					if	( IsWholeText (text) )
 					{
 						text += ".0"; // IMPORTANT: *FORCE* into Double
 					}
@@ -1570,7 +1570,7 @@ namespace Library
 					type = "Double";
 					text = data.ToString ();
 					
-					if	( text.IndexOf ('.') == -1 )
+					if	( IsWholeText (text) )
 					{
 						text += ".0"; // IMPORTANT: *FORCE* into Double
 					}
@@ -1604,6 +1604,28 @@ namespace Library
 				}
 			}
 			
+			private bool IsWholeText (string t)
+			{
+				int		l = t.Length;
+
+				if	( l == 0 )
+				{
+					return (false);
+				}
+
+				for (int i=0; i < l; i++)
+				{
+					char	c = t [i];
+
+					if	( (c < '0' || c > '9') && !(i == 0 && c == '-') )
+					{
+						return (false);
+					}
+				}
+
+				return (true);
+			}
+
 			private string TextEscape (string t)
 			{
 				string	answer = string.Empty;
