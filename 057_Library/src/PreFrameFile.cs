@@ -250,7 +250,7 @@ namespace Library
       Color text = Color.FromArgb(opa, 0, 0, 0);	// Black
       SolidBrush text_brush = new SolidBrush(text);
       // Label height is one sixteenth of the frame height in pixels.
-      Font font = new Font("Arial", height / 16, FontStyle.Regular, GraphicsUnit.Pixel);
+      Font font = new Font("Arial", Math.Max(1, height / 16), FontStyle.Regular, GraphicsUnit.Pixel);
       string disp_str = "File";
       if (FileName.Length > 0)
       {
