@@ -381,6 +381,17 @@ namespace Tests
 			Assert.Equal(DialogResult.OK, r);
 		}
 
+		// A graph frame with no graph yet paints its placeholder even in a small preview.
+		[Fact]
+		public void GraphFramePaintsInASmallPreview()
+		{
+			var frame = new PreFrameGraph();
+			frame.Area = new System.Drawing.Rectangle(0, 0, 1000, 100);
+			using (var b = new System.Drawing.Bitmap(160, 120))
+			using (var g = System.Drawing.Graphics.FromImage(b))
+				Assert.True(frame.Paint(g, b.Size, 0));
+		}
+
 		[Fact]
 		public void StartUpRunsOnceAndRemovesItsPackage()
 		{

@@ -370,9 +370,9 @@ namespace Library
 
                 Color fore = Color.FromArgb(alpha, 0, 0, 0);
                 SolidBrush b4 = new SolidBrush(fore);
-                // Placeholder text height is 1/16 of the box height; integer division gives 0 for
-                // boxes under 16 px high.
-                Font font = new Font("Arial", (float)(area.Height / 16), FontStyle.Regular, GraphicsUnit.Pixel);
+                // Placeholder text height is 1/16 of the box height, at least 1 px for boxes under
+                // 16 px high.
+                Font font = new Font("Arial", (float)Math.Max(1, area.Height / 16), FontStyle.Regular, GraphicsUnit.Pixel);
                 string txt = "Graph";
                 if (Variable.Length > 0) txt += " \"" + Variable + "\"";
                 Size size = g.MeasureString(txt, font, 0, StringFormat.GenericTypographic).ToSize();
