@@ -138,6 +138,7 @@ namespace Library
         protected override void Dispose(bool disposing)
         {
             b_image.Dispose();
+            base.Dispose(disposing);
         }
 
         private void InitializeComponent()
