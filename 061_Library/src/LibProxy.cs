@@ -68,6 +68,8 @@ namespace Library
 
 				TheTimer.Enabled = true;
 
+				try
+				{
 				bool	Retry = false;
 				do
 				{
@@ -206,10 +208,13 @@ namespace Library
 						Retry = true;
 					}
 				} while (Retry);
-
+				}
+				finally
+				{
 				TheTimer.Enabled = false;
 
 				Parent.Cursor = ParentCursor;
+				}
 			}
 			else
 			{
