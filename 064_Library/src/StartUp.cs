@@ -195,7 +195,9 @@ namespace Library
             File.SetLastWriteTime(name,r.Date);
             File.SetLastAccessTime(name,r.Date);
           }
-          catch { }
+          catch (Exception e) {
+            throw new Exception("Cannot extract \""+fname+"\"", e);
+          }
         }
         else {
           throw new Exception("Wrong number of parameters");
