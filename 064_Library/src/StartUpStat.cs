@@ -25,11 +25,11 @@ namespace Library
     public void RegistryGet(RegistryKey k)
     {
       try {
-        RunFirst = System.Convert.ToDateTime(k.GetValue("RunFirst"));
+        RunFirst = System.Convert.ToDateTime(k.GetValue("RunFirst", RunFirst));
       }
       catch { }
       try {
-        RunLast = System.Convert.ToDateTime(k.GetValue("RunLast"));
+        RunLast = System.Convert.ToDateTime(k.GetValue("RunLast", RunLast));
       }
       catch { }
       try {
