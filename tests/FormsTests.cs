@@ -277,5 +277,12 @@ namespace Tests
 			a.Dispose();
 			b.Dispose();
 		}
+
+		// A number field spelled out (FromNum) holds a negative amount.
+		[Fact]
+		public void NegativeAmountIsSpelledOut()
+		{
+			Assert.Equal("Minus Twelve and 50/100", new NumberToText().Dollar(-12.5m, 2));
+		}
 	}
 }

@@ -24,6 +24,15 @@ public class NumberToText
 	public string Integer(int v)
 	{
 		string s = string.Empty;
+		if(v < 0)
+		{
+			s = "Minus";
+			if(v / 1000000 != 0)
+			{
+				s += " " + Integer(-(v / 1000000)) + " " + Million;
+			}
+			v = -(v % 1000000);
+		}
 		if(v > 999999)
 		{
 			s += (s.Length > 0 ? " " : string.Empty) + Integer(v / 1000000) + " " + Million;
@@ -58,10 +67,10 @@ public class NumberToText
 		string s = string.Empty;
 		// The cast truncates toward zero; values beyond int range throw.
 		int w = (int)v;
-		s += Integer(w);
+		s += (v < 0 && w == 0 ? "Minus " : string.Empty) + Integer(w);
 		if(p > 0)
 		{
-			decimal d = v - w;
+			decimal d = Math.Abs(v - w);
 			decimal r = (decimal)Math.Pow(10, p);
 			decimal f = d * r;
 			// The fraction is truncated, not rounded: 12.345 with p=2 gives "Twelve and 34/100".
