@@ -91,19 +91,19 @@ public class TextForm
 		decimal result = (decimal)0;
 		// Any parse failure, including empty or lone "-" after filtering, or overflow, returns
 		// zero instead of throwing.
-		try{result = Convert.ToDecimal(Filter.Real(t));}catch{}
+		try{result = Convert.ToDecimal(Filter.Real(t), CultureInfo.InvariantCulture);}catch{}
 		return result;
 	}
 	public static double GetDouble(string t)
 	{
 		double result = 0;
-		try{result = Convert.ToDouble(Filter.Real(t));}catch{}
+		try{result = Convert.ToDouble(Filter.Real(t), CultureInfo.InvariantCulture);}catch{}
 		return result;
 	}
 	public static float GetSingle(string t)
 	{
 		float result = 0;
-		try{result = Convert.ToSingle(Filter.Real(t));}catch{}
+		try{result = Convert.ToSingle(Filter.Real(t), CultureInfo.InvariantCulture);}catch{}
 		return result;
 	}
 	public static long GetInt64(string t)

@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using System.Globalization;
 using Library;
 
 namespace StretchForm
@@ -519,7 +520,7 @@ namespace StretchForm
 		{
 			// On entry the field shows the bare number for editing. On leaving it is clamped and
 			// formatted again as a percent.
-			TextGrowth.Text = TextForm.GetDecimal(TextGrowth.Text).ToString();
+			TextGrowth.Text = TextForm.GetDecimal(TextGrowth.Text).ToString(CultureInfo.InvariantCulture);
 		}
 
 		private void TextGrowth_Leave(object sender, System.EventArgs e)
@@ -532,7 +533,7 @@ namespace StretchForm
 
 		private void TextDisburse_Enter(object sender, System.EventArgs e)
 		{
-			TextDisburse.Text = TextForm.GetDecimal(TextDisburse.Text).ToString();
+			TextDisburse.Text = TextForm.GetDecimal(TextDisburse.Text).ToString(CultureInfo.InvariantCulture);
 		}
 
 		private void TextDisburse_Leave(object sender, System.EventArgs e)

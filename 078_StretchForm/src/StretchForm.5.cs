@@ -3,6 +3,7 @@ using System.Text;
 using System.Collections;
 using System.Drawing;
 using System.Windows.Forms;
+using System.Globalization;
 using Library;
 
 namespace StretchForm {
@@ -17,7 +18,7 @@ namespace StretchForm {
 			// The displayed text is saved in Tag before it is replaced with a bare number, so
 			// Leave can tell whether the formatted result really changed.
 			TextSpouseGrowth.Tag = TextSpouseGrowth.Text;
-			TextSpouseGrowth.Text = TextForm.GetDecimal( TextSpouseGrowth.Text ).ToString();
+			TextSpouseGrowth.Text = TextForm.GetDecimal( TextSpouseGrowth.Text ).ToString(CultureInfo.InvariantCulture);
 		}
 		void TextSpouseGrowth_Leave( object sender, EventArgs e ) {
 			// The spouse growth rate is clamped to 0 through 8 percent. Typing 12 shows 8.00
@@ -145,7 +146,7 @@ namespace StretchForm {
 		// SET: account value
 		void TextAccountValue_Enter( object sender, EventArgs e ) {
 			TextAccountValue.Tag = TextAccountValue.Text;
-			TextAccountValue.Text = TextForm.GetDecimal( TextAccountValue.Text ).ToString();
+			TextAccountValue.Text = TextForm.GetDecimal( TextAccountValue.Text ).ToString(CultureInfo.InvariantCulture);
 		}
 		void TextAccountValue_Leave( object sender, EventArgs e ) {
 			TextAccountValue.Text = TextForm.SetDollar( Math.Max( 0.0M, TextForm.GetDecimal( TextAccountValue.Text ) ), 0 );
@@ -198,7 +199,7 @@ namespace StretchForm {
 		// SET: account rate
 		void TextAccountRate_Enter( object sender, EventArgs e ) {
 			TextAccountRate.Tag = TextAccountRate.Text;
-			TextAccountRate.Text = TextForm.GetDecimal( TextAccountRate.Text ).ToString();
+			TextAccountRate.Text = TextForm.GetDecimal( TextAccountRate.Text ).ToString(CultureInfo.InvariantCulture);
 		}
 		void TextAccountRate_Leave( object sender, EventArgs e ) {
 			// The upper limit on the rate depends on the tax advisor box: 18 percent when checked,
@@ -212,7 +213,7 @@ namespace StretchForm {
 		// SET: account guarantee
 		void TextAccountGuarantee_Enter( object sender, EventArgs e ) {
 			TextAccountGuarantee.Tag = TextAccountGuarantee.Text;
-			TextAccountGuarantee.Text = TextForm.GetDecimal( TextAccountGuarantee.Text ).ToString();
+			TextAccountGuarantee.Text = TextForm.GetDecimal( TextAccountGuarantee.Text ).ToString(CultureInfo.InvariantCulture);
 		}
 		void TextAccountGuarantee_Leave( object sender, EventArgs e ) {
 			TextAccountGuarantee.Text = TextForm.SetPercent( Math.Max( 0.0M, Math.Min( 4.00M, TextForm.GetDecimal( TextAccountGuarantee.Text ) ) ), 2 );
@@ -222,7 +223,7 @@ namespace StretchForm {
 		// SET: account bonus
 		void TextAccountBonus_Enter( object sender, EventArgs e ) {
 			TextAccountBonus.Tag = TextAccountBonus.Text;
-			TextAccountBonus.Text = TextForm.GetDecimal( TextAccountBonus.Text ).ToString();
+			TextAccountBonus.Text = TextForm.GetDecimal( TextAccountBonus.Text ).ToString(CultureInfo.InvariantCulture);
 		}
 		void TextAccountBonus_Leave( object sender, EventArgs e ) {
 			TextAccountBonus.Text = TextForm.SetPercent( Math.Max( 0.0M, Math.Min( 20.00M, TextForm.GetDecimal( TextAccountBonus.Text ) ) ), 2 );
@@ -335,7 +336,7 @@ namespace StretchForm {
 		// SET: estate value
 		void TextEstateValue_Enter( object sender, EventArgs e ) {
 			TextEstateValue.Tag = TextEstateValue.Text;
-			TextEstateValue.Text = TextForm.GetDecimal( TextEstateValue.Text ).ToString();
+			TextEstateValue.Text = TextForm.GetDecimal( TextEstateValue.Text ).ToString(CultureInfo.InvariantCulture);
 		}
 		void TextEstateValue_Leave( object sender, EventArgs e ) {
 			TextEstateValue.Text = TextForm.SetDollar( Math.Max( 0.0M, TextForm.GetDecimal( TextEstateValue.Text ) ), 0 );
@@ -345,7 +346,7 @@ namespace StretchForm {
 		// SET: estate rate
 		void TextEstateRate_Enter( object sender, EventArgs e ) {
 			TextEstateRate.Tag = TextEstateRate.Text;
-			TextEstateRate.Text = TextForm.GetDecimal( TextEstateRate.Text ).ToString();
+			TextEstateRate.Text = TextForm.GetDecimal( TextEstateRate.Text ).ToString(CultureInfo.InvariantCulture);
 		}
 		void TextEstateRate_Leave( object sender, EventArgs e ) {
 			TextEstateRate.Text = TextForm.SetPercent( Math.Max( 0.0M, Math.Min( 10.00M, TextForm.GetDecimal( TextEstateRate.Text ) ) ), 2 );
