@@ -232,9 +232,8 @@ public class TipPopup {
       // finishes, hence t_off - t_on. With t_on 10 and t_off 60 the popup appears after 10 ticks
       // and hides about 50 ticks later.
       StackPush(new TaskItem(t_on, 3));
-      // A negative difference becomes a positive Wait, which Tick treats as already elapsed, so
-      // hiding starts straight after showing.
-      StackPush(new TaskItem(t_off - t_on, 4));
+      // A negative difference is taken as zero, so hiding starts straight after showing.
+      StackPush(new TaskItem(Math.Max(0, t_off - t_on), 4));
     } else {
       StackPush(new TaskItem(t_on, 1));
       StackPush(new TaskItem(t_off - t_on, 2));
