@@ -88,10 +88,10 @@ namespace Library
 
         public unsafe static IntPtr _FindWindow(String lpClassName, String lpWindowName)
         {
-            // A null class or window name throws here, so this wrapper cannot pass a null pointer
-            // to FindWindowA for either argument.
-            sbyte[] className = ToNarrowString(lpClassName);
-            sbyte[] windowName = ToNarrowString(lpWindowName);
+            // A null class or window name stays a null array, which the fixed blocks below pass
+            // to FindWindowA as a null pointer.
+            sbyte[] className = lpClassName == null ? null : ToNarrowString(lpClassName);
+            sbyte[] windowName = lpWindowName == null ? null : ToNarrowString(lpWindowName);
             // Both arrays stay pinned until the call returns, so the collector cannot move them
             // while native code reads the pointers.
             fixed (sbyte* p0 = className)
