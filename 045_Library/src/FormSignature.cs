@@ -278,6 +278,7 @@ namespace Library
 				{
 					components.Dispose();
 				}
+				the_tablet.Dispose();
 			}
 			base.Dispose(disposing);
 		}

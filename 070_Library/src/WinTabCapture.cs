@@ -234,8 +234,8 @@ public class WinTabCapture : Control {
      state = false;
 
      base.Visible = false;
-     // The control is disposed here, so after Close it cannot be opened again.
-     base.Dispose();
+     // The control is detached from its parent here; Open attaches it again.
+     base.Parent = null;
      b_paper.Dispose();
      b_paper = null;
      }
