@@ -190,10 +190,10 @@ namespace RaldeVo
 		}
 		public void PutMat(GraphicsPath the_path, float gamma)
 		{
-			// Gamma multiplies each RGB channel and the alpha becomes 255. Each channel must stay
-			// within 0..255 or FromArgb throws; R=200 with gamma 1.2 gives 240, with 1.5 it gives
-			// 300.
-			Color the_color = Color.FromArgb((int) (this.color_mat.R * gamma), (int) (this.color_mat.G * gamma), (int) (this.color_mat.B * gamma));
+			// Gamma multiplies each RGB channel and the alpha becomes 255. Each channel is capped
+			// at 255; R=200 with gamma 1.2 gives 240, with 1.5 it gives 300, which is capped to
+			// 255.
+			Color the_color = Color.FromArgb(Math.Min(255, (int) (this.color_mat.R * gamma)), Math.Min(255, (int) (this.color_mat.G * gamma)), Math.Min(255, (int) (this.color_mat.B * gamma)));
 			bool do_paint_area = true;
 			bool do_paint_edge = true;
 			Matrix the_matrix = new Matrix();
@@ -213,7 +213,7 @@ namespace RaldeVo
 		}
 		public void PutLine(Point draw_a, Point draw_b, int line_size, LineCap cap_a, LineCap cap_b, float gamma)
 		{
-			Color the_color = Color.FromArgb((int) (this.color_line.R * gamma), (int) (this.color_line.G * gamma), (int) (this.color_line.B * gamma));
+			Color the_color = Color.FromArgb(Math.Min(255, (int) (this.color_line.R * gamma)), Math.Min(255, (int) (this.color_line.G * gamma)), Math.Min(255, (int) (this.color_line.B * gamma)));
 			bool do_edge_a = true;
 			this.the_draw.Add(new DrawLine(the_color, do_edge_a, ScalePoint(draw_a), ScalePoint(draw_b), this.the_scale * line_size, cap_a, cap_b));
 		}
