@@ -1,6 +1,7 @@
 using System;
 using System.Xml;
 using System.Drawing;
+using System.Globalization;
 namespace RaldeVo
 {
 	// Thumb
@@ -167,7 +168,7 @@ namespace RaldeVo
 		}
 		protected string ToString(decimal d)
 		{
-			string t = d.ToString();
+			string t = d.ToString(CultureInfo.InvariantCulture);
 			// For example, 2.5 stays as it is and 3 becomes "3.0".
 			if(t.IndexOf('.') == -1) t = t + ".0";
 			return t;
@@ -207,7 +208,7 @@ namespace RaldeVo
 			float r = 0.0F;
 			try
 			{
-				r = Convert.ToSingle(t);
+				r = Convert.ToSingle(t, CultureInfo.InvariantCulture);
 			}
 			catch
 			{
@@ -219,7 +220,7 @@ namespace RaldeVo
 			decimal r = 0M;
 			try
 			{
-				r = Convert.ToDecimal(t);
+				r = Convert.ToDecimal(t, CultureInfo.InvariantCulture);
 			}
 			catch
 			{
