@@ -267,5 +267,16 @@ namespace Tests
 			Exception e = Assert.Throws<Exception>(() => engine.Process("Set a = 1\r\n\r\nEndIf\r\n", bank));
 			Assert.Contains("line 3", e.Message);
 		}
+
+		/// <summary>
+		/// A packet's markup that starts with an XML declaration, and a value that is only a slash.
+		/// </summary>
+		[Fact]
+		public void PacketMarkupWithDeclarationAndSlashValue()
+		{
+			Packet bank = new Packet();
+			bank.MarkupIn("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<Packet>\r\n\t<Sep Data=\"/\" />\r\n</Packet>\r\n", "Packet");
+			Assert.Equal("/", bank.GetString("Sep"));
+		}
 	}
 }

@@ -33,6 +33,7 @@ namespace Library {
 				fs.Close();
 				UTF8Encoding u=new UTF8Encoding();
 				string text=u.GetString(buffer,0,count);
+				if(text.Length>0&&text[0]=='\uFEFF') text=text.Substring(1);
 				FileText(text);
 			}
 			else {
@@ -175,7 +176,8 @@ namespace Library {
 										// else it is a format error.
 										if(count==0) {
 											if(
-												flagAtt==2
+												flagAtt==2||
+												tag.type==MyXMLTag.MyXMLTagIgnore
 											) {
 												// begin quoted text
 												stop=c;
@@ -280,7 +282,7 @@ namespace Library {
 						if(word.Length<=0&&flagAtt!=2) {
 							continue;
 						}
-						if(String.Compare(word,">",true)==0) {
+						if(!flagStop&&String.Compare(word,">",true)==0) {
 							// tag completion
 							if(flagAtt>0) {
 								throw new Exception(
@@ -417,7 +419,7 @@ namespace Library {
 								}
 								break;
 							case MyXMLTag.MyXMLTagStart:
-								if(String.Compare(word,"/",true)==0) {
+								if(!flagStop&&String.Compare(word,"/",true)==0) {
 									// slash
 									if(flagAtt>0) {
 										throw new Exception(
@@ -428,7 +430,7 @@ namespace Library {
 									// word before ">" throws.
 									tag.type=MyXMLTag.MyXMLTagEmpty;
 								}
-								else if(String.Compare(word,"=",true)==0) {
+								else if(!flagStop&&String.Compare(word,"=",true)==0) {
 									// equal
 									if(flagAtt==1) {
 										flagAtt=2;
