@@ -157,6 +157,24 @@ namespace Tests
 			}
 		}
 
+		// Job 13: an update script's External runs a module on the script's bank, and the script
+		// goes on with the module's answers.
+		[Fact]
+		public void UpdateScriptExternalModuleFillsTheBank()
+		{
+			Type type = typeof(NETUpdate.FormMain).GetNestedType("MyExternal", BindingFlags.NonPublic);
+			ScriptCommand command = (ScriptCommand)Activator.CreateInstance(type, true);
+			type.GetField("BuildPath").SetValue(command, string.Empty);
+			ScriptEngine engine = new ScriptEngine();
+			engine.Command(command);
+			Packet bank = new Packet();
+			bank["ClientName"] = "John Smith";
+			bank["ClientAge"] = 65;
+			bank["ClientSex"] = 0;
+			engine.Process("External \"LifeExpQuiz|Enter\"\r\n", bank);
+			Assert.Equal(85, bank.GetInt32("LifeExpCalcAge"));
+		}
+
 		private static void RunScript(NETUpdate.FormMain update, string install)
 		{
 			Type main = typeof(NETUpdate.FormMain);

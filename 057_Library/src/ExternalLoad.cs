@@ -93,13 +93,14 @@ namespace Library
 
 		/// <summary>
 		/// The form NETUpdate calls by reflection from LibExternal.DLL: the data bank comes as the
-		/// markup of a packet's items.
+		/// markup of a packet's items, and goes back the same way with the module's changes.
 		/// </summary>
-		public static void Invoke(string a_dir, string a_name, string DataMarkup, string Action)
+		public static string Invoke(string a_dir, string a_name, string DataMarkup, string Action)
 		{
 			Packet the_bank = new Packet();
 			the_bank.MarkupIn("<Packet>" + DataMarkup + "</Packet>", "Packet");
 			Invoke(a_dir, a_name, the_bank, Action);
+			return the_bank.MarkupOut(false);
 		}
 
 		public static void Service(Form Parent, ProxySetup proxy_setup,

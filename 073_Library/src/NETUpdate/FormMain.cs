@@ -663,7 +663,7 @@ namespace NETUpdate
 							Object [] mobjs = {BuildPath, module, exemarkup, msg};
 							try
 							{
-								mthd.Invoke(mclass, mobjs);
+								exemarkup = (string)mthd.Invoke(mclass, mobjs);
 								bank.Reset();
 								bank.MarkupIn("<Packet>" + exemarkup + "</Packet>", "Packet");
 							}
