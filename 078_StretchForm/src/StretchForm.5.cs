@@ -63,8 +63,9 @@ namespace StretchForm {
 			}
 		}
 		void PushUltEdit_Click( object sender, EventArgs e ) {
-			// This assumes a row is selected. Unlike delete, there is no check for -1.
+			// As with delete, nothing happens unless a row is selected.
 			int cut = GridUltimate.SelectedY;
+			if ( cut == -1 ) return;
 			FormUltimate form = new FormUltimate( GetFontFactor( GetFontSize() ) );
 			form.ShowHelpFile += new CallbackShowHelpFile( ShowHelpFile );
 			form.Init.Parent = Init;
