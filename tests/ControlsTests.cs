@@ -265,6 +265,32 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LedgerRowInsertKeepsTheSelectionOnItsRow()
+		{
+			var l = Ledger(10);
+			// No row selected: a new body row selects none.
+			l.YInsert(5);
+			Assert.Equal(-1, l.SelectedY);
+			// A row inserted above the selected one pushes it down.
+			l.SelectedY = 3;
+			l.YInsert(3);
+			Assert.Equal(4, l.SelectedY);
+			l.Dispose();
+		}
+
+		[Fact]
+		public void ColorSwatchesIgnoreThePointerLeftOfThem()
+		{
+			var f = new FormTrackColor();
+			CtrlSelect s = Field<CtrlSelect>(f, "SelectColor");
+			MethodInfo move = typeof(Control).GetMethod("OnMouseMove", BindingFlags.Instance | BindingFlags.NonPublic);
+			// A drag out past the left edge hits no swatch.
+			move.Invoke(s, new object[] { new MouseEventArgs(MouseButtons.Left, 0, -50, 10, 0) });
+			Assert.Equal(0, s.SelectIndex);
+			f.Dispose();
+		}
+
+		[Fact]
 		public void LedgerAliasesAreTheEnumValues()
 		{
 			// One value per meaning: a row is Y, a cell both axes, vertical lines the X lines.
@@ -341,6 +367,26 @@ namespace Tests
 			{
 				f.Close();
 				f.Dispose();
+			}
+		}
+
+		// A date typed in the control's own format is read in that format, whatever the culture.
+		[Fact]
+		public void DateIsReadInItsOwnFormat()
+		{
+			var culture = Thread.CurrentThread.CurrentCulture;
+			Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-GB");
+			try
+			{
+				var date = new CtrlDate();
+				date.CustomFormat = "MM/dd/yyyy";
+				Field<TextBox>(date, "TextDate").Text = "12/25/1950";
+				Assert.Equal(new DateTime(1950, 12, 25), date.Value);
+				date.Dispose();
+			}
+			finally
+			{
+				Thread.CurrentThread.CurrentCulture = culture;
 			}
 		}
 

@@ -138,6 +138,23 @@ namespace Tests
 			Assert.Equal(0xBB3D, crc16.CRC);
 		}
 
+		// A value written by AutoType.Text reads back the same under a culture with other separators.
+		[Fact]
+		public void AutoTypeReadsBackWhatItWrites()
+		{
+			var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal(1.5m, AutoType.Data(AutoType.Text(1.5m)));
+				Assert.Equal(new DateTime(2020, 1, 2), AutoType.Data(AutoType.Text(new DateTime(2020, 1, 2))));
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
 		/// <summary>
 		/// CompOut gives back what CompIn packed, across table resets; data that does not shrink
 		/// comes back unchanged, which callers take as "stored raw".
@@ -156,6 +173,17 @@ namespace Tests
 			Assert.Equal(noise, CompLZW.CompIn(noise));
 
 			Assert.Throws<Exception>(() => CompLZW.CompOut(new byte[] { 255, 255, 0, 0, 1 }));
+		}
+
+		// A packet's markup, as ModStretch stores DataIn, keeps a double that prints in exponent form.
+		[Fact]
+		public void PacketMarkupKeepsASmallDouble()
+		{
+			Packet p = new Packet();
+			p["Rate"] = 0.00001d;
+			Packet q = new Packet();
+			q.MarkupIn("<Packet>" + p.MarkupOut(false) + "</Packet>", "Packet");
+			Assert.Equal(0.00001d, q.GetDouble("Rate"));
 		}
 
 		/// <summary>
@@ -238,6 +266,17 @@ namespace Tests
 
 			Exception e = Assert.Throws<Exception>(() => engine.Process("Set a = 1\r\n\r\nEndIf\r\n", bank));
 			Assert.Contains("line 3", e.Message);
+		}
+
+		/// <summary>
+		/// A packet's markup that starts with an XML declaration, and a value that is only a slash.
+		/// </summary>
+		[Fact]
+		public void PacketMarkupWithDeclarationAndSlashValue()
+		{
+			Packet bank = new Packet();
+			bank.MarkupIn("<?xml version=\"1.0\" encoding=\"utf-8\"?>\r\n<Packet>\r\n\t<Sep Data=\"/\" />\r\n</Packet>\r\n", "Packet");
+			Assert.Equal("/", bank.GetString("Sep"));
 		}
 	}
 }

@@ -140,6 +140,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CardTypeKeepsItsCodeWhenTheListChanges()
+		{
+			IFormsForm f = MakeForm();
+			IFormsDataCCType t = (IFormsDataCCType)f.GetData("CardType");
+			t.PropSet("TYPECODE", "AMEX");
+			t.List = "AMEX\r\nVISA";
+			Assert.Equal("AMEX", t.TypeCode);
+			t.List = "VISA";
+			Assert.False(t.Valid);
+		}
+
+		[Fact]
 		public void SocialSecurityNumberNeedsNineDigits()
 		{
 			IFormsForm f = MakeForm();
@@ -170,6 +182,18 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DateMovedByANewBoundMarksTheFormChanged()
+		{
+			IFormsForm f = MakeForm();
+			IFormsDataDate d = (IFormsDataDate)f.GetData("Birth");
+			d.PropSet("VALUE", new DateTime(1960, 2, 29));
+			f.Dirty = false;
+			Assert.True(d.PropSet("MIN", new DateTime(1970, 1, 1)));
+			Assert.Equal(new DateTime(1970, 1, 1), d.Value);
+			Assert.True(f.Dirty);
+		}
+
+		[Fact]
 		public void CardExpiryIsAMonthInTheTwoDigitYearWindow()
 		{
 			IFormsForm f = MakeForm();
@@ -179,6 +203,23 @@ namespace Tests
 			Assert.Equal("03/2027", e.ToString());
 			e.PropSet("VALUE", new DateTime(2150, 1, 1));
 			Assert.Equal(new DateTime(CtrlCCExpire.MaxYear, 12, 31), e.Value);
+		}
+
+		[Fact]
+		public void AmountKeepsItsCentsWhereTheCommaIsTheDecimalMark()
+		{
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				IFormsDataNumber m = (IFormsDataNumber)MakeForm().GetData("Amount");
+				m.PropSet("VALUE", 1234.5m);
+				Assert.Equal("$1,234.50", m.ToString());
+			}
+			finally
+			{
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]
@@ -235,6 +276,13 @@ namespace Tests
 			Assert.Null(g.DataStatus());
 			a.Dispose();
 			b.Dispose();
+		}
+
+		// A number field spelled out (FromNum) holds a negative amount.
+		[Fact]
+		public void NegativeAmountIsSpelledOut()
+		{
+			Assert.Equal("Minus Twelve and 50/100", new NumberToText().Dollar(-12.5m, 2));
 		}
 	}
 }

@@ -487,18 +487,38 @@ namespace Library
                   rc = true; 
                   decimal oldmin = Min; 
                   decimal oldmax = Max; 
+                  decimal oldvalue = Value; 
                   Min = Convert.ToDecimal(data); 
 
-                  // When the range changes, the value is re-run through PropSet so OnChange can
+                  // When the range changes and the clamp moves the value, OnChange runs and can
                   // veto it. On a veto, both bounds are restored. Max is restored only if Min had
                   // dragged it along.
                   if(Min != oldmin) 
                   { 
                      if(Valid) 
                      { 
-                        // Value has already been clamped to the new range here, so PropSet
-                        // compares against the clamped number.
-                        rc = PropSet("Value", Value); 
+                        // The getter already clamps to the new range, so the value is compared
+                        // with its value under the old range.
+                        if(Value != oldvalue) 
+                        { 
+                           object o1 = Parent.Parent.DoScript(OnChange, 
+                              "Change for data " + Name); 
+
+                           if(o1 is bool && (bool)o1) 
+                           {
+                              rc = false; 
+                           }
+                           else 
+                           { 
+                              if(Valid) 
+                              {
+                                 Value = Value; 
+                              }
+
+                              ResolveText(); 
+                              Parent.Parent.Dirty = true; 
+                           }
+                        }
 
                         if(!rc) 
                         { 
@@ -531,13 +551,33 @@ namespace Library
                   rc = true; 
                   decimal oldmin = Min; 
                   decimal oldmax = Max; 
+                  decimal oldvalue = Value; 
                   Max = Convert.ToDecimal(data); 
 
                   if(Max != oldmax) 
                   { 
                      if(Valid) 
                      { 
-                        rc = PropSet("Value", Value); 
+                        if(Value != oldvalue) 
+                        { 
+                           object o1 = Parent.Parent.DoScript(OnChange, 
+                              "Change for data " + Name); 
+
+                           if(o1 is bool && (bool)o1) 
+                           {
+                              rc = false; 
+                           }
+                           else 
+                           { 
+                              if(Valid) 
+                              {
+                                 Value = Value; 
+                              }
+
+                              ResolveText(); 
+                              Parent.Parent.Dirty = true; 
+                           }
+                        }
 
                         if(!rc) 
                         { 
@@ -910,12 +950,11 @@ namespace Library
             if(someval) 
             { 
                // The digit scan does not guarantee the text parses. Text such as "1-2" throws
-               // here, outside the try, so the exception goes to the caller instead of the message
-               // box.
-               decimal n = Convert.ToDecimal(itext); 
-
+               // here and is reported through the message box.
                try 
                { 
+                  decimal n = Convert.ToDecimal(itext, CultureInfo.InvariantCulture); 
+
                   // Out-of-range entry is reported in the same style as the display and keeps the
                   // editor open through abort. It is not clamped, unlike the Value setter.
                   if(n < Min || n > Max) 
@@ -966,7 +1005,7 @@ namespace Library
                { 
                   // When there are no digits, as with an empty or "-" entry, the field becomes
                   // invalid instead of zero.
-                  Value = Convert.ToDecimal(itext); 
+                  Value = Convert.ToDecimal(itext, CultureInfo.InvariantCulture); 
                }
                else 
                { 
@@ -1042,9 +1081,9 @@ namespace Library
          // setter calls it, so the display stays in step.
          if(my_valid) 
          { 
-            // Formats the clamped Value with the current culture. Process keeps only '-', '.' and
-            // digits, so a culture that uses ',' for decimals loses the fraction.
-            string v = Value.ToString(); 
+            // Formats the clamped Value with the invariant culture, because Process keeps only
+            // '-', '.' and digits.
+            string v = Value.ToString(CultureInfo.InvariantCulture); 
             // A caret of -1 places the edit caret at the end of the text.
             int caret = -1; 
 
@@ -1174,7 +1213,7 @@ namespace Library
             {
                // A leading '-' or '.' with digits after it still parses. If parsing fails, v stays
                // 0, so the drawn text shows zero rather than nothing.
-               v = Convert.ToDecimal(e_out); 
+               v = Convert.ToDecimal(e_out, CultureInfo.InvariantCulture); 
             } 
             catch
             {
