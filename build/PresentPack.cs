@@ -11,7 +11,7 @@ namespace PresentPack
 {
 	/// <summary>
 	/// Writes each presentation source res/Present/[folder/]NAME.xml into the output folder as
-	/// [folder/]NAME.NETPresent, built from the program's own show classes (057 PreShow, PreSlide,
+	/// [folder/]NAME.NETPresent, built from the program's own show classes (PreShow, PreSlide,
 	/// PreFrame*) and written by PreShow.FileOut, the writer the program's designer used.
 	///
 	/// A source is one Show element holding Slide elements, each holding frame elements named by

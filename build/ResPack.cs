@@ -7,7 +7,7 @@ namespace ResPack
 {
 	/// <summary>
 	/// Packs each folder ROOT/NAME.NETRes/ into OUTDIR/NAME.NETRes with the program's own writer
-	/// (007 ResFile: Make, then Insert with LZW where it pays). The program reads an entry as
+	/// (ResFile: Make, then Insert with LZW where it pays). The program reads an entry as
 	/// "NAME.NETRes|entry", by file name, so each file of the folder (subfolders included, they only
 	/// sort the sources) becomes the entry of its file name; two files of one name, or two long
 	/// names that shorten alike to the 24-byte entry name, stop the pack. The archive is built

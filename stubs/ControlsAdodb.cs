@@ -1,5 +1,5 @@
 // Stand-in for the ADODB interop assembly (Microsoft ActiveX Data Objects, a COM library that is
-// not on this machine): only what SMTP (025) uses of it, the Fields collection of a CDO
+// not on this machine): only what SMTP uses of it, the Fields collection of a CDO
 // configuration, a table of named values that Update commits.
 using System;
 using System.Collections;

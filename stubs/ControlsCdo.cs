@@ -1,6 +1,6 @@
 // Stand-in for the CDO interop assembly (Collaboration Data Objects for Windows 2000, cdosys.dll,
 // a COM library that is not on this machine): the message and configuration members that SMTP
-// (025) calls. The message is sent through System.Net.Mail, with the server, port, account and
+// calls. The message is sent through System.Net.Mail, with the server, port, account and
 // addresses that the configuration fields name, as CDO sends with cdoSendUsingPort.
 using System;
 using System.Collections;

@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Serial activation (018): a password that was not issued for the name and product is refused,
+	/// Serial activation: a password that was not issued for the name and product is refused,
 	/// and an activation record whose last access lies ahead of the clock (the clock set back) is
 	/// refused on loading.
 	/// </summary>

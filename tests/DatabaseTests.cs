@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The records database (033, 034) without an engine: a record's markup (values and schema),
+	/// The records database without an engine: a record's markup (values and schema),
 	/// its log book, a tree schema and a storage conflict, with System.Data tables standing where
 	/// Jet or SQL Server would hand the rows over.
 	/// </summary>

@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// Electronic forms (047): a form made with the program's own writer, read back, filled and its
+	/// Electronic forms: a form made with the program's own writer, read back, filled and its
 	/// data written out as XML and read in again, and the validation rules of the fields.
 	/// </summary>
 	public class FormsTests

@@ -11,14 +11,14 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The hosted module, Stretch.ModStretch (001) over the module API (072), as a record-keeping
+	/// The hosted module, Stretch.ModStretch over the module API (RaldeVo), as a record-keeping
 	/// host drives it: the host's records are ModuleData over TableBasic, its answers the
 	/// delegates. DoAdd builds the illustration's DataIn from the person; MakeTheDraw draws a
 	/// stored record's tile into a ModuleDraw.
 	/// </summary>
 	public class HostTests
 	{
-		/// <summary>A host record: a TableBasic with the given fields (072 ModuleData).</summary>
+		/// <summary>A host record: a TableBasic with the given fields (RaldeVo ModuleData).</summary>
 		class Record : ModuleData
 		{
 			public Record(string table, string extension, ArrayList fields)

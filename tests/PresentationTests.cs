@@ -9,9 +9,9 @@ using Xunit;
 namespace Tests
 {
 	/// <summary>
-	/// The presentations (057 FormShow, PreShow) and the external modules they call through
-	/// ExternalLoad: LifeExpQuiz (071) with the Annuity 2000 table of DALRATRALifeExp.NETRes, Risk
-	/// (074); the first-run package StartUp (064). The modules run as the shows run them: loaded by
+	/// The presentations (FormShow, PreShow) and the external modules they call through
+	/// ExternalLoad: LifeExpQuiz with the Annuity 2000 table of DALRATRALifeExp.NETRes, Risk;
+	/// the first-run package StartUp. The modules run as the shows run them: loaded by
 	/// name from the program's folder, on the show's data bank, with the show's action words.
 	/// </summary>
 	public class PresentationTests

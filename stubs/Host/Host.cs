@@ -1,5 +1,5 @@
 // Stands in for the record-keeping host program (the RaldeVo host), which is not in the tree: the
-// host's part of the module API (072) for one module, Stretch.ModStretch (001). It keeps Person
+// host's part of the module API (RaldeVo) for one module, Stretch.ModStretch. It keeps Person
 // records and the module's records in memory and supplies the delegates the module calls. Not
 // part of the product.
 
@@ -85,7 +85,7 @@ namespace StretchHost
 			a.Add(new DataString("StateCode", 2));
 			a.Add(new DataInteger("LifeExpAge", 0, 120));
 			a.Add(new DataString("Spouse", 36));				// ID of the spouse's record
-			a.Add(new DataText("Funds"));						// FundsList markup (072)
+			a.Add(new DataText("Funds"));						// FundsList markup (RaldeVo)
 			return a;
 		}
 

@@ -9,7 +9,7 @@ using RaldeVo;
 namespace StretchHost
 {
 	/// <summary>
-	/// One record of the host: a TableBasic (034) named after the module's table, its fields the
+	/// One record of the host: a TableBasic named after the module's table, its fields the
 	/// module's ListData (or the host's own Person fields), Extension set to the module's.
 	/// </summary>
 	public class HostData : ModuleData

@@ -1,5 +1,5 @@
 // Stands in for the maker's web service, ".../Service/Service.asmx", which can't be had here: SOAP
-// 1.1, document/literal, one operation Service(Data, Key) returning a string, as 061 ManagerSoap
+// 1.1, document/literal, one operation Service(Data, Key) returning a string, as ManagerSoap
 // calls it (the launcher's crash report and update, AppUpdate, NETUpdate, Credential). Not part of
 // the product; it listens on 127.0.0.1 only.
 //
@@ -7,7 +7,7 @@
 //   mono Service.exe pack FOLDER PACKAGE.NETRes [SCRIPT-FILE]
 //
 // DIR (default ./service) holds Reports/ (one readable text file per crash report received) and
-// Packages/GROUP/BUILD.NETRes, the update packages in the project's own format (019 BuildPackage:
+// Packages/GROUP/BUILD.NETRes, the update packages in the project's own format (BuildPackage:
 // a resource file of files named by CRC32, "$Build_1.0_Mode_n$" payloads, and Index.XML). A folder
 // Packages/GROUP/BUILD/ with no package beside it is packed at start (with BUILD.Script, if there,
 // as the script text that follows the FileUpdate lines). The licence checks (Update/Credential,
@@ -292,7 +292,7 @@ namespace ServiceStandIn
 		}
 
 		// ====================================================================
-		// Update/GetScript, Update/GetUpdate: a package made by 019 BuildPackage.
+		// Update/GetScript, Update/GetUpdate: a package made by BuildPackage.
 
 		private string PackageFile(string package)
 		{
@@ -362,7 +362,7 @@ namespace ServiceStandIn
 		}
 
 		/// <summary>
-		/// Makes the package of a folder the way the maker's build tool does (019): one BuildFile per
+		/// Makes the package of a folder the way the maker's build tool does (BuildPackage): one BuildFile per
 		/// file, its Target the path below the folder with '\' between the names, as the clients list
 		/// their files.
 		/// </summary>
