@@ -17,7 +17,7 @@ namespace StretchCalc
         }
 #endregion
 
-#region class Klass
+#region class MyPerson
 
         protected abstract partial class MyPerson
         {
@@ -54,7 +54,7 @@ namespace StretchCalc
         }
 #endregion
 
-#region enum MyEnum
+#region enums
 
         // Filing status codes as Form 1040 numbers them; Tax1040Calc reads the same codes.
         protected enum MyFiling : int

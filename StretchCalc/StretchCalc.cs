@@ -1022,7 +1022,7 @@ namespace StretchCalc
             }
         }
 
-#region class Klass
+#region class MyPerson
 
         protected abstract partial class MyPerson
         {
@@ -1284,7 +1284,7 @@ namespace StretchCalc
         }
 #endregion
 
-#region enum MyEnum
+#region enums
 
         protected enum MyAccount : int
         {
