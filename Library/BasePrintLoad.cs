@@ -40,14 +40,14 @@ namespace Library
 
        try
        {
-        object new_type = Activator.CreateInstance( class_type );
-        field_r.SetValue( new_type, a_dir ); 
+        object new_object = Activator.CreateInstance( class_type );
+        field_r.SetValue( new_object, a_dir ); 
 
         try
         {
-         method.Invoke( new_type, new object[] { DataPerson, DataIn, DataOut, DataOption, TheCanvas } );
+         method.Invoke( new_object, new object[] { DataPerson, DataIn, DataOut, DataOption, TheCanvas } );
         } 
-        catch( Exception e3 ) { error = "Error in class \"" + a_name + "\" (" + field_c.GetValue( new_type ) + " Version " + field_v.GetValue( new_type ) + ") {" + e3.GetBaseException().Message + "}"; }
+        catch( Exception e3 ) { error = "Error in class \"" + a_name + "\" (" + field_c.GetValue( new_object ) + " Version " + field_v.GetValue( new_object ) + ") {" + e3.GetBaseException().Message + "}"; }
        }
        catch( Exception e2 ) { error = "Cannot make class \"" + a_name + "\" {" + e2.Message + "}"; }
       } 
