@@ -121,7 +121,7 @@ namespace Library
         calc.Start();
         calc.DoData(buff,len);
         calc.Stop();
-        crc=(long)calc.CRC;
+        crc=calc.CRC;
         if (CRC!=crc)
         { change=true;
         }
