@@ -585,9 +585,9 @@ private void Tree_Paint(object sender, PaintEventArgs e)
 
          // put tree image
          this.VMap = new object[this.VSize.Height];
-         Bitmap three_bitmap = this.Root.Paint(this.VPos, this.VSize, this.draw_style, this.show_lines, this.color_back, this.color_line, this.VMap, tracker, selector);
-         temp_graph.DrawImage(three_bitmap, 0, 0);
-         three_bitmap.Dispose();
+         Bitmap tree_bitmap = this.Root.Paint(this.VPos, this.VSize, this.draw_style, this.show_lines, this.color_back, this.color_line, this.VMap, tracker, selector);
+         temp_graph.DrawImage(tree_bitmap, 0, 0);
+         tree_bitmap.Dispose();
 
          // put fore image
          if (this.i_fore_tile != null) this.DrawTile(temp_graph, this.VSize, this.i_fore_tile);
