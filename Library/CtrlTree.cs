@@ -781,13 +781,13 @@ private void DrawStretch(Graphics the_graphics, Size the_size, Bitmap the_bitmap
       int d_height;
       if (bitmap_ratio > area_ratio)
          {
-         d_width = (int)(the_size.Width);
+         d_width = the_size.Width;
          d_height = (int)(the_size.Width / bitmap_ratio);
          }
       else
          {
          d_width = (int)(the_size.Height * bitmap_ratio);
-         d_height = (int)(the_size.Height);
+         d_height = the_size.Height;
          }
       
       int d_x = (the_size.Width - d_width) / 2;
