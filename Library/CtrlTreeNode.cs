@@ -351,7 +351,7 @@ public partial class CtrlTreeNode : CtrlTreeBase {
 	if (!IsExposed) {
 	    IsVisible = true;
 	    if (Parent is CtrlTreeNode) {
-		CtrlTreeNode n = (CtrlTreeNode)(Object)Parent;
+		CtrlTreeNode n = (CtrlTreeNode)Parent;
 		// The parent gets expanded because this node can only be exposed if the parent is open;
 		// recursion continues up to the root.
 		n.IsExpanded = true; // ancenstor definitely is visible, it needs to be open
