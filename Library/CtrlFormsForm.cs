@@ -1061,7 +1061,7 @@ namespace Library
             }
             // Paper width is held in twips, 1440 per inch; for example, a width of 12240 gives 8.5
             // inches. The widest page sets the result.
-            return ((decimal)w / (decimal)1440);
+            return ((decimal)w / Canvas.Twips);
         }
         public int GetResolution(CtrlPreview c)
         {
