@@ -670,7 +670,7 @@ private void DisplayInit ()
         Ledger.YSize (i + 1, height + 6);
         }
 
-    Ledger.CellAlignX = 1;
+    Ledger.CellAlignX = CtrlLedger.LedgerAlignCellX.Center;
 
     Ledger.FontName = font;
     Ledger.FontSize = height;
