@@ -955,10 +955,10 @@ namespace Library
             for (i = 0; i < c; i++)
             {
                 IFormsPage temp = (IFormsPage)List[i];
-                IFormsData todo = temp.GetData(name);
-                if (todo != null)
+                IFormsData found = temp.GetData(name);
+                if (found != null)
                 {
-                    td = todo;
+                    td = found;
                     break;
                 }
             }
