@@ -389,9 +389,9 @@ namespace Library
             count = List.Count;
             for (int i = 0; i < count; i++)
             {
-                IFormsPage temp = (IFormsPage)List[i];
+                IFormsPage tp = (IFormsPage)List[i];
                 ByteStream.PutByte(fs, 1);
-                temp.FileOut(fs);
+                tp.FileOut(fs);
             }
 
             ByteStream.PutByte(fs, 0);
@@ -834,10 +834,10 @@ namespace Library
             {
                 // Pages are rebuilt through Import and re-parented to this form, not shared with
                 // the source.
-                IFormsPage temp = new IFormsPage();
-                temp.Parent = this;
-                temp.Import((IFormsPage)f.List[i]);
-                List.Add(temp);
+                IFormsPage tp = new IFormsPage();
+                tp.Parent = this;
+                tp.Import((IFormsPage)f.List[i]);
+                List.Add(tp);
             }
         }
 
@@ -887,8 +887,8 @@ namespace Library
             int i, c = List.Count;
             for (i = 0; i < c; i++)
             {
-                IFormsPage temp = (IFormsPage)List[i];
-                s = temp.DataStatus();
+                IFormsPage tp = (IFormsPage)List[i];
+                s = tp.DataStatus();
                 if (s != null)
                 {
                     // Reports the first page, in list order, whose status is not null; pnum is the
@@ -954,8 +954,8 @@ namespace Library
             int i,         c = List.Count;
             for (i = 0; i < c; i++)
             {
-                IFormsPage temp = (IFormsPage)List[i];
-                IFormsData found = temp.GetData(name);
+                IFormsPage tp = (IFormsPage)List[i];
+                IFormsData found = tp.GetData(name);
                 if (found != null)
                 {
                     td = found;
@@ -981,8 +981,8 @@ namespace Library
             int i, c = List.Count;
             for (i = 0; i < c; i++)
             {
-                IFormsPage temp = (IFormsPage)List[i];
-                foreach (IFormsData d in temp.List)
+                IFormsPage tp = (IFormsPage)List[i];
+                foreach (IFormsData d in tp.List)
                 {
                     if (d is IFormsDataSig)
                     {
@@ -1030,8 +1030,8 @@ namespace Library
             int i, c = List.Count;
             for (i = 0; i < c; i++)
             {
-                IFormsPage temp = (IFormsPage)List[i];
-                foreach (IFormsData d in temp.List)
+                IFormsPage tp = (IFormsPage)List[i];
+                foreach (IFormsData d in tp.List)
                 {
                     if (d is IFormsDataSig)
                     {
@@ -1053,10 +1053,10 @@ namespace Library
             int i, c = List.Count;
             for (i = 0; i < c; i++)
             {
-                IFormsPage temp = (IFormsPage)List[i];
-                if (w < temp.Paper.Width)
+                IFormsPage tp = (IFormsPage)List[i];
+                if (w < tp.Paper.Width)
                 {
-                    w = temp.Paper.Width;
+                    w = tp.Paper.Width;
                 }
             }
             // Paper width is held in twips, 1440 per inch; for example, a width of 12240 gives 8.5
