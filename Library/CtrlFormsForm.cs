@@ -1148,9 +1148,7 @@ namespace Library
                 count = ByteStream.GetInt16(fs);
                 data = NewBuffer(fs, count);
                 fs.Read(data, 0, count);
-                string s = utf8.GetString(data, 0, count);
-
-                t = s;
+                t = utf8.GetString(data, 0, count);
 
                 fs.Close();
             }
