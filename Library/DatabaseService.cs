@@ -1509,7 +1509,7 @@ namespace Library
 				XmlNodeList xml_list;
 				int index_max;
 				int index;
-				TableBasic my_database;
+				TableBasic my_record;
 
 				/* build the output package and hash */
 
@@ -1561,11 +1561,11 @@ namespace Library
 						if (xml_list[index].NodeType == XmlNodeType.Element && 
 							string.Compare (xml_list[index].Name, Table.MarkupRoot, true) == 0)
 						{
-							my_database = (TableBasic) my_table.Clone (false);
+							my_record = (TableBasic) my_table.Clone (false);
 
-							my_database.MarkupIn (TableModeMarkup.Data, xml_list[index].OuterXml);
+							my_record.MarkupIn (TableModeMarkup.Data, xml_list[index].OuterXml);
 
-							my_list.Add (my_database);
+							my_list.Add (my_record);
 						}
 					}
 				}
