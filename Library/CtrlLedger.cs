@@ -1741,11 +1741,11 @@ namespace Library
       g.TextRenderingHint = TextRenderingHint.AntiAlias;
       // Backs are painted in a first pass and text and checkboxes in a second. Text that overflows
       // or spans into a neighbour cell is then not painted over by that neighbour's back.
-      bool[] letsgo = {false, true};
+      bool[] passes = {false, true};
       int i, j;
       Point gpos = new Point(0, 0);
       Size gspan = new Size(0, 0);
-      foreach (bool part in letsgo)
+      foreach (bool part in passes)
       {
         // Reset y position
         gpos.Y = iy * -1;
