@@ -283,8 +283,7 @@ public int IndexMode
     set
         {
 		// Only 0 and 1 are accepted. Changing the mode rebuilds the whole grid layout.
-		int a = value;
-		switch ( a ) {
+		switch ( value ) {
 			case 0:
 			case 1:{
 			    index_mode = value;
@@ -394,8 +393,7 @@ public void Add (string [] heading, int format, int digits, ArrayList keys)
         heading.CopyTo (data.Heading, 0);
         }
 
-	int a = format;
-	switch ( a ) {
+	switch ( format ) {
 		case 0:
 		case 1:
 		case 2:{
