@@ -330,10 +330,9 @@ public class ArchivePack
 		fout.Close ();
 		ResFile a = new ResFile ();
 		{
-		string g = s;
 		string[] cats;
 		// A single path gives a one-element array for Insert.
-		cats = g.Split ('\t');
+		cats = s.Split ('\t');
 		a.Insert (Name, cats, Compress);
 		}
 		System.IO.File.Delete (s);
