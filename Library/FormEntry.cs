@@ -1640,8 +1640,8 @@ namespace Library
         {
             int xpos = (int) (((float) scale)*x);
             int ypos = (int) (((float) scale)*y);
-            Bitmap temp1 = new Bitmap(xpos,ypos);
-            Graphics temp2 = Graphics.FromImage(temp1);
+            Bitmap glyph = new Bitmap(xpos,ypos);
+            Graphics temp2 = Graphics.FromImage(glyph);
             temp2.SmoothingMode = SmoothingMode.AntiAlias;
             temp2.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
@@ -1657,7 +1657,7 @@ namespace Library
             temp3.Dispose();
 
             temp2.Dispose();
-            return temp1;
+            return glyph;
         }
 
         /// <summary>
