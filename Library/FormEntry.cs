@@ -1641,9 +1641,9 @@ namespace Library
             int xpos = (int) (((float) scale)*x);
             int ypos = (int) (((float) scale)*y);
             Bitmap glyph = new Bitmap(xpos,ypos);
-            Graphics temp2 = Graphics.FromImage(glyph);
-            temp2.SmoothingMode = SmoothingMode.AntiAlias;
-            temp2.InterpolationMode = InterpolationMode.HighQualityBicubic;
+            Graphics g = Graphics.FromImage(glyph);
+            g.SmoothingMode = SmoothingMode.AntiAlias;
+            g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
             int gsize = Math.Min(xpos,ypos);
             int xoff = (xpos - gsize)/2;
@@ -1651,12 +1651,12 @@ namespace Library
             float td = (float) (((float) gsize)/6f);
 
             Pen temp3 = new Pen(Color.Black,td);
-            temp2.DrawLine(temp3,xoff + ((float) gsize)*1/10f,yoff + ((float) gsize)*5/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
-            temp2.DrawLine(temp3,xoff + ((float) gsize)*5/10f,yoff + ((float) gsize)*1/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
-            temp2.DrawLine(temp3,xoff + ((float) gsize)*5/10f,yoff + ((float) gsize)*9/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
+            g.DrawLine(temp3,xoff + ((float) gsize)*1/10f,yoff + ((float) gsize)*5/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
+            g.DrawLine(temp3,xoff + ((float) gsize)*5/10f,yoff + ((float) gsize)*1/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
+            g.DrawLine(temp3,xoff + ((float) gsize)*5/10f,yoff + ((float) gsize)*9/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
             temp3.Dispose();
 
-            temp2.Dispose();
+            g.Dispose();
             return glyph;
         }
 
