@@ -1650,11 +1650,11 @@ namespace Library
             int yoff = (ypos - gsize)/2;
             float td = (float) (((float) gsize)/6f);
 
-            Pen temp3 = new Pen(Color.Black,td);
-            g.DrawLine(temp3,xoff + ((float) gsize)*1/10f,yoff + ((float) gsize)*5/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
-            g.DrawLine(temp3,xoff + ((float) gsize)*5/10f,yoff + ((float) gsize)*1/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
-            g.DrawLine(temp3,xoff + ((float) gsize)*5/10f,yoff + ((float) gsize)*9/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
-            temp3.Dispose();
+            Pen pen = new Pen(Color.Black,td);
+            g.DrawLine(pen,xoff + ((float) gsize)*1/10f,yoff + ((float) gsize)*5/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
+            g.DrawLine(pen,xoff + ((float) gsize)*5/10f,yoff + ((float) gsize)*1/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
+            g.DrawLine(pen,xoff + ((float) gsize)*5/10f,yoff + ((float) gsize)*9/10f,xoff + ((float) gsize)*9/10f,yoff + ((float) gsize)*5/10f);
+            pen.Dispose();
 
             g.Dispose();
             return glyph;
