@@ -2439,7 +2439,7 @@ namespace Library
                 IFormsPage page = (IFormsPage) TheForm.List[PFocus];
                 int xsize = resolution;
                 int ysize = resolution;
-                Bitmap btemp = (Bitmap) PreviewEntry.GetAt(PFocus);
+                Bitmap btemp = PreviewEntry.GetAt(PFocus);
                 page.DrawView(page.BData,btemp,xsize,ysize,0,-1,track_color,Color.Black);
                 PreviewEntry.UpdateAt(PFocus);
             }
@@ -2466,7 +2466,7 @@ namespace Library
                 }
                 int xsize = resolution;
                 int ysize = resolution;
-                Bitmap btemp = (Bitmap) PreviewEntry.GetAt(PFocus);
+                Bitmap btemp = PreviewEntry.GetAt(PFocus);
                 page.DrawView(page.BData,btemp,xsize,ysize,track_flags,DFocus,track_color,Color.Black);
                 PreviewEntry.UpdateAt(PFocus);
             }
