@@ -174,9 +174,9 @@ namespace Library
 			// With no pages there is nothing to size or draw.
 			if ( MyCanvas.PageTotal > 0 )
 			{
-				// The decimal cast keeps the fraction. At 1440 per inch a width of 12240 is 8.5
-				// inches, where integer division would give 8.
-				int resolution = PreviewOutput.PixelPerInch((decimal)MyCanvas.PageMaxWidth / 1440);
+				// PageMaxWidth is a decimal, so the division keeps the fraction: at 1440 per inch a
+				// width of 12240 is 8.5 inches.
+				int resolution = PreviewOutput.PixelPerInch(MyCanvas.PageMaxWidth / 1440);
 				MyCanvas.DrawResolution = resolution;
 				MyCanvas.ToPreview(PreviewOutput);
 			}
@@ -289,7 +289,7 @@ namespace Library
 		{
 			if ( PreviewOutput.Count > 0 )
 			{
-				int resolution = PreviewOutput.PixelPerInch((decimal)MyCanvas.PageMaxWidth / 1440);
+				int resolution = PreviewOutput.PixelPerInch(MyCanvas.PageMaxWidth / 1440);
 				// Every page is redrawn on a change, so nothing is redrawn when the resolution
 				// stays the same.
 				if ( MyCanvas.DrawResolution != resolution )
