@@ -52,7 +52,7 @@ namespace Library
 			TheCanvas.FileIn(fname);
 														// Get Resolution
 
-			TheCanvas.DrawResolution=ThePreview.PixelPerInch(TheCanvas.PageMaxWidth/new decimal(1440));
+			TheCanvas.DrawResolution=ThePreview.PixelPerInch(TheCanvas.PageMaxWidth/Canvas.Twips);
 
 			TheCanvas.ToPreview(ThePreview);					// Send PAGEs to Preview
 
@@ -279,7 +279,7 @@ namespace Library
 
 		private void ThePreview_SizeChanged(object sender, System.EventArgs e)
 		{										// EVENT
-		Int32 resolution=ThePreview.PixelPerInch(TheCanvas.PageMaxWidth/new decimal(1440));
+		Int32 resolution=ThePreview.PixelPerInch(TheCanvas.PageMaxWidth/Canvas.Twips);
 
 			// Pages are redrawn only when the resolution changes. Draw is 1-based and the preview
 			// slots are 0-based.

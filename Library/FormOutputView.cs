@@ -176,7 +176,7 @@ namespace Library
 			{
 				// PageMaxWidth is a decimal, so the division keeps the fraction: at 1440 per inch a
 				// width of 12240 is 8.5 inches.
-				int resolution = PreviewOutput.PixelPerInch(MyCanvas.PageMaxWidth / 1440);
+				int resolution = PreviewOutput.PixelPerInch(MyCanvas.PageMaxWidth / Canvas.Twips);
 				MyCanvas.DrawResolution = resolution;
 				MyCanvas.ToPreview(PreviewOutput);
 			}
@@ -289,7 +289,7 @@ namespace Library
 		{
 			if ( PreviewOutput.Count > 0 )
 			{
-				int resolution = PreviewOutput.PixelPerInch(MyCanvas.PageMaxWidth / 1440);
+				int resolution = PreviewOutput.PixelPerInch(MyCanvas.PageMaxWidth / Canvas.Twips);
 				// Every page is redrawn on a change, so nothing is redrawn when the resolution
 				// stays the same.
 				if ( MyCanvas.DrawResolution != resolution )
