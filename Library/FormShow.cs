@@ -401,7 +401,7 @@ namespace Library
 			// here before the window closes.
 			if( msg == 274 /* WM_SYSCOMMAND */ )
 			{
-				msg = ((IntPtr)m.WParam).ToInt32();
+				msg = m.WParam.ToInt32();
 				if( msg == 61536 /* SC_CLOSE */ )
 				{
 					Interrupt();
