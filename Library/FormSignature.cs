@@ -444,9 +444,9 @@ namespace Library
 		{
 			MenuItemDevice m = (MenuItemDevice)sender;
 			// Picking the device already open does nothing, so the pad is not cleared.
-			if (DevNum != (int)m.Index)
+			if (DevNum != m.Index)
 			{
-				TabletStart(m.Text, (int)m.Index, m.XSize, m.YSize);
+				TabletStart(m.Text, m.Index, m.XSize, m.YSize);
 			}
 		}
 
