@@ -98,7 +98,7 @@ namespace Library
 			BitmapData dinput = b.LockBits(new Rectangle(Point.Empty, b.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
 			// Pixels are read before UnlockBits because Scan0 is only valid while locked. At 32
 			// bpp the stride is width * 4, so xsize * ysize ints cover the image.
-			int[] input = (int[])Pointer.GetInt32(dinput.Scan0, xsize * ysize);
+			int[] input = Pointer.GetInt32(dinput.Scan0, xsize * ysize);
 			b.UnlockBits(dinput);
 			// Find the bottom of each column of the input image
 			int[] column = new int[xsize];
