@@ -306,7 +306,7 @@ namespace Library
 					string note1 = "~Font,Microsoft Sans Serif," + (size + 2).ToString() + ",true,false,false~";
 					string note2 = "~Font,Microsoft Sans Serif," + (size - 1).ToString() + ",false,false,false~";
 					string tab1 = "~XTab," + size.ToString() + "~";
-					string tab2 = "~XTab," + ((int)(size * 7)).ToString() + "~";
+					string tab2 = "~XTab," + (size * 7).ToString() + "~";
 					contents = note1 + cp.FileName
 						+ note2 + "~YTab,-1~" 
 						+ tab1 + "Created:" + tab2 + cp.DateCreate.ToString("MM-dd-yyyy")
