@@ -77,13 +77,13 @@ namespace Library
       { // ( CONSTRUCTOR )
          // A null name throws here before any file is touched; a name of only spaces falls through
          // to the non-recording branch.
-         String String_1 = name.Trim ( );
+         String file_name = name.Trim ( );
 
-         if ( String_1.Length > 0 )
+         if ( file_name.Length > 0 )
          {
             // FileMode.Create truncates an existing log of the same name, so each recording object
             // starts with an empty file.
-            state = 1; f_out = new FileStream ( String_1, FileMode.Create, FileAccess.Write );
+            state = 1; f_out = new FileStream ( file_name, FileMode.Create, FileAccess.Write );
          }
          else
          { // ( NOT RECORDING )
