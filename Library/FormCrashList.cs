@@ -169,8 +169,8 @@ namespace Library
 						{
 						// When HeadingSize is 2, rows 1 and 2 hold the footnote and heading, so
 						// grid row 3 maps to list item 0.
-						int mq=y-GridList.HeadingSize-1;
-						Target(mq);
+						int item=y-GridList.HeadingSize-1;
+						Target(item);
 						}
 					}
 			}
@@ -185,18 +185,18 @@ namespace Library
 						}
 					else
 						{
-						int mq=y-GridList.HeadingSize-1;
-						Target(mq);
+						int item=y-GridList.HeadingSize-1;
+						Target(item);
 
 						if(mouse_button==MouseButtons.Left)
 							{
-							CrashListItem listi=(CrashListItem)TheList[mq];
+							CrashListItem listi=(CrashListItem)TheList[item];
 							// The form may change mode_resolve, so the row is redrawn afterwards
 							// to show the new resolution.
 							listi.the_crash.DoForm(this,Init,GrowRate,listi.description);
 							
 							GridList.Suspend();
-							DrawItem(GridList,TheList,mq);
+							DrawItem(GridList,TheList,item);
 							GridList.Resume();
 							}
 						}
