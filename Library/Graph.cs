@@ -2548,16 +2548,16 @@ namespace Library {
 
 				// create and open temporary file
 
-				string stuff = Path.GetTempFileName();
+				string temp_name = Path.GetTempFileName();
 
-				paper.b_paper.Save(stuff, ImageFormat.Bmp);
-				FileStream pic = new FileStream(stuff, FileMode.Open, FileAccess.Read);
+				paper.b_paper.Save(temp_name, ImageFormat.Bmp);
+				FileStream pic = new FileStream(temp_name, FileMode.Open, FileAccess.Read);
 
 				int len = (int)pic.Length;
 				byte[] buf1 = new byte[len];
 				pic.Read(buf1, 0, len);
 				pic.Close();
-				File.Delete(stuff);
+				File.Delete(temp_name);
 
 				ByteStream.PutInt32(g_save, len);
 				g_save.Write(buf1, 0, len);
