@@ -2819,12 +2819,12 @@ namespace Library {
 
 							byte[] buf7 = new byte[i2];
 							g_load.Read(buf7, 0, i2);
-							string try_fill = Path.GetTempFileName();
-							FileStream pix = new FileStream(try_fill, FileMode.Create, FileAccess.Write);
+							string temp_name = Path.GetTempFileName();
+							FileStream pix = new FileStream(temp_name, FileMode.Create, FileAccess.Write);
 							pix.Write(buf7, 0, i2);
 							pix.Close();
-							b_fit = Picture.SafeLoad(try_fill);
-							File.Delete(try_fill);
+							b_fit = Picture.SafeLoad(temp_name);
+							File.Delete(temp_name);
 
 						}
 
