@@ -125,9 +125,9 @@ namespace Library
 			// Takes the text after the last backslash and up to the first '!' or, failing that,
 			// the first '.', so "C:\f\Order!3.NETIForms" gives "Order". With no backslash, s is -1
 			// and the name starts at index 0.
-			int s = fname.LastIndexOf((char)'\\');
-			int e = fname.IndexOf((char)'!', s + 1);
-			if (e == -1) { e = fname.IndexOf((char)'.', s + 1); if (e == -1) e = fname.Length; }
+			int s = fname.LastIndexOf('\\');
+			int e = fname.IndexOf('!', s + 1);
+			if (e == -1) { e = fname.IndexOf('.', s + 1); if (e == -1) e = fname.Length; }
 			string name = fname.Substring(s + 1, e - s - 1);
 			return name;
 		}
