@@ -341,8 +341,8 @@ namespace Library
                 SolidBrush sb = new SolidBrush(c);
                 float f = (float)FontSize * (float)ry / 72F;
                 Font n = new Font(FontName, f, FontStyle, GraphicsUnit.Pixel);
-                int x = (int)(Area.Left * rx / 1440);
-                int y = (int)(Area.Top * ry / 1440);
+                int x = Area.Left * rx / 1440;
+                int y = Area.Top * ry / 1440;
                 int m = my_draw.Count;
                 for (int i = 0; i < m; i++)
                 {
@@ -639,7 +639,7 @@ namespace Library
             {
                 Rectangle r = GetFrame();
                 Bitmap b = new Bitmap(my_bitmap);
-                c.PutImage((int)r.X, (int)r.Y, (int)r.Width, (int)r.Height, b, true);
+                c.PutImage(r.X, r.Y, r.Width, r.Height, b, true);
             }
         }
         public override void Paint(int rx, int ry, Graphics gview)
