@@ -772,13 +772,13 @@ namespace Library
           case FormWindowState.Maximized:
             // WinState codes: 1 maximized, -1 minimized, 0 normal. FormLoad treats any non-zero
             // code as maximized.
-            TokenSet("WinState", (int)1);
+            TokenSet("WinState", 1);
             break;
           case FormWindowState.Minimized:
-            TokenSet("WinState", (int)-1);
+            TokenSet("WinState", -1);
             break;
           default:
-            TokenSet("WinState", (int)0);
+            TokenSet("WinState", 0);
             break;
         }
       }
