@@ -300,10 +300,10 @@ namespace Library
           if (data == null) data = false;
           if (data is bool)
           {
-            bool canvas = (bool)data;
+            bool valid = (bool)data;
             // VALID can only be cleared. Setting it to false empties the text and runs the same
             // change-script veto.
-            if (canvas)
+            if (valid)
               throw new Exception(result_msg + " can only be set to false");
             else
             {
