@@ -480,7 +480,7 @@ namespace Library
         }
         public override Boolean InputOff(Control input, Boolean cancel)
         {
-            TextBox button;
+            TextBox tb;
             InputTag tag;
             String entry;
             String digits;
@@ -494,8 +494,8 @@ namespace Library
             IFormsDataCCType ccItem;
             String atype;
             object special;
-            button = (TextBox)input;
-            tag = (InputTag)button.Tag;
+            tb = (TextBox)input;
+            tag = (InputTag)tb.Tag;
             if ((!cancel))
             {
                 entry = input.Text;
@@ -581,7 +581,7 @@ namespace Library
             // A veto from the change script also keeps the field in edit mode.
             if (!cancel)
             {
-                this.InputDump(button);
+                this.InputDump(tb);
                 Parent.Parent.DoScript(OnExit, "Exit for data " + Name);
                 Parent.Parent.Clean();
             }
