@@ -804,9 +804,9 @@ namespace Library
 
       // An entry script returning true refuses editing; InputOn then returns true and no editor is
       // created.
-      object yubetcha = Parent.Parent.DoScript(OnEntry,"Entry for data "+Name);
+      object script_result = Parent.Parent.DoScript(OnEntry,"Entry for data "+Name);
       Parent.Parent.Clean();
-      if((yubetcha is Boolean) && (Boolean)yubetcha)
+      if((script_result is Boolean) && (Boolean)script_result)
       {
         retval = true;
       }
@@ -923,10 +923,10 @@ namespace Library
           }
           if(change)
           {
-            object yubetcha = Parent.Parent.DoScript(OnChange,"Change for data "+Name);
+            object script_result = Parent.Parent.DoScript(OnChange,"Change for data "+Name);
             // A change script returning true restores the previous value and keeps the editor
             // open.
-            if((yubetcha is Boolean) && (Boolean)yubetcha)
+            if((script_result is Boolean) && (Boolean)script_result)
             {
               retval = true;
               Valid = tag.UndoValid;
