@@ -1398,21 +1398,21 @@ n *= 1.05F;
             string fname = font_name; 
             int fsize = font_size_max; 
             string o = string.Empty; 
-            string oX = string.Empty; 
+            string e_out = string.Empty; 
             int xo = 0; 
 
             // When Process reports overflow, the text box is set back to the last accepted text
             // and caret, so typing that cannot fit is rejected. Otherwise the filtered text, caret
             // and font size are applied.
             if(Process(i, c, Area.Width, Area.Height, fname, ref fsize, 
-               ref o, ref oX, ref xo)) 
+               ref o, ref e_out, ref xo)) 
             { 
                InputSetup(tb, fname, tag.LastFSize, tag.LastEdit, 
                   tag.LastCaret); 
             }
             else 
             { 
-               InputSetup(tb, fname, fsize, oX, xo); 
+               InputSetup(tb, fname, fsize, e_out, xo); 
             }
          }
       }
