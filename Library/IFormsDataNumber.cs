@@ -1399,20 +1399,20 @@ n *= 1.05F;
             int fsize = font_size_max; 
             string o = string.Empty; 
             string e_out = string.Empty; 
-            int xo = 0; 
+            int c_out = 0; 
 
             // When Process reports overflow, the text box is set back to the last accepted text
             // and caret, so typing that cannot fit is rejected. Otherwise the filtered text, caret
             // and font size are applied.
             if(Process(i, c, Area.Width, Area.Height, fname, ref fsize, 
-               ref o, ref e_out, ref xo)) 
+               ref o, ref e_out, ref c_out)) 
             { 
                InputSetup(tb, fname, tag.LastFSize, tag.LastEdit, 
                   tag.LastCaret); 
             }
             else 
             { 
-               InputSetup(tb, fname, fsize, e_out, xo); 
+               InputSetup(tb, fname, fsize, e_out, c_out); 
             }
          }
       }
