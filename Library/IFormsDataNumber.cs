@@ -1397,7 +1397,7 @@ n *= 1.05F;
             int c = tb.SelectionStart; 
             string fname = font_name; 
             int fsize = font_size_max; 
-            string o = string.Empty; 
+            string draw = string.Empty; 
             string e_out = string.Empty; 
             int c_out = 0; 
 
@@ -1405,7 +1405,7 @@ n *= 1.05F;
             // and caret, so typing that cannot fit is rejected. Otherwise the filtered text, caret
             // and font size are applied.
             if(Process(i, c, Area.Width, Area.Height, fname, ref fsize, 
-               ref o, ref e_out, ref c_out)) 
+               ref draw, ref e_out, ref c_out)) 
             { 
                InputSetup(tb, fname, tag.LastFSize, tag.LastEdit, 
                   tag.LastCaret); 
