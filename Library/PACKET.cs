@@ -1228,7 +1228,7 @@ namespace Library
 
 						string		nam	= tag.name;
 						string		typ	= tag.list.Get ("Type", string.Empty, "String").GetString ();
-						object		rho	= null;
+						object		value	= null;
 
 						MyXMLAtt	att = tag.list.Find ("Data");
 						
@@ -1244,31 +1244,31 @@ namespace Library
 							switch ( typ )
 							{
 								case "String":
-									rho = att.GetString ();
+									value = att.GetString ();
 									break;
 								case "Int16":
-									rho = att.GetInt16 ();
+									value = att.GetInt16 ();
 									break;
 								case "Int32":
-									rho = att.GetInt32 ();
+									value = att.GetInt32 ();
 									break;
 								case "Int64":
-									rho = att.GetInt64 ();
+									value = att.GetInt64 ();
 									break;
 								case "Single":
-									rho = att.GetSingle ();
+									value = att.GetSingle ();
 									break;
 								case "Double":
-									rho = att.GetDouble ();
+									value = att.GetDouble ();
 									break;
 								case "Decimal":
-									rho = att.GetDecimal ();
+									value = att.GetDecimal ();
 									break;
 								case "Boolean":
-									rho = att.GetBoolean ();
+									value = att.GetBoolean ();
 									break;
 								case "DateTime":
-									rho = att.GetDateTime ();
+									value = att.GetDateTime ();
 									break;
 								default:
 									throw new Exception ("Library.Packet - Markup error {Element \""+nam+"\" has an unknown type \""+typ+"\"}");
@@ -1294,12 +1294,12 @@ namespace Library
 							}
 							
 							s.index = i;
-							SetArray (s.name).Set (i, rho);
+							SetArray (s.name).Set (i, value);
 						}
 						else
 						{
 							s.name = nam;
-							SetValue (s.name).data = rho;
+							SetValue (s.name).data = value;
 						}
 					}
 					else if	( item is MyXMLContent )
