@@ -88,7 +88,7 @@ namespace Library {
 			BitmapData data = b.LockBits(new Rectangle(Point.Empty, b.Size), ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 			int[] s = (int[]) Pointer.GetInt32(data.Scan0, width * height);
 			int[] d = new int[width * height];
-			int y, x, i, nw, n, ne, e, se, s_, sw, w;
+			int y, x, i, n, ne, e, se, s_, sw, nw, w;
 			int A, R, G, B;
 			for (y=0; y<height; y+=1) {
 				for (x=0; x<width; x+=1) {
@@ -96,21 +96,21 @@ namespace Library {
 
 					// At the image border a missing neighbour falls back to the pixel itself, so
 					// edges keep their weight count and stay within range.
-					nw = (y > 0        ) ? s[i - width]     : s[i];
-					n  = (x < width  - 1 && y > 0) ? s[i - width + 1] : s[i];
-					ne = (x < width  - 1) ? s[i + 1]        : s[i];
-					e  = (x < width  - 1 && y < height - 1) ? s[i + width + 1] : s[i];
-					se = (y < height - 1) ? s[i + width]     : s[i];
-					s_ = (x > 0 && y < height - 1) ? s[i + width - 1] : s[i];
+					n  = (y > 0        ) ? s[i - width]     : s[i];
+					ne = (x < width  - 1 && y > 0) ? s[i - width + 1] : s[i];
+					e  = (x < width  - 1) ? s[i + 1]        : s[i];
+					se = (x < width  - 1 && y < height - 1) ? s[i + width + 1] : s[i];
+					s_ = (y < height - 1) ? s[i + width]     : s[i];
+					sw = (x > 0 && y < height - 1) ? s[i + width - 1] : s[i];
 					w  = (x > 0        ) ? s[i - 1]         : s[i];
-					sw = (x > 0 && y > 0) ? s[i - width - 1] : s[i];
+					nw = (x > 0 && y > 0) ? s[i - width - 1] : s[i];
 
 					// Weights are 2,1,2,1,2,1,2,1, summing to 12, so dividing by 12 keeps each
 					// channel in 0..255; for example, all neighbours at 200 give 2400 / 12 = 200.
-					A = ((nw >> 24 & 0xff) * 2 + (n >> 24 & 0xff) + (ne >> 24 & 0xff) * 2 + (e >> 24 & 0xff) + (se >> 24 & 0xff) * 2 + (s_ >> 24 & 0xff) + (w >> 24 & 0xff) * 2 + (sw >> 24 & 0xff)) / 12;
-					R = ((nw >> 16 & 0xff) * 2 + (n >> 16 & 0xff) + (ne >> 16 & 0xff) * 2 + (e >> 16 & 0xff) + (se >> 16 & 0xff) * 2 + (s_ >> 16 & 0xff) + (w >> 16 & 0xff) * 2 + (sw >> 16 & 0xff)) / 12;
-					G = ((nw >> 8 & 0xff) * 2 + (n >> 8 & 0xff) + (ne >> 8 & 0xff) * 2 + (e >> 8 & 0xff) + (se >> 8 & 0xff) * 2 + (s_ >> 8 & 0xff) + (w >> 8 & 0xff) * 2 + (sw >> 8 & 0xff)) / 12;
-					B = ((nw & 0xff) * 2 + (n & 0xff) + (ne & 0xff) * 2 + (e & 0xff) + (se & 0xff) * 2 + (s_ & 0xff) + (w & 0xff) * 2 + (sw & 0xff)) / 12;
+					A = ((n >> 24 & 0xff) * 2 + (ne >> 24 & 0xff) + (e >> 24 & 0xff) * 2 + (se >> 24 & 0xff) + (s_ >> 24 & 0xff) * 2 + (sw >> 24 & 0xff) + (w >> 24 & 0xff) * 2 + (nw >> 24 & 0xff)) / 12;
+					R = ((n >> 16 & 0xff) * 2 + (ne >> 16 & 0xff) + (e >> 16 & 0xff) * 2 + (se >> 16 & 0xff) + (s_ >> 16 & 0xff) * 2 + (sw >> 16 & 0xff) + (w >> 16 & 0xff) * 2 + (nw >> 16 & 0xff)) / 12;
+					G = ((n >> 8 & 0xff) * 2 + (ne >> 8 & 0xff) + (e >> 8 & 0xff) * 2 + (se >> 8 & 0xff) + (s_ >> 8 & 0xff) * 2 + (sw >> 8 & 0xff) + (w >> 8 & 0xff) * 2 + (nw >> 8 & 0xff)) / 12;
+					B = ((n & 0xff) * 2 + (ne & 0xff) + (e & 0xff) * 2 + (se & 0xff) + (s_ & 0xff) * 2 + (sw & 0xff) + (w & 0xff) * 2 + (nw & 0xff)) / 12;
 
 					d[i] = A << 24 | R << 16 | G << 8 | B;
 				}
