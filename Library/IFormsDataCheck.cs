@@ -408,19 +408,19 @@ namespace Library
         {
             base.Import(data);
 			
-			IFormsDataCheck packet = (IFormsDataCheck)data;
-			OnClick = string.Copy(packet.OnClick);
-            OnChange = string.Copy(packet.OnChange);
-            Style = packet.Style;
+			IFormsDataCheck other = (IFormsDataCheck)data;
+			OnClick = string.Copy(other.OnClick);
+            OnChange = string.Copy(other.OnChange);
+            Style = other.Style;
 			
 			// Multi is set before Group, because setting Group forces Multi on.
-			Multi = packet.Multi;
+			Multi = other.Multi;
 			if (Multi)
 			{
-				Group = string.Copy(packet.Group);
+				Group = string.Copy(other.Group);
 			}
 
-            Check = packet.Check;
+            Check = other.Check;
         }
 
 

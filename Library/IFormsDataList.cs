@@ -518,15 +518,15 @@ namespace Library
         public override void Import(object data)
         {
             base.Import(data);
-			IFormsDataList packet = (IFormsDataList)data;
-			OnEntry = string.Copy(packet.OnEntry);
-            OnExit = string.Copy(packet.OnExit);
-            OnChange = string.Copy(packet.OnChange);
-            FixedLen = packet.FixedLen;
+			IFormsDataList other = (IFormsDataList)data;
+			OnEntry = string.Copy(other.OnEntry);
+            OnExit = string.Copy(other.OnExit);
+            OnChange = string.Copy(other.OnChange);
+            FixedLen = other.FixedLen;
 
 			// List is set first, so SelIndex below is clamped against the copied entries.
-			List = packet.List;
-            SelIndex = packet.SelIndex;
+			List = other.List;
+            SelIndex = other.SelIndex;
         }
 
 
