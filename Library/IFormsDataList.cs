@@ -698,7 +698,7 @@ namespace Library
 
 		private bool SetFontSize ()
 		{
-			bool input;
+			bool overflow;
 			Bitmap bmp = new Bitmap(1, 1);
 			Graphics gr = Graphics.FromImage(bmp);
 
@@ -708,7 +708,7 @@ namespace Library
 
 			do
 			{
-				input = false;
+				overflow = false;
 				// Points are converted to pixels at 96 dpi, with a 5% margin, for example 12 pt
 				// gives 16.8 px.
 				float a = font_size * 96 / 72.0f; // pixel
@@ -732,7 +732,7 @@ namespace Library
 						}
 						else
 						{
-							input = true;
+							overflow = true;
 							break;
 						}
 					}
@@ -740,7 +740,7 @@ namespace Library
 
 				mf.Dispose();
 
-				if (input)
+				if (overflow)
 				{
 					if (font_size == font_size_min)
 					{
@@ -753,12 +753,12 @@ namespace Library
 				}
 			}
 
-			while (input);
+			while (overflow);
 
 			gr.Dispose();
 			bmp.Dispose();
 
-			return input;
+			return overflow;
 		}
 
 
