@@ -572,8 +572,8 @@ namespace Library
         {
 			// Draw Entry
 
-			string temp = SelText;
-			if (temp.Length > 0)
+			string text = SelText;
+			if (text.Length > 0)
 			{
 				Color cl = Parent.Parent.ColorOfData;
 				SolidBrush myb = new SolidBrush(cl);
@@ -585,14 +585,14 @@ namespace Library
 
 				if (FixedLen > 0)
                 {
-                    FixLenPaint(FixedLen, rx, ry, gview, mf, myb, temp);
+                    FixLenPaint(FixedLen, rx, ry, gview, mf, myb, text);
                 }
                 else
                 {
                     // Area is in twips, 1440 per inch, so 2880 twips at 96 dpi gives 192 px.
                     int px = (Area.Left * rx) / 1440;
 				    int py = (Area.Top * ry) / 1440;
-				    gview.DrawString(temp, mf, myb, px, py);
+				    gview.DrawString(text, mf, myb, px, py);
                 }
 				
 				mf.Dispose();
