@@ -88,8 +88,7 @@ return my_style;
 }
 set
 {
-int temp = value;
-switch(temp)
+switch(value)
 {
 case 0:
 case 1:
