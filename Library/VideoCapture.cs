@@ -106,7 +106,7 @@ namespace Library
 			{
 				// Each message is sent only while the handle still names a live window.
 				if (Module.IsWindow(hWindow) != 0)
-					Module.SendMessageA(hWindow, 1074u, 0u, 0);
+					Module.SendMessageA(hWindow, WM_CAP_SET_PREVIEW, 0u, 0);
 				//Close Video Source
 				if (Module.IsWindow(hWindow) != 0)
 					Module.SendMessageA(hWindow, 1035u, 0u, 0);
