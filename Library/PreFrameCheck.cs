@@ -62,7 +62,7 @@ namespace Library
 
         public override int Mode
         {
-            get { return 1; }
+            get { return BehaveMode.OnMouseClient; }
         }
 
         public string Text

@@ -53,7 +53,7 @@ namespace Library
 
         public override int Mode
         {
-            get { return 1; }
+            get { return BehaveMode.OnMouseClient; }
         }
 
         // METHODS

@@ -72,7 +72,7 @@ public class PreFrameLink : PreFrame
 	get	{
 		// returns the frame interactive  mode
 
-		return 1;
+		return BehaveMode.OnMouseClient;
 		}
 	}
 
