@@ -85,7 +85,7 @@ public class PreFrameList : PreFrame
 	get	{
 		// returns the frame interactive  mode
 
-		return 2;
+		return BehaveMode.OnInputClient;
 		}
 	}
 

@@ -61,7 +61,7 @@ public int Version
 
 public override int Mode
 {
-	get {return 2;}
+	get {return BehaveMode.OnInputClient;}
 }
 
 
