@@ -45,7 +45,7 @@ namespace Library
 
         public virtual int Mode
         {
-            get { return 0; }
+            get { return BehaveMode.Default; }
         }
 
         public Rectangle Area

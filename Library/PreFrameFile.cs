@@ -35,7 +35,7 @@ namespace Library
    public override string Type { get { return "File"; } }
    public int Version { get { return 1; } } // update this when new fields added
    // Report this object as a media type
-   public override int Mode { get { return 0; } }
+   public override int Mode { get { return BehaveMode.Default; } }
 
    // Output this frame object to a file
    public override void FileOut(FileStream f)
