@@ -141,7 +141,7 @@ namespace Library
 				{
 					switch (d)
 					{
-						case 0:
+						case MyMode.Out:
 							// Band edges use (bx*j)/b and (bx*(j+1))/b so rounding leaves no gaps;
 							// with bx 100 and b 6, band 1 runs from 16 to 33.
 							r.X = (bx * j)     / b;
@@ -168,7 +168,7 @@ namespace Library
 								dy = 0;
 							}
 							break;
-						case 1:
+						case MyMode.In:
 							r.Width = (bx * step) / f;
 							if ((j & 1) == 0)
 							{
