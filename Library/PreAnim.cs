@@ -246,7 +246,7 @@ namespace Library
 			{
 				switch (d)
 				{
-					case 0:
+					case MyMode.ToU:
 					{
 						// dy is how far the first image has moved; with by 600 and f 12, step 3
 						// moves it 150 pixels and shows 150 of the second.
@@ -255,21 +255,21 @@ namespace Library
 						graphic.DrawImage(Image2, new Rectangle(0, by - dy, bx, dy), 0, 0,  bx, dy,      GraphicsUnit.Pixel);
 						break;
 					}
-					case 1:
+					case MyMode.ToD:
 					{
 						int dy = (by * step) / f;
 						graphic.DrawImage(Image1, new Rectangle(0, dy, bx, by - dy), 0, 0,      bx, by - dy, GraphicsUnit.Pixel);
 						graphic.DrawImage(Image2, new Rectangle(0, 0,  bx, dy),      0, by - dy, bx, dy,      GraphicsUnit.Pixel);
 						break;
 					}
-					case 2:
+					case MyMode.ToUL:
 					{
 						int dx = (bx * step) / f;
 						graphic.DrawImage(Image1, new Rectangle(0, 0, bx - dx, by), dx,      0, bx - dx, by, GraphicsUnit.Pixel);
 						graphic.DrawImage(Image2, new Rectangle(bx - dx, 0, dx, by), 0,      0, dx,      by, GraphicsUnit.Pixel);
 						break;
 					}
-					case 3:
+					case MyMode.ToUR:
 					{
 						int dx = (bx * step) / f;
 						graphic.DrawImage(Image1, new Rectangle(dx, 0, bx - dx, by), 0, 0, bx - dx, by, GraphicsUnit.Pixel);
