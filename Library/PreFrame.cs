@@ -298,7 +298,7 @@ namespace Library
                 // Make Line Array //
                 string w = String.Empty;
                 string l = String.Empty;
-                bool fits = false;
+                bool overflow = false;
                 // The indent is applied only to the first line of each paragraph; it is cleared
                 // after a wrap and restored after a carriage return.
                 string z = new String(' ', indent);
@@ -353,7 +353,7 @@ namespace Library
                                         if (width > B_width)
                                         {
                                             // With word wrap off, the first word that overflows
-                                            // sets fits, and the default branch then drops every
+                                            // sets overflow, and the default branch then drops every
                                             // later character until the next carriage return.
                                             if (word_wrap == true)
                                             {
@@ -379,7 +379,7 @@ namespace Library
                                             }
                                             else
                                             {
-                                                fits = true;
+                                                overflow = true;
                                             }
                                         }
                                         else
@@ -417,7 +417,7 @@ namespace Library
                                         }
                                     }
                                     z = new String(' ', indent);
-                                    fits = false;
+                                    overflow = false;
                                     l = String.Empty;
                                 }
                                 // The end marker flushes whatever remains on the current line; an
@@ -433,7 +433,7 @@ namespace Library
                             }
                         default:
                             {
-                                if (fits == false)
+                                if (overflow == false)
                                 {
                                     w += c1;
                                 }
