@@ -204,18 +204,18 @@ namespace Library
             break;
 
        case 2:     // Stretch
-            float img_ratio = ((float)width / (float)height);
-            float area_ratio= ((float)img.Size.Width / (float)img.Size.Height);
+            float area_ratio= ((float)width / (float)height);
+            float img_ratio = ((float)img.Size.Width / (float)img.Size.Height);
             int img_width;
             int img_height;
-            if (area_ratio > img_ratio)
+            if (img_ratio > area_ratio)
             { // Shorter on top and bottom
              img_width = width;
-             img_height= (int)((float)width / area_ratio);
+             img_height= (int)((float)width / img_ratio);
             }
             else
             {
-             img_width = (int)((float)height * area_ratio);
+             img_width = (int)((float)height * img_ratio);
              img_height= height;
             }
             new_img = new Bitmap(img_width, img_height);
