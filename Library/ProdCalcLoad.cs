@@ -144,11 +144,10 @@ namespace Library
         System.Xml.XmlDocument the_rtn_doc = new System.Xml.XmlDocument();
 
         ManagerObj the_proxy = proxy_setup.GetManager();
-        ManagerObj the_javi = the_proxy;
-        the_javi.Parent = Parent;
-        the_javi.Url = the_url;
-        the_javi.Timeout = the_timeout;
-        the_rtn_doc.LoadXml(the_javi.Service(the_data, the_hash));
+        the_proxy.Parent = Parent;
+        the_proxy.Url = the_url;
+        the_proxy.Timeout = the_timeout;
+        the_rtn_doc.LoadXml(the_proxy.Service(the_data, the_hash));
 
         if (the_rtn_doc["Data"]["Error"] != null)
         {
