@@ -218,7 +218,7 @@ namespace Library {
             // Copy it all to a CRC32 machine
             //
             int n = b.Size.Width * b.Size.Height * 4;
-            byte[] p = (byte[]) Pointer.GetByte(d.Scan0, n);
+            byte[] p = Pointer.GetByte(d.Scan0, n);
 
             // Unlock memory so others may use it
             //
