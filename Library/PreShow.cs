@@ -150,12 +150,12 @@ namespace Library
 			ByteStream.PutInt16(f, (Int16)AspectY);
 
 			ByteStream.PutByte(f, (Byte)HeadMode);
-			ByteStream.PutInt64(f, (Int64)HeadIndex);
+			ByteStream.PutInt64(f, HeadIndex);
 			ByteStream.PutInt16(f, (Int16)HeadSize);
 			ByteStream.PutInt16(f, (Int16)HeadOpacity);
 
 			ByteStream.PutByte(f, (Byte)FootMode);
-			ByteStream.PutInt64(f, (Int64)FootIndex);
+			ByteStream.PutInt64(f, FootIndex);
 			ByteStream.PutInt16(f, (Int16)FootSize);
 			ByteStream.PutInt16(f, (Int16)FootOpacity);
 
