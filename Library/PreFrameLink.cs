@@ -193,22 +193,22 @@ public class PreFrameLink : PreFrame
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	Name = (string) utf8.GetString (data, 0, size);
+	Name = utf8.GetString (data, 0, size);
 
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	Variable = (string) utf8.GetString (data, 0, size);
+	Variable = utf8.GetString (data, 0, size);
 
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	Text = (string) utf8.GetString (data, 0, size);
+	Text = utf8.GetString (data, 0, size);
 
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	Link = (string) utf8.GetString (data, 0, size);
+	Link = utf8.GetString (data, 0, size);
 
 	if (version > 0)
 		Action = (int) ByteStream.GetByte (f);
@@ -216,7 +216,7 @@ public class PreFrameLink : PreFrame
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	FontName = (string) utf8.GetString (data, 0, size);
+	FontName = utf8.GetString (data, 0, size);
 
 	FontSize = (int) ByteStream.GetByte (f);
 	}
@@ -245,13 +245,13 @@ public class PreFrameLink : PreFrame
 	Design ();
 
 	if (Variable.Length > 0 && Parent.Parent.GetObject != null) {
-		object o = (object) Parent.Parent.GetObject (Variable);
+		object o = Parent.Parent.GetObject (Variable);
 
 		if (o != null) {
 			Visit = false;
 
 			try	{
-				Visit = (bool) Convert.ToBoolean (o);
+				Visit = Convert.ToBoolean (o);
 				}
 
 			catch {}
@@ -449,7 +449,7 @@ public class PreFrameLink : PreFrame
 	string text = my_text;
 
 	if (Parent.Parent.Substitute != null)
-		text = (string) Parent.Parent.Substitute (text);
+		text = Parent.Parent.Substitute (text);
 
 	my_line = Text_Form (text, false, false, 0, my_fname, my_fsize, false, false, false);
 	}
