@@ -266,27 +266,27 @@ public class PreFrameList : PreFrame
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	Name = (string) utf8.GetString (data, 0, size);
+	Name = utf8.GetString (data, 0, size);
 
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	Variable = (string) utf8.GetString (data, 0, size);
+	Variable = utf8.GetString (data, 0, size);
 
-	Storage = (int) Math.Max (0, (int) ByteStream.GetByte (f));
-	Storage = (int) Math.Min (1, (int) Storage);
+	Storage = Math.Max (0, (int) ByteStream.GetByte (f));
+	Storage = Math.Min (1, Storage);
 
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	Text = (string) utf8.GetString (data, 0, size);
+	Text = utf8.GetString (data, 0, size);
 
 	TheColor = Color.FromArgb (ByteStream.GetInt32 (f));
 
 	size = (Int32) ByteStream.GetInt16 (f);
 	data = new byte[size];
 	f.Read (data, 0, size);
-	FontName = (string) utf8.GetString (data, 0, size);
+	FontName = utf8.GetString (data, 0, size);
 
 	FontSize = (int) ByteStream.GetByte (f);
 
@@ -331,14 +331,14 @@ public class PreFrameList : PreFrame
 	Design ();
 
 	if (Variable.Length > 0 && Parent.Parent.GetObject != null) {
-		object o = (object) Parent.Parent.GetObject (Variable);
+		object o = Parent.Parent.GetObject (Variable);
 
 		if (o != null) {
 			int obj = -1;
 
 			try	{
 				if (Storage == 0) {
-					obj = (int) Convert.ToInt32 (o);
+					obj = Convert.ToInt32 (o);
 
 					if (obj < 0)
 						obj = -1;
@@ -347,7 +347,7 @@ public class PreFrameList : PreFrame
 						obj = -1;
 					}
 				else	{
-					string text = (string) Convert.ToString (o);
+					string text = Convert.ToString (o);
 
 					for (int p = 0, n = my_line.Count; p < n; p = (p + 1))
 					if (string.Compare (((PreFrame.LineItem) my_line[p]).the_text, text, true) == 0) {
@@ -404,7 +404,7 @@ public class PreFrameList : PreFrame
 	w = (w + SystemInformation.VerticalScrollBarWidth);
 
 	if (h > i_height)
-		h = (int) i_height;
+		h = i_height;
 
 	// get my absolute coordinates
 
@@ -520,7 +520,7 @@ public class PreFrameList : PreFrame
 	int i_height = (int) (font_size * 1.2f);
 
 	if (h > i_height)
-		h = (int) i_height;
+		h = i_height;
 
 	// routine background
 
@@ -556,7 +556,7 @@ public class PreFrameList : PreFrame
 	string text = my_text;
 
 	if (Parent.Parent.Substitute != null)
-		text = (string) Parent.Parent.Substitute (text);
+		text = Parent.Parent.Substitute (text);
 
 	my_line = Text_Form (text, false, true, 0, my_fname, my_fsize, my_bold, my_under, my_italic);
 	}
