@@ -406,7 +406,7 @@ namespace Library
 					// Mixing long and decimal widens the long to decimal, so 3 with 1.5 becomes
 					// 3.0 with 1.5 as "Decimal". No other pair of types mixes; they throw "Type
 					// mismatch".
-					a = (decimal) Convert.ToDecimal(a);
+					a = Convert.ToDecimal(a);
 					result = "Decimal";
 				}
 				else
@@ -423,7 +423,7 @@ namespace Library
 				}
 				else if (b is long)
 				{
-					b = (decimal) Convert.ToDecimal(b);
+					b = Convert.ToDecimal(b);
 					result = "Decimal";
 				}
 				else if (b is decimal)
