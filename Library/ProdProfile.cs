@@ -166,10 +166,10 @@ namespace Library
 					else
 					if (replace)
 					{
-						ProdProfileEntry currProdProfile = (ProdProfileEntry) this.l_bank [value];
-						currProdProfile.Type = q.Type;
-						currProdProfile.Set (q.Data);
-						currProdProfile.Schema = q.Schema;
+						ProdProfileEntry entry = (ProdProfileEntry) this.l_bank [value];
+						entry.Type = q.Type;
+						entry.Set (q.Data);
+						entry.Schema = q.Schema;
 					}
 				}
 			}
@@ -316,8 +316,8 @@ namespace Library
 						int num5 = this.Find (text);
 						if (num5 != -1)
 						{
-							ProdProfileEntry currProdProfile = (ProdProfileEntry) this.l_bank [num5];
-							currProdProfile.Set (text2);
+							ProdProfileEntry entry = (ProdProfileEntry) this.l_bank [num5];
+							entry.Set (text2);
 						}
 					}
 				}
@@ -621,8 +621,8 @@ namespace Library
 			}
 			// The value is converted to the entry's existing Type, and a conversion failure stores
 			// that type's zero value instead of throwing.
-			ProdProfileEntry currProdProfile = (ProdProfileEntry)this.l_bank [value];
-			currProdProfile.Set (Data);
+			ProdProfileEntry entry = (ProdProfileEntry)this.l_bank [value];
+			entry.Set (Data);
 		}
 		
 		public object this [string name]
@@ -991,10 +991,10 @@ namespace Library
 								}
 								else
 								{
-									ProdProfileEntry currProdProfile = (ProdProfileEntry)this.l_bank [num4];
-									currProdProfile.Type = (string)arrayList [num3];
-									currProdProfile.Set (value);
-									currProdProfile.Schema = (string)arrayList2 [num3];
+									ProdProfileEntry entry = (ProdProfileEntry)this.l_bank [num4];
+									entry.Type = (string)arrayList [num3];
+									entry.Set (value);
+									entry.Schema = (string)arrayList2 [num3];
 								}
 							}
 						}
@@ -1102,9 +1102,9 @@ namespace Library
 					}
 					// An existing entry keeps its Schema and length fields. Only its type and
 					// value change.
-					ProdProfileEntry currProdProfile = (ProdProfileEntry)this.l_bank [value2];
-					currProdProfile.Type = tag_type;
-					currProdProfile.Set (data_out);
+					ProdProfileEntry entry = (ProdProfileEntry)this.l_bank [value2];
+					entry.Type = tag_type;
+					entry.Set (data_out);
 					return;
 				}
 				else
