@@ -841,9 +841,9 @@ namespace Library
 			}
 		}
 		
-		private void GetAll (string provider, ArrayList list)
+		private void GetAll (string connection_string, ArrayList list)
 		{
-			OleDbConnection oleDbConnection = new OleDbConnection (provider);
+			OleDbConnection oleDbConnection = new OleDbConnection (connection_string);
 			oleDbConnection.Open ();
 			try
 			{
