@@ -214,7 +214,7 @@ namespace Library
 		{
 			try
 			{
-				string a = "Product";
+				string the_service = "Product";
 				string a2 = "GetProductAll";
 				string text;
 				text = string.Concat (new string[]
@@ -222,7 +222,7 @@ namespace Library
 					"<Data>\r\n\t<Gate Data=\"",
 					the_gate,
 					"\" />\r\n\t<Service Data=\"",
-					a,
+					the_service,
 					"\" />\r\n\t<Command Data=\"",
 					a2,
 					"\" />\r\n\t<Parameter>\r\n\t</Parameter>\r\n</Data>\r\n"
