@@ -215,7 +215,7 @@ namespace Library
 			try
 			{
 				string the_service = "Product";
-				string a2 = "GetProductAll";
+				string the_command = "GetProductAll";
 				string text;
 				text = string.Concat (new string[]
 				{
@@ -224,7 +224,7 @@ namespace Library
 					"\" />\r\n\t<Service Data=\"",
 					the_service,
 					"\" />\r\n\t<Command Data=\"",
-					a2,
+					the_command,
 					"\" />\r\n\t<Parameter>\r\n\t</Parameter>\r\n</Data>\r\n"
 				});
 				text = MyXMLText.Collapse (text);
