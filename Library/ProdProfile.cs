@@ -246,9 +246,9 @@ namespace Library
 				}
 				this.MarkupIn (xmlDocument["Data"] ["Profile"] .OuterXml, "Profile");
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				throw new Exception ("Library.ProdProfile - " + ex2.Message);
+				throw new Exception ("Library.ProdProfile - " + ex.Message);
 			}
 		}
 		
