@@ -1130,8 +1130,8 @@ namespace Library
 			else
 			if (item is MyXMLTagStart)
 			{
-				MyXMLTagStart myXMLTagStart2 = (MyXMLTagStart)item;
-				if (string.Compare (myXMLTagStart2.name, prodProfileMarkupState.root, true) == 0)
+				MyXMLTagStart myXMLTagStart = (MyXMLTagStart)item;
+				if (string.Compare (myXMLTagStart.name, prodProfileMarkupState.root, true) == 0)
 				{
 					prodProfileMarkupState.open = true;
 				}
