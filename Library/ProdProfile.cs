@@ -810,7 +810,7 @@ namespace Library
 				});
 				ArrayList arrayList = new ArrayList ();
 				int index = 0;
-				int index2 = 0;
+				int name_column = 0;
 				for (int i = 0; i < oleDbSchemaTable.Columns.Count; i++)
 				{
 					 switch (oleDbSchemaTable.Columns [i] .ColumnName)
@@ -819,7 +819,7 @@ namespace Library
 						index = i;
 						break;
 					case "TABLE_NAME":
-						index2 = i;
+						name_column = i;
 						break;
 					}
 				}
@@ -829,7 +829,7 @@ namespace Library
 					// order.
 					if (oleDbSchemaTable.Rows [i] .ItemArray [index] .ToString () == "TABLE")
 					{
-						arrayList.Add (oleDbSchemaTable.Rows [i] .ItemArray [index2] .ToString ());
+						arrayList.Add (oleDbSchemaTable.Rows [i] .ItemArray [name_column] .ToString ());
 					}
 				}
 				arrayList.Sort ();
