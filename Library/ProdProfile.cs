@@ -809,14 +809,14 @@ namespace Library
 					"TABLE"
 				});
 				ArrayList arrayList = new ArrayList ();
-				int index = 0;
+				int type_column = 0;
 				int name_column = 0;
 				for (int i = 0; i < oleDbSchemaTable.Columns.Count; i++)
 				{
 					 switch (oleDbSchemaTable.Columns [i] .ColumnName)
 					 {
 					case "TABLE_TYPE":
-						index = i;
+						type_column = i;
 						break;
 					case "TABLE_NAME":
 						name_column = i;
@@ -827,7 +827,7 @@ namespace Library
 				{
 					// Only user tables are taken. The list is sorted so records load in table-name
 					// order.
-					if (oleDbSchemaTable.Rows [i] .ItemArray [index] .ToString () == "TABLE")
+					if (oleDbSchemaTable.Rows [i] .ItemArray [type_column] .ToString () == "TABLE")
 					{
 						arrayList.Add (oleDbSchemaTable.Rows [i] .ItemArray [name_column] .ToString ());
 					}
