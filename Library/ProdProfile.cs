@@ -869,14 +869,14 @@ namespace Library
 								// The column types are read once from the first row. Types that
 								// are not listed leave the Type and Schema empty.
 								DataTable schemaTable = oleDbDataReader.GetSchemaTable ();
-								int index3 = 0;
+								int type_column = 0;
 								int index4 = 0;
 								for (int index5 = 0; index5 < schemaTable.Columns.Count; index5++)
 								{
 									switch (schemaTable.Columns [index5] .ColumnName)
 									{
 									case "DataType":
-										index3 = index5;
+										type_column = index5;
 										break;
 									case "ColumnSize":
 										index4 = index5;
@@ -887,7 +887,7 @@ namespace Library
 								{
 									string text = string.Empty;
 									string text2 = string.Empty;
-									text5 = schemaTable.Rows [j] .ItemArray [index3] .ToString ();
+									text5 = schemaTable.Rows [j] .ItemArray [type_column] .ToString ();
 									 switch (text5)
 									 {
 									case "System.String":
