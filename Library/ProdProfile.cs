@@ -870,7 +870,7 @@ namespace Library
 								// are not listed leave the Type and Schema empty.
 								DataTable schemaTable = oleDbDataReader.GetSchemaTable ();
 								int type_column = 0;
-								int index4 = 0;
+								int size_column = 0;
 								for (int index5 = 0; index5 < schemaTable.Columns.Count; index5++)
 								{
 									switch (schemaTable.Columns [index5] .ColumnName)
@@ -879,7 +879,7 @@ namespace Library
 										type_column = index5;
 										break;
 									case "ColumnSize":
-										index4 = index5;
+										size_column = index5;
 										break;
 									}
 								}
@@ -892,7 +892,7 @@ namespace Library
 									 {
 									case "System.String":
 										text = "String";
-										text2 = "TEXT(" + schemaTable.Rows [j] .ItemArray [index4] .ToString () + ")";
+										text2 = "TEXT(" + schemaTable.Rows [j] .ItemArray [size_column] .ToString () + ")";
 										break;
 									case "System.Int16":
 										text = "Int16";
