@@ -148,7 +148,7 @@ protected int FieldAdd(MyXMLTagEmpty tag)
 
         case "DECIMAL":
             int precision = tag.list.Get("Precision", "0", "Integer").GetInt32();
-            int i5 = tag.list.Get("Scale", "0", "Integer").GetInt32();
+            int scale = tag.list.Get("Scale", "0", "Integer").GetInt32();
             // Largest-magnitude decimal values, used as "no limit" for Min and Max. The same
             // values are tested in BaseMarkup.
             decimal m1 = new Decimal((int)(-1), (int)(-1), (int)(-1), true, (byte)(0));
@@ -164,7 +164,7 @@ protected int FieldAdd(MyXMLTagEmpty tag)
             if (a != null)
                 m2 = a.GetDecimal();
 
-            f = new FieldDecimal(tag.name, precision, i5, m1, m2, d);
+            f = new FieldDecimal(tag.name, precision, scale, m1, m2, d);
             break;
 
         case "DATETIME":
