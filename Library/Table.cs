@@ -123,8 +123,8 @@ protected int FieldAdd(MyXMLTagEmpty tag)
             break;
 
         case "STRING":
-            int i1 = tag.list.Get("Length", "0", "Integer").GetInt32();
-            f = new FieldString(tag.name, i1, d);
+            int length = tag.list.Get("Length", "0", "Integer").GetInt32();
+            f = new FieldString(tag.name, length, d);
             break;
 
         case "INTEGER":
