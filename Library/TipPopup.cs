@@ -534,10 +534,10 @@ public class TipPopup {
               int lyt = next_pos.Y;
               // Links always draw underlined in the hot-track colour, with no shadow, ignoring the
               // current font style and colour.
-              Size alpha = DisplayText(g, show, name, ref total_size, ref next_pos, Color.FromKnownColor(KnownColor.HotTrack), false, font_name, font_size, false, true, false, scale);
+              Size link_size = DisplayText(g, show, name, ref total_size, ref next_pos, Color.FromKnownColor(KnownColor.HotTrack), false, font_name, font_size, false, true, false, scale);
               // The hit area is the measured text box from the position before drawing; it is only
               // added when the text was non-empty.
-              link_list.Add(new LinkItem(new Rectangle(lxt, lyt, alpha.Width, alpha.Height), link));
+              link_list.Add(new LinkItem(new Rectangle(lxt, lyt, link_size.Width, link_size.Height), link));
               break;
             }
             //////////////////////////////////////////////////////////////
