@@ -1151,13 +1151,13 @@ namespace Library
 							// Find command
 							bool found = false;
 							bool breakout = false;
-							string s2 = w.text.Trim();
-							if (!ScriptIdentity.Validate(s2))
-								throw new Exception("Invalid command \"" + s2 + "\"");
+							string keyword = w.text.Trim();
+							if (!ScriptIdentity.Validate(keyword))
+								throw new Exception("Invalid command \"" + keyword + "\"");
 							int count = this.commands.Count;
 							for (int i = 0; i < count; i++) {
 								ScriptCommand current = (ScriptCommand)this.commands[i];
-								if (String.Compare(s2, current.Keyword.Trim(), true) == 0) {
+								if (String.Compare(keyword, current.Keyword.Trim(), true) == 0) {
 									found = true;
 									words = ReadLine();
 									result = current.Process(bank, words);
@@ -1179,7 +1179,7 @@ namespace Library
 								}
 							}
 							if (!found)
-								throw new Exception("Command \"" + s2 + "\" not found");
+								throw new Exception("Command \"" + keyword + "\" not found");
 							// For a return, break out of the script
 							if (breakout)
 								break;
