@@ -377,11 +377,9 @@ near_r.Inflate (inflate_px, inflate_px);
 	/// </summary>
 protected override void Design ()
 {
-string temp = my_text;
-
 // Layout is redone on every property change, so the cached lines always match the current text and
 // font.
-my_line = Text_Form (temp, false, false, 0, my_fname, my_fsize, my_bold, my_under, my_italic);
+my_line = Text_Form (my_text, false, false, 0, my_fname, my_fsize, my_bold, my_under, my_italic);
 }
 }
 }
