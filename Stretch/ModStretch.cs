@@ -527,22 +527,22 @@ namespace Stretch
 				//
 				pt.X = 0;																							// diagram top
 				pt.Y = baseZ;
-				int idth = 128;
+				int width = 128;
 				int gap = 32;
 				int eight = 54;
 				//
 				Rectangle rtClient = Rectangle.Empty;
 				Rectangle rtHelp = Rectangle.Empty;
 				Rectangle rtUlt = Rectangle.Empty;
-				rtClient = new Rectangle(pt.X + 2,pt.Y + 4,idth,eight);
+				rtClient = new Rectangle(pt.X + 2,pt.Y + 4,width,eight);
 				// Without a spouse, the heirs box moves into the second slot, and rtHelp stays
 				// empty so its box and arrow are skipped.
 				if (hasSpouse)
 				{
-					rtHelp = new Rectangle(pt.X + ((idth + gap) * 1),pt.Y + 4,idth,eight);
-					rtUlt = new Rectangle(pt.X + ((idth + gap) * 2),pt.Y + 4,idth,eight);
+					rtHelp = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,eight);
+					rtUlt = new Rectangle(pt.X + ((width + gap) * 2),pt.Y + 4,width,eight);
 				} else
-					rtUlt = new Rectangle(pt.X + ((idth + gap) * 1),pt.Y + 4,idth,eight);
+					rtUlt = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,eight);
 				//
 				if (!rtClient.IsEmpty)
 				{
