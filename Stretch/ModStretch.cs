@@ -529,20 +529,20 @@ namespace Stretch
 				pt.Y = baseZ;
 				int width = 128;
 				int gap = 32;
-				int eight = 54;
+				int height = 54;
 				//
 				Rectangle rtClient = Rectangle.Empty;
 				Rectangle rtHelp = Rectangle.Empty;
 				Rectangle rtUlt = Rectangle.Empty;
-				rtClient = new Rectangle(pt.X + 2,pt.Y + 4,width,eight);
+				rtClient = new Rectangle(pt.X + 2,pt.Y + 4,width,height);
 				// Without a spouse, the heirs box moves into the second slot, and rtHelp stays
 				// empty so its box and arrow are skipped.
 				if (hasSpouse)
 				{
-					rtHelp = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,eight);
-					rtUlt = new Rectangle(pt.X + ((width + gap) * 2),pt.Y + 4,width,eight);
+					rtHelp = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,height);
+					rtUlt = new Rectangle(pt.X + ((width + gap) * 2),pt.Y + 4,width,height);
 				} else
-					rtUlt = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,eight);
+					rtUlt = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,height);
 				//
 				if (!rtClient.IsEmpty)
 				{
