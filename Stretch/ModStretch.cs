@@ -532,14 +532,14 @@ namespace Stretch
 				int height = 54;
 				//
 				Rectangle rtClient = Rectangle.Empty;
-				Rectangle rtHelp = Rectangle.Empty;
+				Rectangle rtSpouse = Rectangle.Empty;
 				Rectangle rtUlt = Rectangle.Empty;
 				rtClient = new Rectangle(pt.X + 2,pt.Y + 4,width,height);
-				// Without a spouse, the heirs box moves into the second slot, and rtHelp stays
+				// Without a spouse, the heirs box moves into the second slot, and rtSpouse stays
 				// empty so its box and arrow are skipped.
 				if (hasSpouse)
 				{
-					rtHelp = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,height);
+					rtSpouse = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,height);
 					rtUlt = new Rectangle(pt.X + ((width + gap) * 2),pt.Y + 4,width,height);
 				} else
 					rtUlt = new Rectangle(pt.X + ((width + gap) * 1),pt.Y + 4,width,height);
@@ -553,16 +553,16 @@ namespace Stretch
 					MyDraw.PutText(text_2_1,new Point(center_x,rtClient.Y + 24),DrawTextXAlign.Center,DrawTextYAlign.Top,12,FontStyle.Regular);
 					MyDraw.PutText(text_2_2,new Point(center_x,rtClient.Y + 38),DrawTextXAlign.Center,DrawTextYAlign.Top,12,FontStyle.Regular);
 				}
-				if (!rtHelp.IsEmpty)
+				if (!rtSpouse.IsEmpty)
 				{
-					int center_x = rtHelp.X + rtHelp.Width / 2;
-					int center_y = rtHelp.Y + rtHelp.Height / 2;
+					int center_x = rtSpouse.X + rtSpouse.Width / 2;
+					int center_y = rtSpouse.Y + rtSpouse.Height / 2;
 					//
-					MyDraw.PutMat(DrawMatShape.RaisedRectangle,rtHelp);
-					MyDraw.PutLine(new Point(rtHelp.X - 32,center_y),new Point(rtHelp.X + 10,center_y),4,LineCap.Flat,LineCap.ArrowAnchor);
-					MyDraw.PutText(name_3,new Point(center_x,rtHelp.Y + 4),DrawTextXAlign.Center,DrawTextYAlign.Top,16,FontStyle.Bold);
-					MyDraw.PutText(text_3_1,new Point(center_x,rtHelp.Y + 24),DrawTextXAlign.Center,DrawTextYAlign.Top,12,FontStyle.Regular);
-					MyDraw.PutText(text_3_2,new Point(center_x,rtHelp.Y + 38),DrawTextXAlign.Center,DrawTextYAlign.Top,12,FontStyle.Regular);
+					MyDraw.PutMat(DrawMatShape.RaisedRectangle,rtSpouse);
+					MyDraw.PutLine(new Point(rtSpouse.X - 32,center_y),new Point(rtSpouse.X + 10,center_y),4,LineCap.Flat,LineCap.ArrowAnchor);
+					MyDraw.PutText(name_3,new Point(center_x,rtSpouse.Y + 4),DrawTextXAlign.Center,DrawTextYAlign.Top,16,FontStyle.Bold);
+					MyDraw.PutText(text_3_1,new Point(center_x,rtSpouse.Y + 24),DrawTextXAlign.Center,DrawTextYAlign.Top,12,FontStyle.Regular);
+					MyDraw.PutText(text_3_2,new Point(center_x,rtSpouse.Y + 38),DrawTextXAlign.Center,DrawTextYAlign.Top,12,FontStyle.Regular);
 				}
 				if (!rtUlt.IsEmpty)
 				{
