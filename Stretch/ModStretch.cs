@@ -467,9 +467,9 @@ namespace Stretch
 			int graphCount = 0;
 			// graphCount is used only for sizing. The thumbnails drawn below come from TheGraphs,
 			// so the two should agree in count.
-			string skippy = outputs.GetString("GraphList");
-			if (skippy.Length > 0)
-				graphCount = skippy.Split(',').Length;
+			string graph_list = outputs.GetString("GraphList");
+			if (graph_list.Length > 0)
+				graphCount = graph_list.Split(',').Length;
 			//
 			string text_six = Comment;
 			sz.Width = 120;
