@@ -607,10 +607,10 @@ namespace Stretch
 			// ---- OPTIONAL GRAPH CODE
 			if (showGraph)
 			{
-				string skip = (string)MyData.GetField("TheGraphs");
-				if (skip.Length > 0)
+				string data_graph = (string)MyData.GetField("TheGraphs");
+				if (data_graph.Length > 0)
 				{
-					string[] imgSav = skip.Split('\t');
+					string[] imgSav = data_graph.Split('\t');
 					//
 					string temp_name = Path.GetTempFileName();
 					//
