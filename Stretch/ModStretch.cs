@@ -141,8 +141,8 @@ namespace Stretch
 				data_in["SpouseNameReverse"] = l_name_f_name_m_name;
 				// DateBirth is copied only when HasDOB is nonzero. When it is zero, the date field
 				// is omitted from the packet.
-				long earlyDOB = (long)S.GetField("HasDOB");
-				if (earlyDOB != 0)
+				long hasDOB = (long)S.GetField("HasDOB");
+				if (hasDOB != 0)
 					data_in["SpouseDOB"] = (DateTime)S.GetField("DateBirth");
 				data_in["SpouseAge"] = S.GetField("Age");
 				data_in["SpouseSex"] = S.GetField("Sex");
@@ -183,8 +183,8 @@ namespace Stretch
 					pItem["NameLast"] = l_name;
 					pItem["Name"] = f_name_m_name_l_name;
 					pItem["NameReverse"] = l_name_f_name_m_name;
-					long earlyDOB = (long)MD.GetField("HasDOB");
-					if (earlyDOB != 0)
+					long hasDOB = (long)MD.GetField("HasDOB");
+					if (hasDOB != 0)
 						pItem["DOB"] = (DateTime)MD.GetField("DateBirth");
 					pItem["Age"] = MD.GetField("Age");
 					pItem["Sex"] = MD.GetField("Sex");
