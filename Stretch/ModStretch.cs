@@ -519,14 +519,14 @@ namespace Stretch
 			MyDraw.PutText(longText_02,pt,DrawTextXAlign.Left,DrawTextYAlign.Top,16,FontStyle.Regular); pt.Y += 16;
 			//
 			// ---- secondary data top
-			int baseZ = pt.Y;
+			int baseY = pt.Y;
 			//
 			// ---- OPTIONAL DIAGRAM CODE
 			if (showDiagram)
 			{
 				//
 				pt.X = 0;																							// diagram top
-				pt.Y = baseZ;
+				pt.Y = baseY;
 				int width = 128;
 				int gap = 32;
 				int height = 54;
@@ -592,18 +592,18 @@ namespace Stretch
 			} else
 			{
 				pt.X = 4;
-				pt.Y = baseZ;
+				pt.Y = baseY;
 				MyDraw.PutText("Stretch:",pt,DrawTextXAlign.Left,DrawTextYAlign.Top,16,FontStyle.Bold); pt.Y += 16;
 				MyDraw.PutText("Total Years:",pt,DrawTextXAlign.Left,DrawTextYAlign.Top,16,FontStyle.Bold); pt.Y += 16;
 				MyDraw.PutText("Total Income:",pt,DrawTextXAlign.Left,DrawTextYAlign.Top,16,FontStyle.Bold); pt.Y += 16;
 				pt.X = 120;
-				pt.Y = baseZ;
+				pt.Y = baseY;
 				MyDraw.PutText(longText_2_01,pt,DrawTextXAlign.Left,DrawTextYAlign.Top,16,FontStyle.Regular); pt.Y += 16;
 				MyDraw.PutText(longText_2_02,pt,DrawTextXAlign.Left,DrawTextYAlign.Top,16,FontStyle.Regular); pt.Y += 16;
 				MyDraw.PutText(longText_2_03,pt,DrawTextXAlign.Left,DrawTextYAlign.Top,16,FontStyle.Regular); pt.Y += 16;
 			}
 			//
-			baseZ = pt.Y;
+			baseY = pt.Y;
 			// ---- OPTIONAL GRAPH CODE
 			if (showGraph)
 			{
@@ -632,7 +632,7 @@ namespace Stretch
 						G.ModeTitle = 0;
 						G.ModeLegend = 0;
 						//
-						Rectangle rtGraph = new Rectangle(4 + (88 * j),baseZ + 4,fake_graph_wide,fake_graph_high);
+						Rectangle rtGraph = new Rectangle(4 + (88 * j),baseY + 4,fake_graph_wide,fake_graph_high);
 						MyDraw.PutImage(G.Draw(graph_wide,graph_high),true,true,rtGraph);
 						MyDraw.LinkAdd(rtGraph,"Click to view","ViewGraph " + j.ToString());
 					}
