@@ -471,10 +471,10 @@ namespace Stretch
 			if (graph_list.Length > 0)
 				graphCount = graph_list.Split(',').Length;
 			//
-			string text_six = Comment;
+			string head_text = Comment;
 			sz.Width = 120;
 			sz.Height = 70;
-			sz.Width = Math.Max(sz.Width,4 + MyDraw.GetSize(text_six,MyDraw.FontHead,18,FontStyle.Bold).Width + 4);
+			sz.Width = Math.Max(sz.Width,4 + MyDraw.GetSize(head_text,MyDraw.FontHead,18,FontStyle.Bold).Width + 4);
 			sz.Width = Math.Max(sz.Width,(120 + MyDraw.GetSize(comment_text,MyDraw.FontText,16,FontStyle.Regular).Width + 4));
 			sz.Width = Math.Max(sz.Width,(120 + MyDraw.GetSize(longText_01,MyDraw.FontText,16,FontStyle.Regular).Width + 4));
 			sz.Width = Math.Max(sz.Width,(120 + MyDraw.GetSize(longText_02,MyDraw.FontText,16,FontStyle.Regular).Width + 4));
@@ -505,7 +505,7 @@ namespace Stretch
 			Point pt = Point.Empty;
 			pt.X = 4;
 			pt.Y = 4;
-			MyDraw.PutHead(text_six,pt,DrawTextXAlign.Left,DrawTextYAlign.Top,18,FontStyle.Bold);
+			MyDraw.PutHead(head_text,pt,DrawTextXAlign.Left,DrawTextYAlign.Top,18,FontStyle.Bold);
 			//
 			pt.X = 4;
 			pt.Y = 22;
