@@ -210,7 +210,7 @@ namespace Stretch
 					FundsList AnnList = new FundsList(source_funds);
 					if (AnnList.Count > 0)
 						{
-							data_in["AccountValue"] = (decimal)AnnList.balance;									// option: value
+							data_in["AccountValue"] = AnnList.balance;									// option: value
 							int minAge = (int)ModuleAction.Invoke(SID,"Age");									// let's do the accum thing
 							// Distributions are filled in one per age, from the parent's current
 							// age up to 69. If the age is already 70 or more, no "MD" entries are
