@@ -436,7 +436,7 @@ namespace RaldeVo
 	   		
 				// 12 * 12 * 4 = 576 bytes, one 32bpp ARGB pixel per 4 bytes. The bytes must be
 				// copied before UnlockBits.
-				TheBytes	= (Byte[])Pointer.GetByte(TheData.Scan0, (wide * high * 4));
+				TheBytes	= Pointer.GetByte(TheData.Scan0, (wide * high * 4));
 
 				bitmap[span] = Convert.ToBase64String(TheBytes);
 
