@@ -69,7 +69,7 @@ namespace RaldeVo
 		{
 			get
 			{
-				return ((string)the_table["Extension"].GetString());
+				return (the_table["Extension"].GetString());
 			}
 		}
 
