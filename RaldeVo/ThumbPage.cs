@@ -44,8 +44,8 @@ namespace RaldeVo
 		public void Put(ThumbItem Item, Point Location,
 			ThumbXAlign XAlign, ThumbYAlign YAlign)
 		{
-			ThumbWord page = new ThumbWord(Item, Location, XAlign, YAlign);
-			the_list.Add(page);
+			ThumbWord word = new ThumbWord(Item, Location, XAlign, YAlign);
+			the_list.Add(word);
 		}
 		public void Put(ThumbItem Item, int XLocation, int YLocation)
 		{
@@ -64,8 +64,8 @@ namespace RaldeVo
 			Point position = GetPosition(size, Area, XAlign, YAlign);
 			// Words
 			for (int n = the_list.Count, i = 0; i < n; i ++) {
-				ThumbWord page = (ThumbWord)the_list[i];
-				page.Item.Draw(MyDraw, page.GetArea(position), ThumbXAlign.Left, ThumbYAlign.Top);
+				ThumbWord word = (ThumbWord)the_list[i];
+				word.Item.Draw(MyDraw, word.GetArea(position), ThumbXAlign.Left, ThumbYAlign.Top);
 			}
 		}
 		public override XmlElement ElementOut(XmlDocument d)
@@ -76,8 +76,8 @@ namespace RaldeVo
 			e.SetAttribute("Size", ToString(Size));
 			// Words
 			for (int n = the_list.Count, i = 0; i < n; i ++) {
-				ThumbWord page = (ThumbWord)the_list[i];
-				XmlElement word_x = page.ElementOut(d);
+				ThumbWord word = (ThumbWord)the_list[i];
+				XmlElement word_x = word.ElementOut(d);
 				e.AppendChild(word_x);
 			}
 			return e;
