@@ -338,12 +338,12 @@ namespace NETUpdate
 			string [] files = Directory.GetFiles(fpath, "*.*");
 			foreach(string file in files)
 			{
-				bool skip = true;
+				bool include = true;
 				if(file == Application.ExecutablePath)
 				{
-					skip = false;
+					include = false;
 				}
-				if(skip)
+				if(include)
 				{
 					string filename = file.Substring(rpath.Length).Replace(Path.DirectorySeparatorChar, '\\');
 					DoStatus("Read " + filename);
