@@ -652,11 +652,11 @@ namespace NETUpdate
 							msg = parm.Substring(idx + 1).Trim();
 						}
 						string exemarkup = bank.MarkupOut(false);
-						string foldername = BuildPath + "LibExternal.DLL";
-						if(File.Exists(foldername))
+						string filename = BuildPath + "LibExternal.DLL";
+						if(File.Exists(filename))
 						{
 							string mclassname = "Library.ExternalLoad";
-							Type mtype = Assembly.LoadFrom(foldername).GetType(mclassname);
+							Type mtype = Assembly.LoadFrom(filename).GetType(mclassname);
 							object mclass = Activator.CreateInstance(mtype);
 							Type [] mtypes = {typeof(string), typeof(string), typeof(string), typeof(string)};
 							MethodInfo mthd = mtype.GetMethod("Invoke", mtypes);
@@ -674,7 +674,7 @@ namespace NETUpdate
 						}
 						else
 						{
-							throw(new Exception("File \"" + foldername + "\" not found"));
+							throw(new Exception("File \"" + filename + "\" not found"));
 						}
 					}
 					else
