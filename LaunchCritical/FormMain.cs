@@ -1219,9 +1219,9 @@ namespace LaunchCritical
 
 			// invoke.
 
-			bool	the_more = false;
+			bool	the_done = false;
 
-			while ( the_more == false )
+			while ( the_done == false )
 			{
 				_result_packet.RemoveAll();
 
@@ -1236,7 +1236,7 @@ namespace LaunchCritical
 						throw new Exception(_result_packet["Data"]["Error"].GetAttribute("Data"));
 					}
 
-					the_more	= true;
+					the_done	= true;
 				}
 				catch
 				{
