@@ -567,7 +567,6 @@ namespace LaunchCritical
 	
 			string				xml_data;
 
-			string				j_path;
 			string				j_type;
 			string				k_path;
 			string				k_type;
@@ -764,11 +763,11 @@ namespace LaunchCritical
 			
 					// load.
 
-					j_path	= RPath + "LibBaseForm.DLL";
-					if ( File.Exists(j_path) == true )
+					form_path	= RPath + "LibBaseForm.DLL";
+					if ( File.Exists(form_path) == true )
 					{
 						j_type			= "Library.BaseFormLoad";
-						my_type			= Assembly.LoadFrom(j_path).GetType(j_type);
+						my_type			= Assembly.LoadFrom(form_path).GetType(j_type);
 						my_object		= Activator.CreateInstance(my_type);
 						get_info_xml	= my_type.GetMethod("GetInfoXML");
 						parms3A[0]		= FormPath;
@@ -808,7 +807,7 @@ namespace LaunchCritical
 					}
 					else
 					{
-						throw new Exception("File \"" + j_path + "\" not found");
+						throw new Exception("File \"" + form_path + "\" not found");
 					}
 
 				// tool-form.
