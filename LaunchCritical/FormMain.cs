@@ -568,7 +568,6 @@ namespace LaunchCritical
 			string				xml_data;
 
 			string				j_type;
-			string				k_path;
 			string				k_type;
 		
 			in_loop	= false;
@@ -816,11 +815,11 @@ namespace LaunchCritical
 			
 					// load.
 
-					k_path	= RPath + "LibToolForm.DLL";
-					if ( File.Exists(k_path) == true )
+					form_path	= RPath + "LibToolForm.DLL";
+					if ( File.Exists(form_path) == true )
 					{
 						k_type			= "Library.ToolFormLoad";
-						my_type			= Assembly.LoadFrom(k_path).GetType(k_type);
+						my_type			= Assembly.LoadFrom(form_path).GetType(k_type);
 						my_object		= Activator.CreateInstance(my_type);
 						get_info_xml	= my_type.GetMethod("GetInfoXML");
 						parms3A[0]		= FormPath;
@@ -860,7 +859,7 @@ namespace LaunchCritical
 					}
 					else
 					{
-						throw new Exception("File \"" + k_path + "\" not found");
+						throw new Exception("File \"" + form_path + "\" not found");
 					}
 
 				// unknown.
