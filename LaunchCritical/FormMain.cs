@@ -567,7 +567,6 @@ namespace LaunchCritical
 	
 			string				xml_data;
 
-			string				j_type;
 			string				k_type;
 		
 			in_loop	= false;
@@ -765,8 +764,7 @@ namespace LaunchCritical
 					form_path	= RPath + "LibBaseForm.DLL";
 					if ( File.Exists(form_path) == true )
 					{
-						j_type			= "Library.BaseFormLoad";
-						my_type			= Assembly.LoadFrom(form_path).GetType(j_type);
+						my_type			= Assembly.LoadFrom(form_path).GetType("Library.BaseFormLoad");
 						my_object		= Activator.CreateInstance(my_type);
 						get_info_xml	= my_type.GetMethod("GetInfoXML");
 						parms3A[0]		= FormPath;
