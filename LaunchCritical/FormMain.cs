@@ -567,7 +567,6 @@ namespace LaunchCritical
 	
 			string				xml_data;
 
-			string				k_type;
 		
 			in_loop	= false;
 
@@ -816,8 +815,7 @@ namespace LaunchCritical
 					form_path	= RPath + "LibToolForm.DLL";
 					if ( File.Exists(form_path) == true )
 					{
-						k_type			= "Library.ToolFormLoad";
-						my_type			= Assembly.LoadFrom(form_path).GetType(k_type);
+						my_type			= Assembly.LoadFrom(form_path).GetType("Library.ToolFormLoad");
 						my_object		= Activator.CreateInstance(my_type);
 						get_info_xml	= my_type.GetMethod("GetInfoXML");
 						parms3A[0]		= FormPath;
