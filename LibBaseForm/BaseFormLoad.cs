@@ -36,7 +36,7 @@ namespace Library
 			string dll_name = a_name + ".DLL";
 			// No separator is added between folder and file name, so a_dir must already end with
 			// one; "C:\forms\" with name "Exam" gives "C:\forms\Exam.DLL".
-			string del_path = a_dir + dll_name;
+			string dll_path = a_dir + dll_name;
 			// The plug-in class must sit in a namespace named after the file, e.g. "Exam.Exam"
 			// inside Exam.DLL.
 			string del_class = a_name + "." + a_name;
@@ -51,11 +51,11 @@ namespace Library
 			// handler below is always unhooked before anything is thrown.
 			try
 			{
-				Assembly   my_assembly = AssemblyUtility.Get(del_path);
+				Assembly   my_assembly = AssemblyUtility.Get(dll_path);
 				Type       my_type     = my_assembly.GetType(del_class);
 				if(my_type == null)
 				{
-					err_msg = "Cannot find class \"" + a_name + "\" in file \"" + del_path + "\"";
+					err_msg = "Cannot find class \"" + a_name + "\" in file \"" + dll_path + "\"";
 				}
 				else
 				{
@@ -95,7 +95,7 @@ namespace Library
 			}
 			catch(Exception e)
 			{
-				err_msg = "Cannot load file \"" + del_path + "\" {" + 
+				err_msg = "Cannot load file \"" + dll_path + "\" {" + 
 					e.GetBaseException().Message + "}";
 			}
 
@@ -201,7 +201,7 @@ namespace Library
 			DialogResult my_result = DialogResult.Abort;
 			string err_msg  = string.Empty;
 			string dll_name = a_name + ".DLL";
-			string del_path = a_dir + dll_name;
+			string dll_path = a_dir + dll_name;
 			string del_class = a_name + "." + a_name;
 
 			AssemblyResolve asmbly = new AssemblyResolve(a_dir);
@@ -210,11 +210,11 @@ namespace Library
 
 			try
 			{
-				Assembly   my_assembly = AssemblyUtility.Get(del_path);
+				Assembly   my_assembly = AssemblyUtility.Get(dll_path);
 				Type       my_type     = my_assembly.GetType(del_class);
 				if(my_type == null)
 				{
-					err_msg = "Cannot find class \"" + a_name + "\" in file \"" + del_path + "\"";
+					err_msg = "Cannot find class \"" + a_name + "\" in file \"" + dll_path + "\"";
 				}
 				else
 				{
@@ -287,7 +287,7 @@ namespace Library
 			}
 			catch(Exception e)
 			{
-				err_msg = "Cannot load file \"" + del_path + "\" {" + 
+				err_msg = "Cannot load file \"" + dll_path + "\" {" + 
 					e.GetBaseException().Message + "}";
 			}
 
