@@ -39,7 +39,7 @@ namespace Library
 			string dll_path = a_dir + dll_name;
 			// The plug-in class must sit in a namespace named after the file, e.g. "Exam.Exam"
 			// inside Exam.DLL.
-			string del_class = a_name + "." + a_name;
+			string dll_class = a_name + "." + a_name;
 
 			// The handler is registered for the whole process while loading, so dependencies of
 			// the plug-in can be looked up in the same folder.
@@ -52,7 +52,7 @@ namespace Library
 			try
 			{
 				Assembly   my_assembly = AssemblyUtility.Get(dll_path);
-				Type       my_type     = my_assembly.GetType(del_class);
+				Type       my_type     = my_assembly.GetType(dll_class);
 				if(my_type == null)
 				{
 					err_msg = "Cannot find class \"" + a_name + "\" in file \"" + dll_path + "\"";
@@ -202,7 +202,7 @@ namespace Library
 			string err_msg  = string.Empty;
 			string dll_name = a_name + ".DLL";
 			string dll_path = a_dir + dll_name;
-			string del_class = a_name + "." + a_name;
+			string dll_class = a_name + "." + a_name;
 
 			AssemblyResolve asmbly = new AssemblyResolve(a_dir);
 			AppDomain.CurrentDomain.AssemblyResolve +=
@@ -211,7 +211,7 @@ namespace Library
 			try
 			{
 				Assembly   my_assembly = AssemblyUtility.Get(dll_path);
-				Type       my_type     = my_assembly.GetType(del_class);
+				Type       my_type     = my_assembly.GetType(dll_class);
 				if(my_type == null)
 				{
 					err_msg = "Cannot find class \"" + a_name + "\" in file \"" + dll_path + "\"";
