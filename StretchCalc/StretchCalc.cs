@@ -390,7 +390,7 @@ namespace StretchCalc
             // tax that an added amount causes over this baseline.
             nData1["FilingStatus"] = (int)MyFiling.Single;
             nData1["Exemptions"] = 1;
-            nData1["DeductStandard"] = (bool)true;
+            nData1["DeductStandard"] = true;
             nData1["AdjustedGross"] = n_current_agi;
 
             BaseCalcLoad.Invoke(RPath, "Tax1040Calc", nParameter1, nData1, nResult1, "QuickTax");
@@ -973,10 +973,10 @@ namespace StretchCalc
             Packet nResult1 = new Packet();
 
             nParameter1["ClientAge"] = 0;
-            nData1["Recalc"] = (bool)true;
+            nData1["Recalc"] = true;
             // Uniform-table factors for ages 0 to MaxAge.
             BaseCalcLoad.Invoke(RPath, "RMDCalc", nParameter1, nData1, nResult1, "ULTFactorArray");
-            for (int i = 0; i <= (int)Constants.MaxAge; i++)
+            for (int i = 0; i <= Constants.MaxAge; i++)
             {
                 factor[i] = nResult1.GetDecimal("RMDFactor", i);
             }
@@ -992,11 +992,11 @@ namespace StretchCalc
             Packet nResult1 = new Packet();
 
             nParameter1["ClientAge"] = client_age;
-            nData1["Recalc"] = (bool)false;
+            nData1["Recalc"] = false;
             BaseCalcLoad.Invoke(RPath, "RMDCalc", nParameter1, nData1, nResult1, "SingleLifeArray");
             // Entries below client_age stay at zero, and a zero factor causes a full payout in the
             // beneficiary loop.
-            for (int i = (int)client_age; i <= Constants.MaxAge; i++)
+            for (int i = client_age; i <= Constants.MaxAge; i++)
             {
                 factor[i] = nResult1.GetDecimal("LifeExpectancy", i);
             }
@@ -1014,7 +1014,7 @@ namespace StretchCalc
 
             nParameter1["ClientAge"] = client_age;
             nData1["SpouseAge"] = spouse_age;
-            nData1["Recalc"] = (bool)true;
+            nData1["Recalc"] = true;
             BaseCalcLoad.Invoke(RPath, "RMDCalc", nParameter1, nData1, nResult1, "JointLifeArray");
             for (int i = client_age; i <= Constants.MaxAge; i++)
             {
