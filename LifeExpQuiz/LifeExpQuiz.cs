@@ -434,60 +434,60 @@ namespace LifeExpQuiz
 
               // The cancer history points are summed first and subtracted once after the checks.
               // The log lines inside this block therefore show the value before this deduction.
-              int TempInt1 = 0;
+              int CancerYears = 0;
               if (DataBank.GetBoolean("CMother"))
               {
-                TempInt1 += 2;
+                CancerYears += 2;
                 Dbg.AppendText("Cancer Mother = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("CMGMother"))
               {
-                TempInt1 += 1;
+                CancerYears += 1;
                 Dbg.AppendText("Cancer Maternal Grandmother = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("CMGFather"))
               {
-                TempInt1 += 1;
+                CancerYears += 1;
                 Dbg.AppendText("Cancer Maternal Grandfather = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("CFather"))
               {
-                TempInt1 += 2;
+                CancerYears += 2;
                 Dbg.AppendText("Cancer Father = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("CPGMother"))
               {
-                TempInt1 += 1;
+                CancerYears += 1;
                 Dbg.AppendText("Cancer Paternal Grandmother = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("CPGFather"))
               {
-                TempInt1 += 1;
+                CancerYears += 1;
                 Dbg.AppendText("Cancer Paternal Grandfather = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("CAunt"))
               {
-                TempInt1 += 1;
+                CancerYears += 1;
                 Dbg.AppendText("Cancer Aunt = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("CUncle"))
               {
-                TempInt1 += 1;
+                CancerYears += 1;
                 Dbg.AppendText("Cancer Uncle = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               // The cancer deduction is capped at 4 years. For example, mother, father and an aunt
               // give 2 + 2 + 1 = 5, and only 4 is taken.
-              if (TempInt1 > 4)
-                TempInt1 = 4;
-              lifeExp -= TempInt1;
+              if (CancerYears > 4)
+                CancerYears = 4;
+              lifeExp -= CancerYears;
 
               // Depression history works the same way as cancer history. It has its own separate
               // 4-year cap, so both together can cost at most 8 years.
