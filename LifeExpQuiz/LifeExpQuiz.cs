@@ -491,58 +491,58 @@ namespace LifeExpQuiz
 
               // Depression history works the same way as cancer history. It has its own separate
               // 4-year cap, so both together can cost at most 8 years.
-              int TempInt2 = 0;
+              int DepressionYears = 0;
               if (DataBank.GetBoolean("DMother"))
               {
-                TempInt2 += 2;
+                DepressionYears += 2;
                 Dbg.AppendText("Depression Mother = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("DMGMother"))
               {
-                TempInt2 += 1;
+                DepressionYears += 1;
                 Dbg.AppendText("Depression Maternal Grandmother = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("DMGFather"))
               {
-                TempInt2 += 1;
+                DepressionYears += 1;
                 Dbg.AppendText("Depression Maternal Grandfather = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("DFather"))
               {
-                TempInt2 += 2;
+                DepressionYears += 2;
                 Dbg.AppendText("Depression Father = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("DPGMother"))
               {
-                TempInt2 += 1;
+                DepressionYears += 1;
                 Dbg.AppendText("Depression Paternal Grandmother = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("DPGFather"))
               {
-                TempInt2 += 1;
+                DepressionYears += 1;
                 Dbg.AppendText("Depression Paternal Grandfather = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("DAunt"))
               {
-                TempInt2 += 1;
+                DepressionYears += 1;
                 Dbg.AppendText("Depression Aunt = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
               if (DataBank.GetBoolean("DUncle"))
               {
-                TempInt2 += 1;
+                DepressionYears += 1;
                 Dbg.AppendText("Depression Uncle = true    Life Expectancy = " + lifeExp.ToString());
                 Dbg.EndOfLine();
               }
-              if (TempInt2 > 4)
-                TempInt2 = 4;
-              lifeExp -= TempInt2;
+              if (DepressionYears > 4)
+                DepressionYears = 4;
+              lifeExp -= DepressionYears;
 
               // The final value is clamped to the range 74 to 115 before it is stored.
               // Intermediate values may go outside that range.
