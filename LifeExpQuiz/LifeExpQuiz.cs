@@ -90,8 +90,8 @@ namespace LifeExpQuiz
 
         case "End":
           {
-            string TList = String.Empty;
-            Debug Dbg = new Debug(TList);
+            string DebugPath = String.Empty;
+            Debug Dbg = new Debug(DebugPath);
             try
             {
               int lifeExp = CalcLifeExp(client_sex, client_age);
