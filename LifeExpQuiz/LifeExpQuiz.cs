@@ -595,17 +595,17 @@ namespace LifeExpQuiz
       // value is outside TableSex and throws IndexOutOfRangeException.
       string TableName = "Ann2k" + TableSex[client_sex];
 
-      decimal Year = 0.0M;
+      decimal RateTotal = 0.0M;
       // Age starts one below client_age so that the first pass of the loop reads the rate for
       // client_age itself.
       int Age = client_age - 1;
       // This walks forward one age at a time and adds that age's rate until the running total
       // reaches 500. The first age at which the total is 500 or more is returned. For example, if
       // the totals after three ages are 180, 350 and 520, the third age is returned.
-      while (Year < 500.0M)
+      while (RateTotal < 500.0M)
       {
         Age++;
-        Year += R.GetRate(TableName, Age);
+        RateTotal += R.GetRate(TableName, Age);
       }
 
       return Age;
