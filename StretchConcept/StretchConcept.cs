@@ -101,7 +101,7 @@ namespace StretchConcept
 								return;
 							int sa = DataBank.SizeArray("UltimateIn");
 							DataBank["NumUltimates"] = (object)sa.ToString();
-							decimal smin2 = 0M;
+							decimal total_ult_inc = 0M;
 							int iLY = 0;
 							for (int ia = 0; ia < sa; ia++)
 							{
@@ -123,7 +123,7 @@ namespace StretchConcept
 								DataBank[V + "TInc"] = (object)TextForm.SetDollar(dout.GetDecimal("TotalDist"), 0);
 								// Beneficiary income is summed from the unformatted decimals, so
 								// rounding to whole dollars happens only once, on the total.
-								smin2 += dout.GetDecimal("TotalDist");
+								total_ult_inc += dout.GetDecimal("TotalDist");
 								DataBank[V + "Yrs"] = (object)dout.GetInt32("Yrs").ToString();
 								// iLY keeps the longest payout span across beneficiaries, for
 								// example 12 from spans of 8, 12 and 5; it stays 0 when the array
@@ -142,7 +142,7 @@ namespace StretchConcept
 								DataBank[V + "atr"] = (object)TextForm.SetPercent(dout.GetDecimal("ATR"), 2);
 							}
 							DataBank["LY"] = (object)iLY.ToString();
-							DataBank["TUInc"] = (object)TextForm.SetDollar(smin2, 0);
+							DataBank["TUInc"] = (object)TextForm.SetDollar(total_ult_inc, 0);
 							// AllInc formats the stored TotalInc as it stands and is not derived
 							// from the beneficiary sum above.
 							DataBank["AllInc"] = (object)TextForm.SetDollar(DataBank.GetDecimal("TotalInc"), 0);
