@@ -149,7 +149,7 @@ namespace StretchConcept
 							return;
 						}
 				}
-				throw new Exception((string)("Unknown action \"" + Action + "\""));
+				throw new Exception("Unknown action \"" + Action + "\"");
 			}
 		}
 	}
