@@ -388,13 +388,13 @@ namespace StretchPrint
 				{
 					Library.Packet In_ben = DataIn.GetPacket("UltimateIn", v);
 					Library.Packet Out_ben = DataOut.GetPacket("UltimateOut", v);
-					string Zap = "$B" + (v+1).ToString();
+					string BenToken = "$B" + (v+1).ToString();
 
-					layout.SubToken(Zap + "First", In_ben.GetString("NameFirst"));
-					layout.SubToken(Zap + "NameFirst", In_ben.GetString("NameFirst"));
-					layout.SubToken(Zap + "NameMiddle", In_ben.GetString("NameMiddle"));
-					layout.SubToken(Zap + "NameLast", In_ben.GetString("NameLast"));
-					layout.SubToken(Zap + "Name", In_ben.GetString("Name"));
+					layout.SubToken(BenToken + "First", In_ben.GetString("NameFirst"));
+					layout.SubToken(BenToken + "NameFirst", In_ben.GetString("NameFirst"));
+					layout.SubToken(BenToken + "NameMiddle", In_ben.GetString("NameMiddle"));
+					layout.SubToken(BenToken + "NameLast", In_ben.GetString("NameLast"));
+					layout.SubToken(BenToken + "Name", In_ben.GetString("Name"));
 
 					YrTest = In_ben.GetInt32("Age");
 					DateTime DOBL = new DateTime(DateIll.Year-YrTest, 1, 1);
@@ -403,32 +403,32 @@ namespace StretchPrint
 						DOBL = In_ben.GetDateTime("DOB");
 						YrTest = CalculateAge(DOBL, DateIll);
 					}
-					layout.SubToken(Zap + "DOB", DOBL.ToString("MMMM d, yyyy"));
-					layout.SubToken(Zap+"Age", YrTest.ToString());
+					layout.SubToken(BenToken + "DOB", DOBL.ToString("MMMM d, yyyy"));
+					layout.SubToken(BenToken+"Age", YrTest.ToString());
 
 					decimal TempPercent = In_ben.GetDecimal("Disburse");
 					if (Math.Round(TempPercent, 0) == TempPercent)
 					{
-						layout.SubToken(Zap + "SP", Library.TextForm.SetPercent(TempPercent, 0));
+						layout.SubToken(BenToken + "SP", Library.TextForm.SetPercent(TempPercent, 0));
 					} else {
-						layout.SubToken(Zap + "SP", Library.TextForm.SetPercent(TempPercent, 2));
+						layout.SubToken(BenToken + "SP", Library.TextForm.SetPercent(TempPercent, 2));
 					}
-					layout.SubToken(Zap + "ptp", Library.TextForm.SetPercent(In_ben.GetDecimal("Growth"), 2));
-					layout.SubToken(Zap + "AgeCalc", Out_ben.GetInt32("AgeCalc").ToString());
-					layout.SubToken(Zap + "SA", Out_ben.GetInt32("AgeStart").ToString());
-					layout.SubToken(Zap + "Acct", Library.TextForm.SetDollar(Out_ben.GetDecimal("BegBalance"), 0));
-					layout.SubToken(Zap + "TInc", Library.TextForm.SetDollar(Out_ben.GetDecimal("TotalDist"), 0));
-					layout.SubToken(Zap + "Yrs", Out_ben.GetInt32("Yrs").ToString());
-					layout.SubToken(Zap+"LumpTax", Library.TextForm.SetDollar(Out_ben.GetDecimal("LumpTax"), 0));
-					layout.SubToken(Zap+"LumpNet", Library.TextForm.SetDollar(Out_ben.GetDecimal("LumpNet"), 0));
-					layout.SubToken(Zap+"LumpGrowth", Library.TextForm.SetDollar(Out_ben.GetDecimal("LumpGrowth"), 0));
-					layout.SubToken(Zap+"RMDTax", Library.TextForm.SetDollar(Out_ben.GetDecimal("RMDTax"), 0));
-					layout.SubToken(Zap+"RMDNet", Library.TextForm.SetDollar(Out_ben.GetDecimal("RMDNet"), 0));
-					layout.SubToken(Zap+"RMDGrowth", Library.TextForm.SetDollar(Out_ben.GetDecimal("RMDGrowth"), 0));
-					layout.SubToken(Zap + "TBL", Library.TextForm.SetPercent(Out_ben.GetDecimal("TBL"), 2));
-					layout.SubToken(Zap + "TBR", Library.TextForm.SetPercent(Out_ben.GetDecimal("TBR"), 2));
-					layout.SubToken(Zap + "atl", Library.TextForm.SetPercent(Out_ben.GetDecimal("ATL"), 2));
-					layout.SubToken(Zap + "atr", Library.TextForm.SetPercent(Out_ben.GetDecimal("ATR"), 2));
+					layout.SubToken(BenToken + "ptp", Library.TextForm.SetPercent(In_ben.GetDecimal("Growth"), 2));
+					layout.SubToken(BenToken + "AgeCalc", Out_ben.GetInt32("AgeCalc").ToString());
+					layout.SubToken(BenToken + "SA", Out_ben.GetInt32("AgeStart").ToString());
+					layout.SubToken(BenToken + "Acct", Library.TextForm.SetDollar(Out_ben.GetDecimal("BegBalance"), 0));
+					layout.SubToken(BenToken + "TInc", Library.TextForm.SetDollar(Out_ben.GetDecimal("TotalDist"), 0));
+					layout.SubToken(BenToken + "Yrs", Out_ben.GetInt32("Yrs").ToString());
+					layout.SubToken(BenToken+"LumpTax", Library.TextForm.SetDollar(Out_ben.GetDecimal("LumpTax"), 0));
+					layout.SubToken(BenToken+"LumpNet", Library.TextForm.SetDollar(Out_ben.GetDecimal("LumpNet"), 0));
+					layout.SubToken(BenToken+"LumpGrowth", Library.TextForm.SetDollar(Out_ben.GetDecimal("LumpGrowth"), 0));
+					layout.SubToken(BenToken+"RMDTax", Library.TextForm.SetDollar(Out_ben.GetDecimal("RMDTax"), 0));
+					layout.SubToken(BenToken+"RMDNet", Library.TextForm.SetDollar(Out_ben.GetDecimal("RMDNet"), 0));
+					layout.SubToken(BenToken+"RMDGrowth", Library.TextForm.SetDollar(Out_ben.GetDecimal("RMDGrowth"), 0));
+					layout.SubToken(BenToken + "TBL", Library.TextForm.SetPercent(Out_ben.GetDecimal("TBL"), 2));
+					layout.SubToken(BenToken + "TBR", Library.TextForm.SetPercent(Out_ben.GetDecimal("TBR"), 2));
+					layout.SubToken(BenToken + "atl", Library.TextForm.SetPercent(Out_ben.GetDecimal("ATL"), 2));
+					layout.SubToken(BenToken + "atr", Library.TextForm.SetPercent(Out_ben.GetDecimal("ATR"), 2));
 				}
 			}
 			//--------------------
