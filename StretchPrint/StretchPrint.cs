@@ -434,9 +434,9 @@ namespace StretchPrint
 			//--------------------
 			// Generic
 
-			int YyYyy = DateIll.Year;
+			int YearIll = DateIll.Year;
 			int YyYy1 = DateIll.Year-1;
-			layout.SubToken("YYYY", YyYyy.ToString());
+			layout.SubToken("YYYY", YearIll.ToString());
 			layout.SubToken("YYY1", YyYy1.ToString());
 			//
 			layout.SubToken("$AccountType", DataIn.GetString("AccountTypeText"));
@@ -580,7 +580,7 @@ namespace StretchPrint
 			//-----
 			//
 
-			if (YyYyy == 2009)
+			if (YearIll == 2009)
 			{
 				layout.SubToken(" is named beneficiary.",
 					" is named beneficiary. Calculations reflect that Congress suspended RMDs for the 2009 plan year.");
