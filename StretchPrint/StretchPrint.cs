@@ -435,9 +435,9 @@ namespace StretchPrint
 			// Generic
 
 			int YearIll = DateIll.Year;
-			int YyYy1 = DateIll.Year-1;
+			int YearBefore = DateIll.Year-1;
 			layout.SubToken("YYYY", YearIll.ToString());
-			layout.SubToken("YYY1", YyYy1.ToString());
+			layout.SubToken("YYY1", YearBefore.ToString());
 			//
 			layout.SubToken("$AccountType", DataIn.GetString("AccountTypeText"));
 			if (AccountType == MyAccount.TradIRA)
