@@ -232,17 +232,17 @@ namespace StretchPrint
 							, DataPerson.GetString("ClientStateCode")
 							, DataPerson.GetString("ClientZip")));
 			//
-			int YrTest = DataPerson.GetInt32("ClientAge");
+			int Age = DataPerson.GetInt32("ClientAge");
 			// Without a birth date, the birth date is taken as January 1 of the illustration year
 			// minus the age. A supplied birth date overrides both the date and the age.
-			DateTime DateBirth = new DateTime(DateIll.Year-YrTest, 1, 1);
+			DateTime DateBirth = new DateTime(DateIll.Year-Age, 1, 1);
 			if (DataPerson.TestValue("ClientDOB"))
 			{
 				DateBirth = DataPerson.GetDateTime("ClientDOB");
-				YrTest = CalculateAge(DateBirth, DateIll);
+				Age = CalculateAge(DateBirth, DateIll);
 			}
 			layout.SubToken("$CDOB", DateBirth.ToString("MMMM d, yyyy"));
-			layout.SubToken("$CAge", YrTest.ToString());
+			layout.SubToken("$CAge", Age.ToString());
 			if (DataPerson.GetInt32("ClientSex") == 0)
 			{
 				layout.SubToken("$CSex", "Male");
@@ -396,15 +396,15 @@ namespace StretchPrint
 					layout.SubToken(BenToken + "NameLast", In_ben.GetString("NameLast"));
 					layout.SubToken(BenToken + "Name", In_ben.GetString("Name"));
 
-					YrTest = In_ben.GetInt32("Age");
-					DateTime DOBL = new DateTime(DateIll.Year-YrTest, 1, 1);
+					Age = In_ben.GetInt32("Age");
+					DateTime DOBL = new DateTime(DateIll.Year-Age, 1, 1);
 					if (In_ben.TestValue("DOB"))
 					{
 						DOBL = In_ben.GetDateTime("DOB");
-						YrTest = CalculateAge(DOBL, DateIll);
+						Age = CalculateAge(DOBL, DateIll);
 					}
 					layout.SubToken(BenToken + "DOB", DOBL.ToString("MMMM d, yyyy"));
-					layout.SubToken(BenToken+"Age", YrTest.ToString());
+					layout.SubToken(BenToken+"Age", Age.ToString());
 
 					decimal TempPercent = In_ben.GetDecimal("Disburse");
 					if (Math.Round(TempPercent, 0) == TempPercent)
