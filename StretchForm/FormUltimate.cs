@@ -73,17 +73,17 @@ namespace StretchForm
 			{
 				Packet pkt = new Packet();
 
-				string nametemp1 = TextUltNameFirst.Text.Trim();
-				string nametemp2 = TextUltNameMiddle.Text.Trim();
-				string nametemp3 = TextUltNameLast.Text.Trim();
-				string nametemp4 = PersonName.NameFull(nametemp1, nametemp2, nametemp3);
-				string nametemp5 = PersonName.NameFullReverse(nametemp1, nametemp2, nametemp3);
+				string name_first = TextUltNameFirst.Text.Trim();
+				string name_middle = TextUltNameMiddle.Text.Trim();
+				string name_last = TextUltNameLast.Text.Trim();
+				string name_full = PersonName.NameFull(name_first, name_middle, name_last);
+				string name_reverse = PersonName.NameFullReverse(name_first, name_middle, name_last);
 
-				pkt["NameFirst"]   = nametemp1;
-				pkt["NameMiddle"]  = nametemp2;
-				pkt["NameLast"]    = nametemp3;
-				pkt["Name"]        = nametemp4;
-				pkt["NameReverse"] = nametemp5;
+				pkt["NameFirst"]   = name_first;
+				pkt["NameMiddle"]  = name_middle;
+				pkt["NameLast"]    = name_last;
+				pkt["Name"]        = name_full;
+				pkt["NameReverse"] = name_reverse;
 
 				// The DOB key is present only while the box is checked. The setter tests for this
 				// key to decide between birthdate and typed age.
