@@ -131,7 +131,7 @@ namespace StretchForm
 				{
 					// A typed age is capped at 99 when loaded. It is used only when no birthdate
 					// was stored.
-					int ageultimate = Math.Min((int)99, (int)pkt.GetInt32("Age") );
+					int ageultimate = Math.Min(99, pkt.GetInt32("Age") );
 					TextUltAge.Text = TextForm.SetInteger(ageultimate);
 
 					DateUltDOB.Value = DateTime.Today;
