@@ -347,21 +347,20 @@ namespace StretchForm
 		{	int i;
 			int count = DropGraph.Items.Count;
 			if (count > 0)
-			{	bool found = true;
+			{	bool missing = true;
 				if (g.Length > 0)
 				{	for (i = 0; i < count; i++)
 					{	if (string.Compare(g,((GraphItem)DropGraph.Items[i]).name) == 0)
 						{	DropGraph.SelectedIndex = i;
-							// In this method the flag is true while no match has been found, so
-							// clearing it here stops the fallback to the first item below.
-							found = false;
+							// Clearing the flag here stops the fallback to the first item below.
+							missing = false;
 							break;
 						}
 					}
 				}
 				// An empty name or a name not in the list selects the first graph. An empty list
 				// keeps no selection.
-				if (found) DropGraph.SelectedIndex = 0;
+				if (missing) DropGraph.SelectedIndex = 0;
 			}
 			return;
 		}
