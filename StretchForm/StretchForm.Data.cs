@@ -248,9 +248,9 @@ namespace StretchForm
 			// Checked only after all four account values are stored, so a mute pull still records
 			// them even when this rule fails.
 			if (my_rate < my_guarante && !mute) throw new Validation("The hypothetical rate of return cannot be\r\nless than the guaranteed rate of return",TextAccountRate);
-			int my_month = TheAge.AgeLast;
+			int my_start = TheAge.AgeLast;
 			int my_stop  = 115;
-			for (i = my_month; i <= my_stop; i++)
+			for (i = my_start; i <= my_stop; i++)
 			{	DataIn["MD",i]   = MD[i];
 				DataIn["MW",i]   = MW[i];
 			}
@@ -280,7 +280,7 @@ namespace StretchForm
 			// An account value of zero is allowed only when the MD value at the starting age is
 			// nonzero and the assumed age at death differs from the current age. Otherwise the
 			// value is required.
-			if (DataIn.GetDecimal("AccountValue") == 0.0m && (MD[my_month] == 0.0m || my_clientD == my_clientA) && !mute) throw new Validation("Enter the account value.",TextAccountValue);
+			if (DataIn.GetDecimal("AccountValue") == 0.0m && (MD[my_start] == 0.0m || my_clientD == my_clientA) && !mute) throw new Validation("Enter the account value.",TextAccountValue);
 			DataIn["RiskPresent"] = risk_present;
 			return;
 		}
