@@ -507,7 +507,7 @@ namespace StretchForm {
 
 			// collect list of available products
 			Cursor = Cursors.WaitCursor;
-			ArrayList s_list = new ArrayList();
+			ArrayList product_list = new ArrayList();
 			ArrayList profSystems = Integrate.GetSystems( "LibProdForm" );
 			for ( int z = 0, zlen = profSystems.Count; z < zlen; z++ ) {
 				SysItem item = (SysItem) profSystems[z];
@@ -540,7 +540,7 @@ namespace StretchForm {
 									string prod_type = item.Info.GetString( "NameProduct" );
 									string prod_name = prof.GetString( key + ".Name" );
 									string product_index = prof.GetString( key + ".Index" );
-									s_list.Add( new IntProdItem( assembly_dir, assembly_name, service_gate, assembly_version, resource_name, about, comp_name, prod_type, prod_name, product_index ) );
+									product_list.Add( new IntProdItem( assembly_dir, assembly_name, service_gate, assembly_version, resource_name, about, comp_name, prod_type, prod_name, product_index ) );
 								}
 							}
 							break;
@@ -551,11 +551,11 @@ namespace StretchForm {
 			Cursor = Cursors.Default;
 
 			// start the illustration
-			if ( s_list.Count > 0 ) {
-				FormIntProd form = new FormIntProd( GetFontFactor( GetFontSize() ), s_list );
+			if ( product_list.Count > 0 ) {
+				FormIntProd form = new FormIntProd( GetFontFactor( GetFontSize() ), product_list );
 				form.Init.Parent = Init;
 				if ( form.ShowDialog( this ) == DialogResult.OK ) {
-					IntProdItem sel = (IntProdItem) s_list[form.SelectIndex];
+					IntProdItem sel = (IntProdItem) product_list[form.SelectIndex];
 					Packet prod = new Packet();
 					prod["ProductIndex"] = sel.product_index;
 					Packet rule = new Packet();
