@@ -165,8 +165,8 @@ namespace StretchForm {
 			int cfirst = TheAge.AgeLast;
 			int clast = max;
 			form.OutlayView.Reset( cfirst, clast );
-			SortedList snip = new SortedList();
-			form.OutlayView.Add( new string[] { "Annual", "Deposit" }, 1, 0, snip );
+			SortedList keys = new SortedList();
+			form.OutlayView.Add( new string[] { "Annual", "Deposit" }, 1, 0, keys );
 			// Only ages from the current age onward are shown and written back. Entries below the
 			// current age in MD stay as they were.
 			for ( int m=cfirst; m<=clast; m++ ) form.OutlayView[0,m] = MD[m];
@@ -188,8 +188,8 @@ namespace StretchForm {
 			int cfirst = TheAge.AgeLast;
 			int clast = max;
 			form.OutlayView.Reset( cfirst, clast );
-			SortedList snip = new SortedList();
-			form.OutlayView.Add( new string[] { "Minimum", "Annual", "Withdrawal" }, 1, 0, snip );
+			SortedList keys = new SortedList();
+			form.OutlayView.Add( new string[] { "Minimum", "Annual", "Withdrawal" }, 1, 0, keys );
 			for ( int m=cfirst; m<=clast; m++ ) form.OutlayView[0,m] = MW[m];
 			if ( form.ShowDialog( this ) == DialogResult.OK ) {
 				for ( int m=cfirst; m<=clast; m++ ) MW[m] = form.OutlayView[0,m];
