@@ -464,14 +464,14 @@ namespace StretchForm {
 			}
 			Cursor = Cursors.WaitCursor;
 			try {
-				Canvas useme = new Canvas();
-				useme.Reset( (string)DropPrinter.SelectedItem );
+				Canvas printer_canvas = new Canvas();
+				printer_canvas.Reset( (string)DropPrinter.SelectedItem );
 				// A nonzero status is turned into an exception so that every printer failure
 				// reaches the same message.
-				if ( useme.Status() ) throw new Exception( "Status Error" );
-				useme.Import( TheCanvas );
-				useme.Print( "Stretch IRA" );
-				useme.Reset();
+				if ( printer_canvas.Status() ) throw new Exception( "Status Error" );
+				printer_canvas.Import( TheCanvas );
+				printer_canvas.Print( "Stretch IRA" );
+				printer_canvas.Reset();
 			} catch {
 				MessageBox.Show( "The selected printer is offline, out of paper, or otherwise unavailable.\r\nPlease correct the problem or select a different printer.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning );
 			}
