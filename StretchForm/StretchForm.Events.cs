@@ -57,33 +57,33 @@ namespace StretchForm {
 				list_ultimate.Add( form.Data );
 				// A new entry is appended first and then sorted. The sort returns the entry's new
 				// row, so that row is reselected.
-				int cut = UltimateSort( list_ultimate.Count - 1 );
-				UltimateFill( cut );
+				int row = UltimateSort( list_ultimate.Count - 1 );
+				UltimateFill( row );
 				NoValue();
 			}
 		}
 		void PushUltEdit_Click( object sender, EventArgs e ) {
 			// As with delete, nothing happens unless a row is selected.
-			int cut = GridUltimate.SelectedY;
-			if ( cut == -1 ) return;
+			int row = GridUltimate.SelectedY;
+			if ( row == -1 ) return;
 			FormUltimate form = new FormUltimate( GetFontFactor( GetFontSize() ) );
 			form.ShowHelpFile += new CallbackShowHelpFile( ShowHelpFile );
 			form.Init.Parent = Init;
 			// The editor receives the stored packet itself, and its result is written back to the
 			// same row before the list is sorted again.
-			form.Data = (Packet)list_ultimate[cut];
+			form.Data = (Packet)list_ultimate[row];
 			if ( form.ShowDialog( Form.ActiveForm ) == DialogResult.OK ) {
-				list_ultimate[cut] = form.Data;
-				cut = UltimateSort( cut );
-				UltimateFill( cut );
+				list_ultimate[row] = form.Data;
+				row = UltimateSort( row );
+				UltimateFill( row );
 				NoValue();
 			}
 		}
 		void PushUltDelete_Click( object sender, EventArgs e ) {
-			int cut = GridUltimate.SelectedY;
-			if( cut != -1 ) {
-				if ( MessageBox.Show( this, "Remove " + ((Packet)list_ultimate[cut]).GetString( "Name" ) + "?", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question ) == DialogResult.Yes ) {
-					list_ultimate.RemoveAt( cut );
+			int row = GridUltimate.SelectedY;
+			if( row != -1 ) {
+				if ( MessageBox.Show( this, "Remove " + ((Packet)list_ultimate[row]).GetString( "Name" ) + "?", "Confirm", MessageBoxButtons.YesNo, MessageBoxIcon.Question ) == DialogResult.Yes ) {
+					list_ultimate.RemoveAt( row );
 					// Selection goes back to the first row, because the deleted row index may now
 					// be past the end.
 					UltimateFill( 0 );
