@@ -247,16 +247,16 @@ namespace StretchForm {
 
 			// fill in properties
 			Packet test = new Packet();
-			string p1 = TextClientNameFirst.Text.Trim();
-			string p2 = TextClientNameMiddle.Text.Trim();
-			string p3 = TextClientNameLast.Text.Trim();
-			string pf = PersonName.NameFull( p1, p2, p3 );
-			string pfr = PersonName.NameFullReverse( p1, p2, p3 );
-			test["ClientNameFirst"] = p1;
-			test["ClientNameMiddle"] = p2;
-			test["ClientNameLast"] = p3;
-			test["ClientName"] = pf;
-			test["ClientNameReverse"] = pfr;
+			string name_first = TextClientNameFirst.Text.Trim();
+			string name_middle = TextClientNameMiddle.Text.Trim();
+			string name_last = TextClientNameLast.Text.Trim();
+			string name_full = PersonName.NameFull( name_first, name_middle, name_last );
+			string name_reverse = PersonName.NameFullReverse( name_first, name_middle, name_last );
+			test["ClientNameFirst"] = name_first;
+			test["ClientNameMiddle"] = name_middle;
+			test["ClientNameLast"] = name_last;
+			test["ClientName"] = name_full;
+			test["ClientNameReverse"] = name_reverse;
 			StateItem stateitem = (StateItem)DropClientState.SelectedItem;
 			test["ClientStateCode"] = stateitem.StateCode;
 			test["ClientStateName"] = stateitem.StateName;
@@ -299,18 +299,18 @@ namespace StretchForm {
 
 			// fill in properties
 			Packet test = new Packet();
-			string p1 = TextSpouseNameFirst.Text.Trim();
-			string p2 = TextSpouseNameMiddle.Text.Trim();
-			string p3 = TextSpouseNameLast.Text.Trim();
-			string pf = PersonName.NameFull( p1, p2, p3 );
-			string pfr = PersonName.NameFullReverse( p1, p2, p3 );
+			string name_first = TextSpouseNameFirst.Text.Trim();
+			string name_middle = TextSpouseNameMiddle.Text.Trim();
+			string name_last = TextSpouseNameLast.Text.Trim();
+			string name_full = PersonName.NameFull( name_first, name_middle, name_last );
+			string name_reverse = PersonName.NameFullReverse( name_first, name_middle, name_last );
 			// The spouse is sent under the Client keys because the quiz reads one person. It also
 			// uses the client's state, since there is no separate spouse state.
-			test["ClientNameFirst"] = p1;
-			test["ClientNameMiddle"] = p2;
-			test["ClientNameLast"] = p3;
-			test["ClientName"] = pf;
-			test["ClientNameReverse"] = pfr;
+			test["ClientNameFirst"] = name_first;
+			test["ClientNameMiddle"] = name_middle;
+			test["ClientNameLast"] = name_last;
+			test["ClientName"] = name_full;
+			test["ClientNameReverse"] = name_reverse;
 			StateItem stateitem = (StateItem)DropClientState.SelectedItem;
 			test["ClientStateCode"] = stateitem.StateCode;
 			test["ClientStateName"] = stateitem.StateName;
