@@ -598,11 +598,11 @@ namespace StretchForm
 									* drate * 0.01M);
 								int p_start = 0;
 								// The slider position picks a column, and that column's index is
-								// the clipping length. With 11 columns and a clip rate of 50,
+								// where the clipping ends. With 11 columns and a clip rate of 50,
 								// Maximum is 10, Value is 5 and clipping runs up to column 5's
 								// index.
-								int p_count = ((GraphColumn)list[TrackGraph.Value]).index;
-								TheGraph.ClippingOn(p_start, p_count);
+								int p_last = ((GraphColumn)list[TrackGraph.Value]).index;
+								TheGraph.ClippingOn(p_start, p_last);
 								// Tag holds the graph name only while the slider is active.
 								TrackGraph.Tag = t_item.name;
 								TrackGraph.Visible = true;
