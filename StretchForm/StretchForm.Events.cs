@@ -246,37 +246,37 @@ namespace StretchForm {
 		void PushClientEstimate_Click( object sender, EventArgs e ) {
 
 			// fill in properties
-			Packet test = new Packet();
+			Packet person = new Packet();
 			string name_first = TextClientNameFirst.Text.Trim();
 			string name_middle = TextClientNameMiddle.Text.Trim();
 			string name_last = TextClientNameLast.Text.Trim();
 			string name_full = PersonName.NameFull( name_first, name_middle, name_last );
 			string name_reverse = PersonName.NameFullReverse( name_first, name_middle, name_last );
-			test["ClientNameFirst"] = name_first;
-			test["ClientNameMiddle"] = name_middle;
-			test["ClientNameLast"] = name_last;
-			test["ClientName"] = name_full;
-			test["ClientNameReverse"] = name_reverse;
+			person["ClientNameFirst"] = name_first;
+			person["ClientNameMiddle"] = name_middle;
+			person["ClientNameLast"] = name_last;
+			person["ClientName"] = name_full;
+			person["ClientNameReverse"] = name_reverse;
 			StateItem stateitem = (StateItem)DropClientState.SelectedItem;
-			test["ClientStateCode"] = stateitem.StateCode;
-			test["ClientStateName"] = stateitem.StateName;
-			if ( CheckClientDOB.Checked ) test["ClientDOB"] = DateClientDOB.Value;
-			test["ClientAge"] = TextForm.GetInt32( TextClientAge.Text );
+			person["ClientStateCode"] = stateitem.StateCode;
+			person["ClientStateName"] = stateitem.StateName;
+			if ( CheckClientDOB.Checked ) person["ClientDOB"] = DateClientDOB.Value;
+			person["ClientAge"] = TextForm.GetInt32( TextClientAge.Text );
 			// Sex is coded as 0 for male and 1 for anything else.
-			if ( RadioClientSexMale.Checked ) test["ClientSex"] = 0;
-			else test["ClientSex"] = 1;
+			if ( RadioClientSexMale.Checked ) person["ClientSex"] = 0;
+			else person["ClientSex"] = 1;
 
 			// send packet to presentation
 			Packet parm = new Packet();
 			parm.Import( life_exp_client );
 			// The quiz fields are imported after the saved answers, so the current name, state,
 			// age and sex take the place of any stale values.
-			parm.Import( test );
+			parm.Import( person );
 			const string name = "LifeExpQuiz";
 			if ( DoPresentation( name, parm ) == DialogResult.OK ) {
 				// Only the quiz results are kept. Person fields are removed first so they are not
 				// stored in life_exp_client.
-				parm.DropPacket( test );
+				parm.DropPacket( person );
 				life_exp_client.Reset();
 				life_exp_client.Import( parm );
 				// The quiz's computed age replaces the typed death age without the 0 to 115 clamp
@@ -298,7 +298,7 @@ namespace StretchForm {
 		void PushSpouseEstimate_Click( object sender, EventArgs e ) {
 
 			// fill in properties
-			Packet test = new Packet();
+			Packet person = new Packet();
 			string name_first = TextSpouseNameFirst.Text.Trim();
 			string name_middle = TextSpouseNameMiddle.Text.Trim();
 			string name_last = TextSpouseNameLast.Text.Trim();
@@ -306,26 +306,26 @@ namespace StretchForm {
 			string name_reverse = PersonName.NameFullReverse( name_first, name_middle, name_last );
 			// The spouse is sent under the Client keys because the quiz reads one person. It also
 			// uses the client's state, since there is no separate spouse state.
-			test["ClientNameFirst"] = name_first;
-			test["ClientNameMiddle"] = name_middle;
-			test["ClientNameLast"] = name_last;
-			test["ClientName"] = name_full;
-			test["ClientNameReverse"] = name_reverse;
+			person["ClientNameFirst"] = name_first;
+			person["ClientNameMiddle"] = name_middle;
+			person["ClientNameLast"] = name_last;
+			person["ClientName"] = name_full;
+			person["ClientNameReverse"] = name_reverse;
 			StateItem stateitem = (StateItem)DropClientState.SelectedItem;
-			test["ClientStateCode"] = stateitem.StateCode;
-			test["ClientStateName"] = stateitem.StateName;
-			if ( CheckSpouseDOB.Checked ) test["ClientDOB"] = DateSpouseDOB.Value;
-			test["ClientAge"] = TextForm.GetInt32( TextSpouseAge.Text );
-			if ( RadioSpouseSexMale.Checked ) test["ClientSex"] = 0;
-			else test["ClientSex"] = 1;
+			person["ClientStateCode"] = stateitem.StateCode;
+			person["ClientStateName"] = stateitem.StateName;
+			if ( CheckSpouseDOB.Checked ) person["ClientDOB"] = DateSpouseDOB.Value;
+			person["ClientAge"] = TextForm.GetInt32( TextSpouseAge.Text );
+			if ( RadioSpouseSexMale.Checked ) person["ClientSex"] = 0;
+			else person["ClientSex"] = 1;
 
 			// send packet to presentation
 			Packet parm = new Packet();
 			parm.Import( life_exp_spouse );
-			parm.Import( test );
+			parm.Import( person );
 			const string name = "LifeExpQuiz";
 			if ( DoPresentation( name, parm ) == DialogResult.OK ) {
-				parm.DropPacket( test );
+				parm.DropPacket( person );
 				life_exp_spouse.Reset();
 				life_exp_spouse.Import( parm );
 				TextSpouseDeath.Text = TextForm.SetInteger( life_exp_spouse.GetInt32( "LifeExpCalcAge" ) );
