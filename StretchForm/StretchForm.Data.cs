@@ -532,8 +532,8 @@ namespace StretchForm
 
 			ArrayList control = PresentControl();
 			string p = PresentNameGet(control);
-			for (int control_count = control.Count,plp = 0; plp < control_count; plp++)
-			{	RadioButton the_control = (RadioButton)control[plp];
+			for (int control_count = control.Count,j = 0; j < control_count; j++)
+			{	RadioButton the_control = (RadioButton)control[j];
 				// Buttons hidden in PresentSetup have empty bounds and stay disabled. Among the
 				// others, only names in pname are enabled.
 				if (!the_control.Bounds.IsEmpty)
