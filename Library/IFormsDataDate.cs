@@ -492,6 +492,25 @@ namespace Library
       return d;
     }
 
+    // A new Min or Max can move the date; the getter already clamps to the new limit, so the
+    // date is compared with its value under the old limit. The change script then runs and can
+    // veto it: false is returned and the caller restores the limit.
+    private bool LimitChange(DateTime dt)
+    {
+      object o;
+
+      if(Value != dt)
+      {
+        o = Parent.Parent.DoScript(OnChange,"Change for data "+Name);
+        if((o is Boolean) && (Boolean)o)
+          return false;
+        if(Valid)
+          Value = Value;
+        Parent.Parent.Dirty = true;
+      }
+      return true;
+    }
+
     public override bool PropSet(string n,object data)
     {
       bool     b;
@@ -529,20 +548,7 @@ namespace Library
             // also resets Min to today.
             if(Valid)
             {
-              // The current value is compared with its value under the old limit so the clamp can
-              // run the change script.
-              if(Value != dt)
-              {
-                o = Parent.Parent.DoScript(OnChange,"Change for data "+Name);
-                if((o is Boolean) && (Boolean)o)
-                  b = false;
-                else
-                {
-                  if(Valid)
-                    Value = Value;
-                  Parent.Parent.Dirty = true;
-                }
-              }
+              b = LimitChange(dt);
               if(!b)
               {
                 MinTest = bo;
@@ -567,18 +573,7 @@ namespace Library
             Max = (DateTime)data;
             if(Valid)
             {
-              if(Value != dt)
-              {
-                cho = Parent.Parent.DoScript(OnChange,"Change for data "+Name);
-                if((cho is Boolean) && (Boolean)cho)
-                  b = false;
-                else
-                {
-                  if(Valid)
-                    Value = Value;
-                  Parent.Parent.Dirty = true;
-                }
-              }
+              b = LimitChange(dt);
               if(!b)
               {
                 MaxTest = i;

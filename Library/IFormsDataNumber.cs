@@ -467,6 +467,33 @@ namespace Library
          return rv; 
       }
 
+      // A new Min or Max can move the value; the getter already clamps to the new range, so the
+      // value is compared with its value under the old range. OnChange then runs and can veto it:
+      // false is returned and the caller restores the bounds.
+      private bool RangeChange(decimal oldvalue) 
+      {
+         if(Value != oldvalue) 
+         { 
+            object o1 = Parent.Parent.DoScript(OnChange, 
+               "Change for data " + Name); 
+
+            if(o1 is bool && (bool)o1) 
+            {
+               return false; 
+            }
+
+            if(Valid) 
+            {
+               Value = Value; 
+            }
+
+            ResolveText(); 
+            Parent.Parent.Dirty = true; 
+         }
+
+         return true; 
+      }
+
       public override bool PropSet(string n, object data) 
       {
          bool rc = false; 
@@ -497,28 +524,7 @@ namespace Library
                   { 
                      if(Valid) 
                      { 
-                        // The getter already clamps to the new range, so the value is compared
-                        // with its value under the old range.
-                        if(Value != oldvalue) 
-                        { 
-                           object o1 = Parent.Parent.DoScript(OnChange, 
-                              "Change for data " + Name); 
-
-                           if(o1 is bool && (bool)o1) 
-                           {
-                              rc = false; 
-                           }
-                           else 
-                           { 
-                              if(Valid) 
-                              {
-                                 Value = Value; 
-                              }
-
-                              ResolveText(); 
-                              Parent.Parent.Dirty = true; 
-                           }
-                        }
+                        rc = RangeChange(oldvalue); 
 
                         if(!rc) 
                         { 
@@ -558,26 +564,7 @@ namespace Library
                   { 
                      if(Valid) 
                      { 
-                        if(Value != oldvalue) 
-                        { 
-                           object o1 = Parent.Parent.DoScript(OnChange, 
-                              "Change for data " + Name); 
-
-                           if(o1 is bool && (bool)o1) 
-                           {
-                              rc = false; 
-                           }
-                           else 
-                           { 
-                              if(Valid) 
-                              {
-                                 Value = Value; 
-                              }
-
-                              ResolveText(); 
-                              Parent.Parent.Dirty = true; 
-                           }
-                        }
+                        rc = RangeChange(oldvalue); 
 
                         if(!rc) 
                         { 
