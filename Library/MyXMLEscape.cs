@@ -6,9 +6,9 @@ namespace Library
     {
         public static string Out(string t)
         {
+            t = t.Replace("&", "&amp;");
             t = t.Replace("\n", "&#xA;");
             t = t.Replace("\r", "&#xD;");
-            t = t.Replace("&", "&amp;");
             t = t.Replace(">", "&gt;");
             t = t.Replace("<", "&lt;");
             t = t.Replace("\"", "&quot;");

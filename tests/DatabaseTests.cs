@@ -159,6 +159,11 @@ namespace Tests
 			QueryItem q = new QueryItem(back[0].my_table, back[0].where, back[0].order);
 			Assert.Equal("SELECT * FROM Client WHERE Active <> 0 ORDER BY Name", q.local);
 			Assert.Equal("<QueryItem Table=\"Client\" Where=\"Active &lt;&gt; 0\" Order=\"Name\" />", q.MarkupOut());
+
+			// A where clause on two lines is read back on two lines.
+			n.where = "Active <> 0\r\nAND Name > ''";
+			back.MarkupIn(tree.MarkupOut(), new ArrayList(new object[] { heir, account, client }));
+			Assert.Equal(n.where, back[0].where);
 		}
 
 		[Fact]
