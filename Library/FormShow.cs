@@ -1579,7 +1579,7 @@ namespace Library
 					{
 						Name += c;
 					}
-					if( k == n.Length )
+					if( k == n.Length || !sub_sw && n[k] == ']' )
 					{
 						Name = Name.Trim();
 						if( Name.Length == 0 )

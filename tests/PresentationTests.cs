@@ -352,6 +352,14 @@ namespace Tests
 			Assert.Equal(4, form.DataBank.GetInt32("Driving"));
 			// 88, with the defaults (+5) and tea (+2).
 			Assert.Equal(95, form.DataBank.GetInt32("LifeExpCalcAge"));
+
+			// A page's array variable is read and set at its index.
+			form.DataBank["Ages", 0] = 60;
+			form.DataBank["Ages", 1] = 62;
+			Assert.Equal(62, form.TheShow.GetObject("Ages[1]"));
+			form.TheShow.SetObject("Ages[ 1 ]", 64);
+			Assert.Equal(64, form.DataBank.GetInt32("Ages", 1));
+			Assert.Equal(60, form.DataBank.GetInt32("Ages", 0));
 		}
 
 		[Fact]
