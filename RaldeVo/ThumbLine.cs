@@ -57,12 +57,12 @@ namespace RaldeVo
 		{
 			// Position
 			Size size = this.Size;
-			GetPosition(size, Area, XAlign, YAlign);
+			Point position = GetPosition(size, Area, XAlign, YAlign);
 			// Cap
 			LineCap cap_a = ToLineCap(CapA);
 			LineCap cap_b = ToLineCap(CapB);
 			// Put The Line
-			MyDraw.PutLine(PointA, PointB, LineSize, cap_a, cap_b, Gamma);
+			MyDraw.PutLine(PointA + new Size(position), PointB + new Size(position), LineSize, cap_a, cap_b, Gamma);
 		}
 		public override XmlElement ElementOut(XmlDocument d)
 		{

@@ -304,6 +304,13 @@ namespace Tests
 			Assert.Equal(image.DrawArea, link.Area);
 			Assert.Equal(70 + 96 + 70, draw.Engine.TheSize.Height);
 			Assert.True(draw.Engine.TheSize.Width >= 292 + 160 + 4);
+
+			// A line of a thumbnail document is drawn in the area it is given, as its other items are.
+			draw = new Draw();
+			new ThumbLine(new Point(0, 0), new Point(20, 10), 1).Draw(draw, new Rectangle(100, 50, 40, 20), ThumbXAlign.Center, ThumbYAlign.Top);
+			DrawLine line = (DrawLine)Assert.Single(draw.Of(typeof(DrawLine)));
+			Assert.Equal(new Point(110, 50), line.DrawA);
+			Assert.Equal(new Point(130, 60), line.DrawB);
 		}
 
 		/// <summary>
