@@ -53,7 +53,7 @@ namespace Library
 			oCFG.Fields[@"http://schemas.microsoft.com/cdo/configuration/sendusing"].Value			= CdoSendUsing.cdoSendUsingPort;
 			oCFG.Fields[@"http://schemas.microsoft.com/cdo/configuration/smtpaccountname"].Value	= the_user;
 			oCFG.Fields[@"http://schemas.microsoft.com/cdo/configuration/smtpauthenticate"].Value	= CdoProtocolsAuthentication.cdoBasic;
-			oCFG.Fields[@"http://schemas.microsoft.com/cdo/configuration/smtpusessl"].Value			= false;
+			oCFG.Fields[@"http://schemas.microsoft.com/cdo/configuration/smtpusessl"].Value			= the_user.Length > 0;
 			oCFG.Fields[@"http://schemas.microsoft.com/cdo/configuration/sendemailaddress"].Value	= address_from;
 			oCFG.Fields[@"http://schemas.microsoft.com/cdo/configuration/sendusername"].Value		= the_user;
 			oCFG.Fields[@"http://schemas.microsoft.com/cdo/configuration/sendpassword"].Value		= the_password;

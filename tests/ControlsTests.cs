@@ -534,7 +534,7 @@ namespace Tests
 					{
 						Commands.Add(line);
 						string verb = line.Length >= 4 ? line.Substring(0, 4).ToUpperInvariant() : line.ToUpperInvariant();
-						if (verb == "EHLO" || verb == "HELO") w.WriteLine("250 catcher");
+						if (verb == "EHLO" || verb == "HELO") { w.WriteLine("250-catcher"); w.WriteLine("250 AUTH LOGIN PLAIN"); }
 						else if (verb == "DATA")
 						{
 							w.WriteLine("354 go on");
@@ -567,6 +567,14 @@ namespace Tests
 			Assert.Contains("Reply-To: advisor@example.com", data);
 			Assert.Contains("text/html", data);
 			Assert.Contains("controls_mail.txt", data);
+
+			// With an account, nothing is sent to a server that offers no secure connection.
+			catcher = new MailCatcher();
+			smtp = new SMTP("127.0.0.1", catcher.Port, "advisor", "secret", "support@example.com");
+			Assert.ThrowsAny<Exception>(() => smtp.Send("client@example.com", "Your illustration", "text", new ArrayList(), string.Empty));
+			catcher.Wait();
+			Assert.DoesNotContain(catcher.Commands, c => c.StartsWith("AUTH", StringComparison.OrdinalIgnoreCase));
+			Assert.Empty(catcher.Data.ToString());
 		}
 	}
 }
